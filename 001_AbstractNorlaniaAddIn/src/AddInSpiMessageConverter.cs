@@ -1,0 +1,158 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Web.Script.Serialization;
+
+namespace AbstractNorlaniaAddIn
+{
+    /// <summary>
+    /// Converts AddInSpiMessage to and from the dictionary form used by JavaScriptSerializer.
+    /// Argument types on the way in are taken from the method registered for the message's op code.
+    /// </summary>
+    class AddInSpiMessageConverter : JavaScriptConverter
+    {
+        /// <summary>
+        /// Maps op codes to the methods whose parameter types drive argument conversion; may be
+        /// null, in which case any message carrying args fails to deserialize.
+        /// </summary>
+        private readonly Dictionary<int, MethodInfo> dictionary;
+
+        public AddInSpiMessageConverter(Dictionary<int, MethodInfo> dictionary)
+        {
+            this.dictionary = dictionary;
+        }
+
+        public override IEnumerable<Type> SupportedTypes
+        {
+            get { return Enumerable.Repeat<Type>(typeof(AbstractNorlaniaAddIn.AddInSpiMessage), 1); }
+        }
+
+        public override System.Collections.Generic.IDictionary<string, object> Serialize(object obj, JavaScriptSerializer serializer)
+        {
+            try
+            {
+                System.Collections.Generic.IDictionary<string, object> result = new System.Collections.Generic.Dictionary<string, object>();
+                AbstractNorlaniaAddIn.AddInSpiMessage message = obj as AbstractNorlaniaAddIn.AddInSpiMessage;
+                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4716)] = message.op;
+                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724)] = message.refNo;
+                ArrayList argsList = new ArrayList();
+                // A null or empty args array is still written as an empty list, so the args key is
+                // always present in the output.
+                if (message.args != null && message.args.Length > 0)
+                {
+                    for (int i = 0; i < message.args.Length; i++)
+                    {
+                        object arg = message.args[i];
+                        if (arg is DateTime)
+                        {
+                            DateTime dt = (DateTime)arg;
+                            // Both empty-date sentinels go out as JSON null rather than a
+                            // formatted date, so the reader can restore an empty DateTime.
+                            string jsonDate = dt.IsEmpty() ? null : dt.ToJsonDate();
+                            argsList.Add(jsonDate);
+                        }
+                        else
+                        {
+                            argsList.Add(arg);
+                        }
+                    }
+                }
+                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)] = argsList;
+                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746)] = message.status;
+                // Message and version keys are written only when set; Deserialize treats a missing
+                // key as null.
+                if (message.message != null)
+                {
+                    result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762)] = message.message;
+                }
+                if (message.version != null)
+                {
+                    result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780)] = message.version;
+                }
+                return result;
+            }
+            catch (Exception ex)
+            {
+                // Any failure, including a null or non-AddInSpiMessage obj, is rethrown as
+                // ArgumentException with the original as inner exception.
+                throw new ArgumentException(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4798) + obj,
+                                            ex);
+            }
+        }
+
+        public override object Deserialize(System.Collections.Generic.IDictionary<string, object> dictionary, Type type,
+                                           JavaScriptSerializer serializer)
+        {
+            try
+            {
+                AbstractNorlaniaAddIn.AddInSpiMessage message = new AbstractNorlaniaAddIn.AddInSpiMessage();
+                // The op key is required; a missing key throws, which surfaces as the
+                // ArgumentException below.
+                message.op = serializer.ConvertToType<int>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4716)]);
+                message.refNo = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724))
+                                    ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724)])
+                                    : null;
+                message.status = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746))
+                                    ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746)])
+                                    : null;
+                message.message = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762))
+                                      ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762)])
+                                      : null;
+                message.version = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780))
+                                      ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780)])
+                                      : null;
+
+                if (dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)))
+                {
+                    // The cast assumes the serializer produced an ArrayList for a JSON array; any
+                    // other shape throws.
+                    ArrayList argsList = (ArrayList)dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)];
+                    if (argsList != null)
+                    {
+                        MethodInfo method = null;
+                        if (this.dictionary != null)
+                        {
+                            this.dictionary.TryGetValue(message.op, out method);
+                        }
+                        // Arguments cannot be typed without a registered method, so an unknown op
+                        // code is an error, not a message with raw args.
+                        if (method == null)
+                        {
+                            throw new Exception(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4828)
+                                                + message.op);
+                        }
+                        ParameterInfo[] parameters = method.GetParameters();
+                        // The args array always has the method's parameter count. Extra incoming
+                        // values are dropped, and missing ones stay null; for example, two values
+                        // for a three-parameter method leave args[2] null.
+                        message.args = new Object[parameters.Length];
+                        for (int i = 0; i < argsList.Count && i < parameters.Length; i++)
+                        {
+                            // Dates travel as strings, so DateTime parameters are parsed here.
+                            // Null or empty becomes default(DateTime), which IsEmpty recognises.
+                            if (parameters[i].ParameterType == typeof(DateTime))
+                            {
+                                String date = serializer.ConvertToType<String>(argsList[i]);
+                                message.args[i] = !string.IsNullOrEmpty(date) ? AbstractNorlaniaAddIn.JsonDateStringExtension.FromJsonDate(date) : new DateTime();
+                            }
+                            else
+                            {
+                                message.args[i] = serializer.ConvertToType(argsList[i], parameters[i].ParameterType);
+                            }
+                        }
+                    }
+                }
+                return message;
+            }
+            catch (Exception ex)
+            {
+                throw new ArgumentException(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4902)
+                                            + dictionary,
+                                            ex);
+            }
+        }
+    }
+
+}

@@ -1,0 +1,20 @@
+using Microsoft.Office.Interop.Outlook;
+using AbstractNorlaniaAddIn;
+
+namespace SelvoRio
+{
+    public class ExplorersObserver
+    {
+        private Explorers _explorersObserver;
+
+        private void OnNewExplorer(Explorer p)
+        {
+            SafeAction.Run(() => {
+                if(Log.IsDebug) Log.Debug($"ExplorersObserver.OnNewExplorer: {p.Caption}");
+                // The observer is created for its side effect; the local variable is otherwise
+                // unused.
+                var x = new ExplorerObserver(p);
+            });
+        }
+    }
+}
