@@ -146,6 +146,164 @@ namespace AbstractNorlaniaAddIn {
 
 		public abstract void SetSideBarVisible(bool visible);
 
+		// The page's requests. Each add-in overrides those its application supports; the others fail,
+		// and the page gets an error response.
+		public virtual void CreateNewDocument(BlobDTO blob) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void OpenDocument(BlobDTO blob, string baseUrl, string rawToken) {
+			throw new NotImplementedException();
+		}
+
+		public virtual bool IsSaveNeeded() {
+			throw new NotImplementedException();
+		}
+
+		public virtual BlobDTO SaveAs(string filename) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SelectAll() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertText(TextDTO styledText) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertText0(string text) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertNewLine(bool clearFormatting) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void ReplaceText(string oldText, string newText) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertObject(BlobDTO blob) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertList(TextDTO[] list) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertTable(TextDTO[] headers, TextDTO[][] data) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertHyperlink(HyperlinkDTO hyperlink) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void ModifyHyperlink(string anchor, string newTextToDisplay, string newAddress) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void RemoveHyperlink(string anchor) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void AddParticipant(ParticipantDTO participant) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void RemoveParticipant(ParticipantDTO participant) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void ClearParticipants() {
+			throw new NotImplementedException();
+		}
+
+		public virtual ParticipantDTO[] GetParticipants() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SetSubject(string subject) {
+			throw new NotImplementedException();
+		}
+
+		public virtual string GetSubject() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void AddNorlaniaProperty(string name, string value) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void RemoveNorlaniaProperty(string name) {
+			throw new NotImplementedException();
+		}
+
+		public virtual string GetNorlaniaProperty(string name) {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SetLocation(string location) {
+			throw new NotImplementedException();
+		}
+
+		public virtual string GetLocation() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SetStartDate(DateTime startDate) {
+			throw new NotImplementedException();
+		}
+
+		public virtual DateTime GetStartDate() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SetEndDate(DateTime endDate) {
+			throw new NotImplementedException();
+		}
+
+		public virtual DateTime GetEndDate() {
+			throw new NotImplementedException();
+		}
+
+		public virtual bool IsInbound() {
+			throw new NotImplementedException();
+		}
+
+		public virtual int GetItemType() {
+			throw new NotImplementedException();
+		}
+
+		public virtual string GetItemId() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void InsertDocVariableField(string docVarName) {
+			throw new NotImplementedException();
+		}
+
+		public virtual int GetNumberOfTables() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void CloseDocument() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void SendMail() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void ClearContent() {
+			throw new NotImplementedException();
+		}
+
+		public virtual void GotoEnd() {
+			throw new NotImplementedException();
+		}
+
 		public abstract BlobDTO SaveForRibbonAction();
 
 		private SelectionEventDTO m_oldSelectionEvent;

@@ -19,12 +19,20 @@ namespace AbstractNorlaniaAddIn
         static AddInUtil()
         {
             version = string.Concat(Assembly.GetExecutingAssembly().GetName().Version);
-            embeddedByFirstSwitch = Environment.CommandLine.ToLowerInvariant().Contains("");
-            embeddedBySecondSwitch = Environment.CommandLine.ToLowerInvariant().Contains("");
+            embeddedByFirstSwitch = HasSwitch("");
+            embeddedBySecondSwitch = HasSwitch("");
             // Bits used: 1 ribbons, 4 observers, 8 VSTO observers, 0x10 store preferences, 0x20
             // delete temp files. The value 2 is not read here. Example: a mask of 0x25 enables
             // ribbons, observers and temp-file deletion.
             featureMask = Preferences.Instance.FeatureMask;
+        }
+
+        /// <summary>
+        /// An empty switch names nothing, so it matches no command line.
+        /// </summary>
+        private static bool HasSwitch(string commandLineSwitch)
+        {
+            return commandLineSwitch.Length > 0 && Environment.CommandLine.ToLowerInvariant().Contains(commandLineSwitch);
         }
 
         public static string Version

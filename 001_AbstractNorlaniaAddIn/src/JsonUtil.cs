@@ -22,7 +22,7 @@ namespace AbstractNorlaniaAddIn
             JavaScriptConverter[] array2 = array;
             // Each call builds a new serializer whose converter uses the given handler map. No
             // settings are shared between calls.
-            JavaScriptConverter javaScriptConverter = new JsonConverters.AddInSpiMessageConverter(eventHandlerMethods);
+            JavaScriptConverter javaScriptConverter = new AddInSpiMessageConverter(eventHandlerMethods);
             array2[0] = javaScriptConverter;
             javaScriptSerializer.RegisterConverters(array2);
             return javaScriptSerializer.Serialize(o);
@@ -37,7 +37,7 @@ namespace AbstractNorlaniaAddIn
             JavaScriptSerializer javaScriptSerializer = obj;
             JavaScriptConverter[] array = new JavaScriptConverter[1];
             JavaScriptConverter[] array2 = array;
-            JavaScriptConverter javaScriptConverter = new JsonConverters.AddInSpiMessageConverter(eventHandlerMethods);
+            JavaScriptConverter javaScriptConverter = new AddInSpiMessageConverter(eventHandlerMethods);
             array2[0] = javaScriptConverter;
             javaScriptSerializer.RegisterConverters(array2);
             // Malformed input, or input longer than MAX_LENGTH, makes Deserialize throw. It does

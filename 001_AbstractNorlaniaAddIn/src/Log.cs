@@ -5,8 +5,8 @@ using System.Windows.Forms;
 
 namespace AbstractNorlaniaAddIn {
 	/// <summary>
-	/// Static facade over one instance; level defaults to WARNING and a lower enum value means more
-	/// severe.
+	/// Static facade over one instance; level defaults to WARNING and a higher enum value means more
+	/// severe, so errors and warnings are logged by default.
 	/// </summary>
 	public sealed class Log {
 		private static Log Singleton = new Log();
@@ -32,6 +32,11 @@ namespace AbstractNorlaniaAddIn {
 				Singleton.level = value;
 			}
 		}
+
+		/// <summary>
+		/// Set while a coverage run drives the add-in, so that task panes are not validated.
+		/// </summary>
+		public static bool CodeCoverageRun { get; set; }
 
 		public static string Folder {
 			get {

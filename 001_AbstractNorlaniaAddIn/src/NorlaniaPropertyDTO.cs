@@ -15,6 +15,12 @@ namespace AbstractNorlaniaAddIn
         public const String NORLANIA_PROPETY_SET_GUID = "6f873b60-b30c-47da-bd3f-e9f1d518df8f";
 
         /// <summary>
+        /// Names of the properties that GetNorlaniaProperties reads from an item.
+        /// </summary>
+        public const String NORLANIA_LOGO_URL = "NorlaniaLogoUrl";
+        public const String NORLANIA_INITIAL_EMAIL_SIGNATURE = "NorlaniaInitialEmailSignature";
+
+        /// <summary>
         /// Instances carry only a name and a string value. The property set GUID is the shared
         /// constant above, not stored per instance.
         /// </summary>

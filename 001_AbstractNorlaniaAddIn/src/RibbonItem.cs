@@ -16,6 +16,15 @@ namespace AbstractNorlaniaAddIn
         /// </summary>
         public static readonly RibbonItem Empty = new RibbonItem(null, null, "Empty");
 
+        /// <summary>
+        /// Control ids of the window bars in the ribbon layout: the sidebar group and its checkbox,
+        /// and the box of action buttons, whose ids are RIBBON_ITEM_BASIC_CONTENT with 1 to 5.
+        /// </summary>
+        public const string RIBBON_ITEM_BASIC_INSPECTOR = "ribbon_basic_inspector";
+        public const string RIBBON_ITEM_BASIC_TASKPANE = "ribbon_basic_taskpane";
+        public const string RIBBON_ITEM_BASIC_CHECKBOX = "ribbon_basic_checkbox";
+        public const string RIBBON_ITEM_BASIC_CONTENT = "ribbon_basic_content";
+
         private readonly string id;
         private Ribbon ribbon;
         private RibbonBar ribbonBar;

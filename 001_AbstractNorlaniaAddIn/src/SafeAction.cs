@@ -23,7 +23,7 @@ namespace AbstractNorlaniaAddIn
         }
 
         [HandleProcessCorruptedStateExceptions]
-        public static T Call<T>(Func<T> f, T resultOnError, Func<string> logOnError = null)
+        public static T Call<T>(Func<T> f, T resultOnError = default(T), Func<string> logOnError = null)
         {
             try
             {

@@ -117,6 +117,27 @@ namespace AbstractNorlaniaAddIn {
     }
     #endregion
 
+    #region constructors
+    private WebContext() {
+    }
+
+    /// <summary>
+    /// A context as the registry describes it; the colour is an HTML colour such as "#1E90FF" or
+    /// "Teal", and a missing or unreadable one is left empty.
+    /// </summary>
+    public WebContext(String key, String url, String description, String color, String[] ribbonKeys) {
+      Key = key;
+      Url = url;
+      Description = description;
+      RibbonKeys = ribbonKeys;
+      try {
+        BackColor = String.IsNullOrEmpty(color) ? Color.Empty : ColorTranslator.FromHtml(color);
+      } catch (Exception) {
+        BackColor = Color.Empty;
+      }
+    }
+    #endregion
+
     #region method Find
     //
     public static WebContext Find(String url) {

@@ -42,6 +42,14 @@ namespace AbstractNorlaniaAddIn {
     }
     #endregion
 
+    public WorkaroundForm(SideBarControl sideBarControl, Uri targetUri, Color contextDecorationColor) {
+      _SideBarControl = sideBarControl;
+      _TargetUri = targetUri;
+      _IE11_ScriptInterface = new IE11_ScriptInterface(sideBarControl);
+      BackColor = contextDecorationColor;
+      Paint += SideBarForm_Paint;
+    }
+
     private void SetAttachedToWebBrowserTrue() {
       if (Log.IsTrace) {
         Log.Trace("WorkaroundForm ContainsFocus=" + ContainsFocus);

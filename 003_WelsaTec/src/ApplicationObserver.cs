@@ -41,7 +41,7 @@ namespace WelsaTec
                 {
                     // Each COM object taken from the selection is registered so the finally block
                     // can release it, even when no side bar exists or the handler throws.
-                    var doc = com.r(selection.Document);
+                    var doc = com.Register(selection.Document);
                     var sidebar = ThisAddIn.Instance.CustomTaskPanes.GetSideBarController<DocumentAddIn>(doc.ActiveWindow);
                     // A window without a side bar controller is skipped; the selection change is
                     // then ignored for that document.

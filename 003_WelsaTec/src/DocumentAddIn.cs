@@ -38,11 +38,11 @@ namespace WelsaTec
 
         public word._Application ThisApplication(ComRegistry com)
         {
-            return com.r((word._Application) ((Window)base.Window).Application); 
+            return com.Register((word._Application) ((Window)base.Window).Application); 
         }
         public word.Selection ThisSelection(ComRegistry com)
         {
-            return com.r(((Window)base.Window).Selection);
+            return com.Register(((Window)base.Window).Selection);
         }
         /// <summary>
         /// Returns null instead of throwing when the window's document cannot be read, so callers
@@ -52,7 +52,7 @@ namespace WelsaTec
         {
             try
             {
-                return com.r(((Window)base.Window).Document);
+                return com.Register(((Window)base.Window).Document);
             }
             catch(Exception)
             {
@@ -73,7 +73,7 @@ namespace WelsaTec
                     string docvarRegister = null;
                     // Only the first hyperlink whose Name decodes from Base64 is reported;
                     // hyperlinks whose names do not decode are skipped.
-                    foreach(var hl in com.list<word.Hyperlink>(com.r(selection.Hyperlinks)))
+                    foreach(var hl in com.list<word.Hyperlink>(com.Register(selection.Hyperlinks)))
                     {
                         // Names are decoded from Base64 here, while InsertHyperlink stores the
                         // Base64 anchor as SubAddress, so these two properties have to hold the
@@ -97,7 +97,7 @@ namespace WelsaTec
                     if(tbl != null)
                     {
                         spreadsheetRegisters = new List<string>();
-                        foreach(var hl in com.list<word.Hyperlink>(com.r(com.r(tbl.Range).Hyperlinks)))
+                        foreach(var hl in com.list<word.Hyperlink>(com.Register(com.Register(tbl.Range).Hyperlinks)))
                         {
                             string subAddr = hl.Name.FromBase64();
                             if(subAddr != null)
@@ -142,7 +142,7 @@ namespace WelsaTec
             {
                 // select all in the document
                 // and Typecharacter the first char to remove the selection
-                com.r(ThisDocument(com).Content).Select();
+                com.Register(ThisDocument(com).Content).Select();
                 word.Selection sel = ThisSelection(com);
                 object o1 = System.Reflection.Missing.Value;
                 object o2 = System.Reflection.Missing.Value;
@@ -297,7 +297,7 @@ namespace WelsaTec
             try
             {
                 word._Document doc = ThisDocument(com);
-                com.r(doc.Content).Select();
+                com.Register(doc.Content).Select();
             }
             finally { com.ReleaseAll(); }
         }
@@ -422,11 +422,11 @@ namespace WelsaTec
             try
             {
                 word._Document doc = ThisDocument(com);
-                word.Find findParams = com.r(com.r(doc.Content).Find);
+                word.Find findParams = com.Register(com.Register(doc.Content).Find);
                 findParams.ClearFormatting();
                 findParams.Text = oldText;
 
-                word.Replacement replParams = com.r(findParams.Replacement);
+                word.Replacement replParams = com.Register(findParams.Replacement);
                 replParams.ClearFormatting();
                 // In a Word replacement string "^p" is a paragraph mark; a literal newline would
                 // not insert one.
@@ -463,7 +463,7 @@ namespace WelsaTec
                     }
                     Log.Debug($"DocumentAddIn.InsertList {list.Length}"); 
 
-                    word.ListFormat listFormat = com.r(com.r(selection.Range).ListFormat);
+                    word.ListFormat listFormat = com.Register(com.Register(selection.Range).ListFormat);
                     // Bullets are switched on before the items are typed so that each
                     // TypeParagraph carries the list format forward; they are removed afterwards
                     // so following text is not bulleted.
@@ -495,7 +495,7 @@ namespace WelsaTec
 
                     // delete selection 
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/worksheet-range-selection-word
-                    word.Range range = com.r(selection.Range); 
+                    word.Range range = com.Register(selection.Range); 
                     // The selection is cleared first so that the table replaces it rather than
                     // being placed inside the selected text.
                     range.Delete();
@@ -503,7 +503,7 @@ namespace WelsaTec
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/application-options-object-word
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/document-tables-add-method-word
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/wddefaulttablebehavior-enumeration-word
-                    Table tab = com.r(com.r(com.r(range.Document).Tables).Add(
+                    Table tab = com.Register(com.Register(com.Register(range.Document).Tables).Add(
                         Range:range, 
                         NumRows:1, 
                         NumColumns:headers.Length, 
@@ -522,13 +522,13 @@ namespace WelsaTec
                     for(int c=0; c<headers.Length; c++) {
                         // Word collections are 1-based, hence c+1; each cell is selected so that
                         // InsertText, which types at the selection, writes into it.
-                        com.r(com.r(com.r(com.r(com.r(tab.Rows)[1]).Cells)[c+1]).Range).Select();
+                        com.Register(com.Register(com.Register(com.Register(com.Register(tab.Rows)[1]).Cells)[c+1]).Range).Select();
                         InsertText(headers[c]);
                     }
-                    word.Row firstRow = com.r(com.r(tab.Rows)[1]);
-                    com.r(com.r(firstRow.Range).Font).Bold = 1;
+                    word.Row firstRow = com.Register(com.Register(tab.Rows)[1]);
+                    com.Register(com.Register(firstRow.Range).Font).Bold = 1;
                     for(int c=0; c<headers.Length; c++) {
-                        word.Column column = com.r(com.r(tab.Columns)[c+1]);
+                        word.Column column = com.Register(com.Register(tab.Columns)[c+1]);
                         column.Select();
                         // Selecting the whole column applies the header's alignment to every cell
                         // of that column.
@@ -536,12 +536,12 @@ namespace WelsaTec
                     }
                     
                     for(int i=0; i<data.Length; i++) {
-                        word.Row row = com.r(com.r(tab.Rows).Add());
+                        word.Row row = com.Register(com.Register(tab.Rows).Add());
                         // Data cells beyond the header count are dropped, and short rows leave
                         // their remaining cells empty.
                         for(int c=0; c<Math.Min(data[i].Length, headers.Length); c++) {
-                            word.Cell cell = com.r(com.r(row.Cells)[c+1]);
-                            com.r(cell.Range).Select();
+                            word.Cell cell = com.Register(com.Register(row.Cells)[c+1]);
+                            com.Register(cell.Range).Select();
                             // Cell alignment is cleared here so that the column alignment set from
                             // the headers is kept; this changes the caller's objects.
                             data[i][c].align = 0;
@@ -550,7 +550,7 @@ namespace WelsaTec
                     }
                     // Row count is the header row plus one per data row, so this lands on the last
                     // row; moving down one line then leaves the table.
-                    com.r(tab.Cell(1 + data.Length, 1)).Select();
+                    com.Register(tab.Cell(1 + data.Length, 1)).Select();
                     selection.MoveDown(WdUnits.wdLine, 1); 
                 }
                 finally { com.ReleaseAll(); } 
@@ -577,8 +577,8 @@ namespace WelsaTec
                 InlineText_Set_Styles(ThisSelection(com), h.text);
                 
                 // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/hyperlinks-add-method-word
-                com.r(com.r(ThisDocument(com).Hyperlinks).Add(
-                        Anchor:com.r(ThisSelection(com).Range), 
+                com.Register(com.Register(ThisDocument(com).Hyperlinks).Add(
+                        Anchor:com.Register(ThisSelection(com).Range), 
                         Address:Missing.Value, SubAddress:h.anchor.ToBase64(), 
                         ScreenTip:screenTip, TextToDisplay:h.text.text, Target:Missing.Value));
             }
@@ -602,7 +602,7 @@ namespace WelsaTec
             {
                 string subAddress = anchor.ToBase64();
                 word._Document doc = ThisDocument(com);
-                foreach(word.Hyperlink hl in com.list<word.Hyperlink>(com.r(doc.Hyperlinks))) {
+                foreach(word.Hyperlink hl in com.list<word.Hyperlink>(com.Register(doc.Hyperlinks))) {
                     // Every hyperlink with a matching anchor is updated, not just the first.
                     if(hl.SubAddress == subAddress) {
                         if(newTextToDisplay != null) {
@@ -634,10 +634,10 @@ namespace WelsaTec
             {
                 string subAddress = anchor.ToBase64();
                 word._Document doc = ThisDocument(com);
-                foreach(word.Hyperlink hl in com.list<word.Hyperlink>(com.r(doc.Hyperlinks))) {
+                foreach(word.Hyperlink hl in com.list<word.Hyperlink>(com.Register(doc.Hyperlinks))) {
                     if(hl.SubAddress == subAddress) {
                         // Deleting the range removes the displayed text as well as the link.
-                        com.r(hl.Range).Delete();
+                        com.Register(hl.Range).Delete();
                     }
                 } 
             }
@@ -651,7 +651,7 @@ namespace WelsaTec
             try
             {
                 Log.Trace($"TODO      WdFieldType  setTextToDocVariableFields {docVarName}");
-                WordUtil.InsertDocVariableField(com, ThisDocument(com), com.r(ThisSelection(com).Range), docVarName);
+                WordUtil.InsertDocVariableField(com, ThisDocument(com), com.Register(ThisSelection(com).Range), docVarName);
             }
             finally { com.ReleaseAll(); }
         }
@@ -672,7 +672,7 @@ namespace WelsaTec
             try
             {
                 word.Selection selection = ThisSelection(com);
-                if(selection == null || com.r(selection.Range) == null)
+                if(selection == null || com.Register(selection.Range) == null)
                 {
                     return;
                 }
@@ -693,7 +693,7 @@ namespace WelsaTec
                 else if(blob.filename.IsImageFile()) {
                     // https://technet.microsoft.com/en-gb/library/ff195247.aspx?f=255&MSPPError=-2147217396
                     // https://msdn.microsoft.com/en-US/office/gg278360.aspx
-                    com.r(com.r(selection.InlineShapes).AddPicture(FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray)));
+                    com.Register(com.Register(selection.InlineShapes).AddPicture(FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray)));
                 }
                 else {
                     // https://technet.microsoft.com/en-us/library/ff835971(v=office.14).aspx
@@ -718,7 +718,7 @@ namespace WelsaTec
             ComRegistry com = new ComRegistry();
             try {
                 word.Selection selection = ThisSelection(com);
-                if(selection == null || com.r(selection.Range) == null) {
+                if(selection == null || com.Register(selection.Range) == null) {
                     return;
                 }
 
@@ -736,16 +736,16 @@ namespace WelsaTec
                 }
                 if(blob.asIcon) {
                     // https://msdn.microsoft.com/en-us/library/2a6awzz7.aspx
-                    com.r(com.r(selection.InlineShapes).AddOLEObject( 
+                    com.Register(com.Register(selection.InlineShapes).AddOLEObject( 
                         ClassType: progId,
                         FileName: FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray, false), 
                         LinkToFile: false, DisplayAsIcon: true, 
                         IconFileName: null, IconIndex: 0, IconLabel: blob.filename, 
-                        Range: com.r(selection.Range) 
+                        Range: com.Register(selection.Range) 
                     ));
                 } else {
                     // https://msdn.microsoft.com/en-us/library/328d5415.aspx
-                    com.r(com.r(selection.InlineShapes).AddOLEObject( 
+                    com.Register(com.Register(selection.InlineShapes).AddOLEObject( 
                         ClassType: progId,
                         FileName: FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray), 
                         LinkToFile: Missing.Value, DisplayAsIcon: Missing.Value, 
@@ -768,7 +768,7 @@ namespace WelsaTec
                     
                     // The document is closed only when others stay open; for the last one, Word
                     // quits without saving.
-                    if(com.r(ThisApplication(com).Documents).Count > 1) {
+                    if(com.Register(ThisApplication(com).Documents).Count > 1) {
                         Log.Debug("DocumentAddIn.CloseDocument this App has many documents => constant close doc");
                         ThisDocument(com).Close(WdSaveOptions.wdDoNotSaveChanges);
                     }

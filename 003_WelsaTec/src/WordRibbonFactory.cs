@@ -147,15 +147,15 @@ namespace WelsaTec
                         if ((ribbon.flags & 0x8) != 0)
                         {
                             // The new document is activated so that its window hosts the panel.
-                            Documents documents = registery.r<Documents>(AddInGlobals.ThisAddIn.Application.Documents);
-                            activeDoc = registery.r<global::Microsoft.Office.Interop.Word.Document>(documents.Add());
+                            Documents documents = registery.Register<Documents>(AddInGlobals.ThisAddIn.Application.Documents);
+                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(documents.Add());
                             if (activeDoc == null)
                                 return;
                             activeDoc.Activate();
                         }
                         else
                         {
-                            activeDoc = registery.r<global::Microsoft.Office.Interop.Word.Document>(AddInGlobals.ThisAddIn.Application.ActiveDocument);
+                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(AddInGlobals.ThisAddIn.Application.ActiveDocument);
                             if (activeDoc == null)
                                 return;
                         }

@@ -34,7 +34,7 @@ namespace WelsaTec
                 _Document document = null;
                 // If the document cannot be read from the window, it is treated as absent and
                 // nothing is closed.
-                try { document = com.r((window as Microsoft.Office.Interop.Word.Window).Document); } catch (Exception) { }
+                try { document = com.Register((window as Microsoft.Office.Interop.Word.Window).Document); } catch (Exception) { }
                 if (document != null)
                 {
                     if (saveOption == WdSaveOptions.wdPromptToSaveChanges &&
@@ -69,9 +69,9 @@ namespace WelsaTec
 
                 // A non-null newFile is passed to Add as the template for the new document.
                 if (newFile != null)
-                    document = com.r(com.r(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
+                    document = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
                 else
-                    document = com.r(com.r(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
+                    document = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
 
                 if (sideBar != null)
                     sideBar.Controller.Window = document.ActiveWindow;
@@ -88,9 +88,9 @@ namespace WelsaTec
         {
             _Document d;
             if (newFile != null)
-                d = com.r(com.r(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
+                d = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
             else
-                d = com.r(com.r(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
+                d = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
 
             WebContext context;
             // Without a base URL or a matching WebContext, the document is returned with no side
@@ -116,7 +116,7 @@ namespace WelsaTec
             try
             {
                 // A missing key or a non-string value throws inside the try, and null is returned.
-                DocumentProperty p = com.r((com.r((DocumentProperties)doc.BuiltInDocumentProperties))[key]);
+                DocumentProperty p = com.Register((com.Register((DocumentProperties)doc.BuiltInDocumentProperties))[key]);
                 if (p != null)
                     return (string)p.Value;
             }
@@ -131,7 +131,7 @@ namespace WelsaTec
         {
             try
             {
-                DocumentProperty p = com.r((com.r((DocumentProperties)doc.CustomDocumentProperties))[key]);
+                DocumentProperty p = com.Register((com.Register((DocumentProperties)doc.CustomDocumentProperties))[key]);
                 if (p != null)
                     return (string)p.Value;
             }
@@ -149,7 +149,7 @@ namespace WelsaTec
         {
             try
             {
-                DocumentProperty p = com.r(com.r((DocumentProperties)doc.CustomDocumentProperties)[key]);
+                DocumentProperty p = com.Register(com.Register((DocumentProperties)doc.CustomDocumentProperties)[key]);
                 p?.Delete();
             }
             catch (Exception e)
@@ -166,11 +166,11 @@ namespace WelsaTec
         {
             // A selection inside a header or footer searches only that header's fields, never the
             // body's fields.
-            HeaderFooter header = com.r(selection.HeaderFooter);
+            HeaderFooter header = com.Register(selection.HeaderFooter);
             if (header == null)
-                return getSelectedDocVariableFieldName(com, com.r(document.Fields), selection);
+                return getSelectedDocVariableFieldName(com, com.Register(document.Fields), selection);
             else
-                return getSelectedDocVariableFieldName(com, com.r(com.r(header.Range).Fields), selection);
+                return getSelectedDocVariableFieldName(com, com.Register(com.Register(header.Range).Fields), selection);
         }
 
         private static string getSelectedDocVariableFieldName(ComRegistry com, Microsoft.Office.Interop.Word.Fields fields, Selection selection)
@@ -181,16 +181,16 @@ namespace WelsaTec
             {
                 if (field.Type == WdFieldType.wdFieldDocVariable)
                 {
-                    int start = com.r(com.r(field.Code).FormattedText).Start;
-                    int end = com.r(com.r(field.Code).FormattedText).End +
-                              (com.r(field.Result).Text == null ? 0 : com.r(field.Result).Text.Length);
+                    int start = com.Register(com.Register(field.Code).FormattedText).Start;
+                    int end = com.Register(com.Register(field.Code).FormattedText).End +
+                              (com.Register(field.Result).Text == null ? 0 : com.Register(field.Result).Text.Length);
                     // The field is treated as running from the start of its code to the end of its
                     // code plus the result length. For code at 10–25 with result "abc", the span
                     // is 10–28. Any overlap with the selection counts as a match.
                     if ((start >= selection.Start || end >= selection.Start) &&
                         (start <= selection.End || end <= selection.End))
                     {
-                        string varName = com.r(field.Code).Text;
+                        string varName = com.Register(field.Code).Text;
                         if (varName != null)
                         {
                             varName = varName.Trim();
@@ -224,7 +224,7 @@ namespace WelsaTec
             string encodedDocVarName = EncodeDocVariableName(docVarName);
 
             // Add the field that references the document variable we just created
-            com.r(com.r((Microsoft.Office.Interop.Word.Fields)doc.Fields).Add(location, WdFieldType.wdFieldDocVariable, encodedDocVarName, Missing.Value));
+            com.Register(com.Register((Microsoft.Office.Interop.Word.Fields)doc.Fields).Add(location, WdFieldType.wdFieldDocVariable, encodedDocVarName, Missing.Value));
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace WelsaTec
         public static Microsoft.Office.Interop.Word.Variable GetDocVariable(ComRegistry com, _Document doc, string docVarName, bool createIfMissing)
         {
             Microsoft.Office.Interop.Word.Variable findDocVariable = null;
-            Microsoft.Office.Interop.Word.Variables docVariables = com.r((Microsoft.Office.Interop.Word.Variables)doc.Variables);
+            Microsoft.Office.Interop.Word.Variables docVariables = com.Register((Microsoft.Office.Interop.Word.Variables)doc.Variables);
             // Search for a document variable with the matching name
             foreach (Microsoft.Office.Interop.Word.Variable docVariable in com.list<Microsoft.Office.Interop.Word.Variable>(docVariables))
             {
@@ -252,7 +252,7 @@ namespace WelsaTec
                 {
                     // If we didn't find it, try to create it
                     Log.Trace("NorlaniaAddin - looking for DocVariable: '" + docVarName + "' -- didn't find existing variable. Adding it", null);
-                    findDocVariable = com.r(docVariables.Add(docVarName, Missing.Value));
+                    findDocVariable = com.Register(docVariables.Add(docVarName, Missing.Value));
                     Log.Trace("NorlaniaAddin - DocVariable: '" + docVarName + "' added - value: '" + findDocVariable.Value + "'", null);
 
                     // Newly created variables take their own name as their value.
@@ -305,14 +305,14 @@ namespace WelsaTec
 
         public static Microsoft.Office.Interop.Word.Table FirstTableInSelection(ComRegistry com, Microsoft.Office.Interop.Word.Selection selection)
         {
-            Microsoft.Office.Interop.Word.Tables tables = com.r(selection.Tables);
+            Microsoft.Office.Interop.Word.Tables tables = com.Register(selection.Tables);
             if (tables.Count == 0)
                 return null;
             // Word collections are 1-based.
-            Microsoft.Office.Interop.Word.Table table = com.r(tables[1]);
+            Microsoft.Office.Interop.Word.Table table = com.Register(tables[1]);
             // A caret sitting exactly at the end of the first table's range is treated as outside
             // any table.
-            if (selection.Start == selection.End && selection.End == com.r(table.Range).End)
+            if (selection.Start == selection.End && selection.End == com.Register(table.Range).End)
                 return null;
             return table;
         }
@@ -328,22 +328,22 @@ namespace WelsaTec
         {
             // Header and footer tables of every section are counted before any body table, so body
             // indexes are offset by them.
-            foreach (Section section in com.list<Section>(com.r(document.Sections)))
+            foreach (Section section in com.list<Section>(com.Register(document.Sections)))
             {
-                foreach (HeaderFooter header in com.list<HeaderFooter>(com.r(section.Headers)))
+                foreach (HeaderFooter header in com.list<HeaderFooter>(com.Register(section.Headers)))
                 {
                     // A false return from the visitor ends the whole traversal, including the body
                     // tables.
-                    if (!VisitTables(com, com.r(com.r(header.Range).Tables), tableVisitor))
+                    if (!VisitTables(com, com.Register(com.Register(header.Range).Tables), tableVisitor))
                         return;
                 }
-                foreach (HeaderFooter footer in com.list<HeaderFooter>(com.r(section.Footers)))
+                foreach (HeaderFooter footer in com.list<HeaderFooter>(com.Register(section.Footers)))
                 {
-                    if (!VisitTables(com, com.r(com.r(footer.Range).Tables), tableVisitor))
+                    if (!VisitTables(com, com.Register(com.Register(footer.Range).Tables), tableVisitor))
                         return;
                 }
             }
-            VisitTables(com, com.r(document.Tables), tableVisitor);
+            VisitTables(com, com.Register(document.Tables), tableVisitor);
         }
 
         public static bool VisitTables(ComRegistry com, Microsoft.Office.Interop.Word.Tables tables, ITableVisitor tableVisitor)
@@ -356,9 +356,9 @@ namespace WelsaTec
                 }
                 // Nested tables are visited right after their parent, depth first, so the index is
                 // a pre-order position.
-                foreach (Cell cell in com.list<Cell>(com.r(com.r(table.Range).Cells)))
+                foreach (Cell cell in com.list<Cell>(com.Register(com.Register(table.Range).Cells)))
                 {
-                    if (!VisitTables(com, com.r(cell.Tables), tableVisitor))
+                    if (!VisitTables(com, com.Register(cell.Tables), tableVisitor))
                     {
                         return false;
                     }
@@ -381,14 +381,14 @@ namespace WelsaTec
             public TableIndexFinder(ComRegistry com, Microsoft.Office.Interop.Word.Table table)
             {
                 this.com = com;
-                targetRange = com.r(table.Range);
+                targetRange = com.Register(table.Range);
                 index = 0;
                 result = null;
             }
 
             public bool Visit(Microsoft.Office.Interop.Word.Table table)
             {
-                Microsoft.Office.Interop.Word.Range range = com.r(table.Range);
+                Microsoft.Office.Interop.Word.Range range = com.Register(table.Range);
                 // Header, footer and body stories each number positions from their own start.
                 // Matching on Start and End alone could therefore hit a table in another story, so
                 // the header/footer type must match too.

@@ -26,7 +26,7 @@ namespace SelvoRio
         /// </summary>
         public Microsoft.Office.Interop.Outlook._Application ThisApplication(ComRegistry com)
         {
-            return com.r<Microsoft.Office.Interop.Outlook._Application>((Microsoft.Office.Interop.Outlook._Application)(Window as Microsoft.Office.Interop.Outlook.Inspector).Application);
+            return com.Register<Microsoft.Office.Interop.Outlook._Application>((Microsoft.Office.Interop.Outlook._Application)(Window as Microsoft.Office.Interop.Outlook.Inspector).Application);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace SelvoRio
         /// </summary>
         public object ThisContextItem(ComRegistry com)
         {
-            return com.r(ThisInspector.CurrentItem);
+            return com.Register(ThisInspector.CurrentItem);
         }
 
 

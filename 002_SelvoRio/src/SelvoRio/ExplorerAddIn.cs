@@ -29,13 +29,13 @@ namespace SelvoRio
         {
             // Registering the Selection object with com lets the caller's ReleaseAll free it along
             // with the item.
-            Microsoft.Office.Interop.Outlook.Selection selection = com.r<Microsoft.Office.Interop.Outlook.Selection>(ThisExplorer.Selection);
+            Microsoft.Office.Interop.Outlook.Selection selection = com.Register<Microsoft.Office.Interop.Outlook.Selection>(ThisExplorer.Selection);
             if (selection == null) return null; 
             // Outlook collections are 1-based, so after this check selection[1] is the only item.
             if (selection.Count != 1) return null;
             // The item is registered with com, so it is valid only until that registry's
             // ReleaseAll. It must not be stored or used after the calling method returns.
-            return com.r(selection[1]);
+            return com.Register(selection[1]);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace SelvoRio
       var com = new ComRegistry();
       try
       {
-        object item = com.AddRef(inspector.CurrentItem);
+        object item = com.Register(inspector.CurrentItem);
         switch (item)
         {
           case MailItem mailItem:

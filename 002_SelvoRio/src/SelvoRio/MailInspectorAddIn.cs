@@ -20,11 +20,11 @@ namespace SelvoRio
         public Microsoft.Office.Interop.Word.Document ThisDocument(ComRegistry com) {
             // WordEditor returns an untyped object, which is cast to a Word Document. It is
             // registered with com so that ReleaseAll frees it.
-            return (Microsoft.Office.Interop.Word.Document)com.r(com.r<Inspector>(ThisMailItem(com).GetInspector).WordEditor);
+            return (Microsoft.Office.Interop.Word.Document)com.Register(com.Register<Inspector>(ThisMailItem(com).GetInspector).WordEditor);
         }
 
         public Microsoft.Office.Interop.Word.Selection ThisSelection(ComRegistry com) {
-            return com.r<Microsoft.Office.Interop.Word.Selection>(com.r<Microsoft.Office.Interop.Word.Application>(ThisDocument(com).Application).Selection);
+            return com.Register<Microsoft.Office.Interop.Word.Selection>(com.Register<Microsoft.Office.Interop.Word.Application>(ThisDocument(com).Application).Selection);
         }
 
 
@@ -51,7 +51,7 @@ namespace SelvoRio
             Log.Debug("SelectAll");
             ComRegistry com = new ComRegistry();
             try {
-                com.r<Microsoft.Office.Interop.Word.Range>(ThisDocument(com).Content).Select();
+                com.Register<Microsoft.Office.Interop.Word.Range>(ThisDocument(com).Content).Select();
             } finally { com.ReleaseAll(); }
         }
 
@@ -145,14 +145,14 @@ namespace SelvoRio
             ComRegistry com = new ComRegistry();
             try {
                 Microsoft.Office.Interop.Word._Document doc = ThisDocument(com);
-                Microsoft.Office.Interop.Word.Find find = com.r<Microsoft.Office.Interop.Word.Find>(com.r<Microsoft.Office.Interop.Word.Range>(doc.Content).Find);
+                Microsoft.Office.Interop.Word.Find find = com.Register<Microsoft.Office.Interop.Word.Find>(com.Register<Microsoft.Office.Interop.Word.Range>(doc.Content).Find);
                 find.ClearFormatting();
                 find.Text = oldText;
-                com.r<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).ClearFormatting();
+                com.Register<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).ClearFormatting();
                 // Word marks a paragraph break with "\r" in replacement text, so each newline is
                 // rewritten to "\r" here. The search text set above is left with its newlines as
                 // they are.
-                com.r<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).Text = newText.Replace(Environment.NewLine, "\r");
+                com.Register<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).Text = newText.Replace(Environment.NewLine, "\r");
                 // wdReplaceAll with wdFindContinue replaces every match in the body, not only
                 // those after the cursor. The search runs on the whole Content range, so the
                 // current selection has no effect on it.
@@ -169,7 +169,7 @@ namespace SelvoRio
                 if (selection == null)
                     return;
                 Log.Debug("InsertList: " + list.Length);
-                Microsoft.Office.Interop.Word.ListFormat listFormat = com.r<Microsoft.Office.Interop.Word.ListFormat>(com.r<Microsoft.Office.Interop.Word.Range>(selection.Range).ListFormat);
+                Microsoft.Office.Interop.Word.ListFormat listFormat = com.Register<Microsoft.Office.Interop.Word.ListFormat>(com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range).ListFormat);
                 // Bullets are applied at the start point, and each TypeParagraph carries them on
                 // to the next paragraph. Once the loop ends, the empty paragraph it leaves behind
                 // has its numbering removed, which stops the list there.
@@ -178,7 +178,7 @@ namespace SelvoRio
                     InsertText(list[i]);
                     selection.TypeParagraph();
                 }
-                listFormat = com.r<Microsoft.Office.Interop.Word.ListFormat>(com.r<Microsoft.Office.Interop.Word.Range>(selection.Range).ListFormat);
+                listFormat = com.Register<Microsoft.Office.Interop.Word.ListFormat>(com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range).ListFormat);
                 listFormat.RemoveNumbers(WdNumberType.wdNumberParagraph);
             } finally { com.ReleaseAll(); }
         }
@@ -192,11 +192,11 @@ namespace SelvoRio
                 Log.Debug("InsertTable: " + (data == null ? 0 : data.Length));
                 // Any selected text is deleted first, so the table replaces it instead of wrapping
                 // it.
-                com.r<Microsoft.Office.Interop.Word.Range>(selection.Range).Delete();
-                Microsoft.Office.Interop.Word.Tables docTables = com.r<Microsoft.Office.Interop.Word.Tables>(com.r<Microsoft.Office.Interop.Word.Document>(com.r<Microsoft.Office.Interop.Word.Range>(selection.Range).Document).Tables);
-                Microsoft.Office.Interop.Word.Range selRange = com.r<Microsoft.Office.Interop.Word.Range>(selection.Range);
-                Microsoft.Office.Interop.Word.Table table = com.r<Microsoft.Office.Interop.Word.Table>(docTables.Add(selRange, 1, headers.Length, WdDefaultTableBehavior.wdWord9TableBehavior, WdAutoFitBehavior.wdAutoFitWindow));
-                com.r<Microsoft.Office.Interop.Word.View>(com.r<Microsoft.Office.Interop.Word.Window>(com.r<Microsoft.Office.Interop.Word.Application>(table.Application).ActiveWindow).View).TableGridlines = true;
+                com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range).Delete();
+                Microsoft.Office.Interop.Word.Tables docTables = com.Register<Microsoft.Office.Interop.Word.Tables>(com.Register<Microsoft.Office.Interop.Word.Document>(com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range).Document).Tables);
+                Microsoft.Office.Interop.Word.Range selRange = com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range);
+                Microsoft.Office.Interop.Word.Table table = com.Register<Microsoft.Office.Interop.Word.Table>(docTables.Add(selRange, 1, headers.Length, WdDefaultTableBehavior.wdWord9TableBehavior, WdAutoFitBehavior.wdAutoFitWindow));
+                com.Register<Microsoft.Office.Interop.Word.View>(com.Register<Microsoft.Office.Interop.Word.Window>(com.Register<Microsoft.Office.Interop.Word.Application>(table.Application).ActiveWindow).View).TableGridlines = true;
                 table.ApplyStyleHeadingRows = true;
                 table.ApplyStyleLastRow = false;
                 table.ApplyStyleFirstColumn = true;
@@ -207,26 +207,26 @@ namespace SelvoRio
                     // Word collections start at 1, so array index i maps to cell i + 1. Each
                     // header cell is selected first because InsertText always types at the current
                     // selection.
-                    com.r<Microsoft.Office.Interop.Word.Range>(com.r<Microsoft.Office.Interop.Word.Cell>(com.r<Microsoft.Office.Interop.Word.Cells>(com.r<Microsoft.Office.Interop.Word.Row>(com.r<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]).Cells)[i + 1]).Range).Select();
+                    com.Register<Microsoft.Office.Interop.Word.Range>(com.Register<Microsoft.Office.Interop.Word.Cell>(com.Register<Microsoft.Office.Interop.Word.Cells>(com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]).Cells)[i + 1]).Range).Select();
                     InsertText(headers[i]);
                 }
-                Microsoft.Office.Interop.Word.Row roow = com.r<Microsoft.Office.Interop.Word.Row>(com.r<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]);
-                com.r<Microsoft.Office.Interop.Word.Font>(com.r<Microsoft.Office.Interop.Word.Range>(roow.Range).Font).Bold = 1;
+                Microsoft.Office.Interop.Word.Row roow = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]);
+                com.Register<Microsoft.Office.Interop.Word.Font>(com.Register<Microsoft.Office.Interop.Word.Range>(roow.Range).Font).Bold = 1;
                 for (int i = 0; i < headers.Length; i++) {
-                    Microsoft.Office.Interop.Word.Column clumn = com.r<Microsoft.Office.Interop.Word.Column>(com.r<Microsoft.Office.Interop.Word.Columns>(table.Columns)[i + 1]);
+                    Microsoft.Office.Interop.Word.Column clumn = com.Register<Microsoft.Office.Interop.Word.Column>(com.Register<Microsoft.Office.Interop.Word.Columns>(table.Columns)[i + 1]);
                     clumn.Select();
                     // Selecting a column moves this same Selection object, so the header's
                     // alignment is applied to the whole column.
                     ApplyAlignment(selection, headers[i]);
                 }
                 for (int i = 0; i < data.Length; i++) {
-                    Microsoft.Office.Interop.Word.Row rw = com.r<Microsoft.Office.Interop.Word.Row>(com.r<Microsoft.Office.Interop.Word.Rows>(table.Rows).Add(Type.Missing));
+                    Microsoft.Office.Interop.Word.Row rw = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows).Add(Type.Missing));
                     // Data rows longer than the header row are cut to the header count, because
                     // the table only has headers.Length columns. Shorter rows leave their trailing
                     // cells empty.
                     for (int j = 0; j < Math.Min(data[i].Length, headers.Length); j++) {
-                        Microsoft.Office.Interop.Word.Cell cell = com.r<Microsoft.Office.Interop.Word.Cell>(com.r<Microsoft.Office.Interop.Word.Cells>(rw.Cells)[j + 1]);
-                        com.r<Microsoft.Office.Interop.Word.Range>(cell.Range).Select();
+                        Microsoft.Office.Interop.Word.Cell cell = com.Register<Microsoft.Office.Interop.Word.Cell>(com.Register<Microsoft.Office.Interop.Word.Cells>(rw.Cells)[j + 1]);
+                        com.Register<Microsoft.Office.Interop.Word.Range>(cell.Range).Select();
                         // The alignment of data cells is cleared before InsertText so it does not
                         // override the column alignment set from the headers. This changes the
                         // caller's TextDTO in place.
@@ -237,7 +237,7 @@ namespace SelvoRio
                 // After the loop the table has 1 + data.Length rows, with the header in row 1. For
                 // example, three data rows give a last row of 4, and the first cell of that row is
                 // selected.
-                com.r<Microsoft.Office.Interop.Word.Cell>(table.Cell(1 + data.Length, 1)).Select();
+                com.Register<Microsoft.Office.Interop.Word.Cell>(table.Cell(1 + data.Length, 1)).Select();
                 // Moving down one line from the last row puts the cursor below the table, so text
                 // inserted next does not land inside it.
                 selection.MoveDown(Unit: WdUnits.wdLine, Count: 1, Extend: Type.Missing);
@@ -251,7 +251,7 @@ namespace SelvoRio
             ComRegistry com = new ComRegistry();
             try {
                 Microsoft.Office.Interop.Word.Selection selection = ThisSelection(com);
-                if (selection == null || com.r<Microsoft.Office.Interop.Word.Range>(selection.Range) == null)
+                if (selection == null || com.Register<Microsoft.Office.Interop.Word.Range>(selection.Range) == null)
                     return;
                 // The asIcon flag sends any file to the attachment list. Otherwise the file's kind
                 // decides: text and Word files are inserted inline, images become inline pictures,
@@ -263,7 +263,7 @@ namespace SelvoRio
                 } else if (blob.filename.IsWordFile()) {
                     selection.InsertFile(FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray, true), Type.Missing, Type.Missing, Type.Missing, false);
                 } else if (blob.filename.IsImageFile()) {
-                    com.r<InlineShape>(com.r<InlineShapes>(selection.InlineShapes).AddPicture(FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray, true)));
+                    com.Register<InlineShape>(com.Register<InlineShapes>(selection.InlineShapes).AddPicture(FileUtil.NewTempFile(blob.filename, blob.contentAsByteArray, true)));
                 } else {
                     AttachAsFile(blob);
                 }
@@ -280,7 +280,7 @@ namespace SelvoRio
             try {
                 // The position argument of 1 tells Outlook where to place the attachment. The
                 // original file name is used as the display name, rather than the temporary path.
-                com.r<Attachment>(com.r<Attachments>(ThisMailItem(com).Attachments).Add(
+                com.Register<Attachment>(com.Register<Attachments>(ThisMailItem(com).Attachments).Add(
                     filename,
                     Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue,
                     1,

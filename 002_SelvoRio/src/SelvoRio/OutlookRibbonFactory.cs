@@ -46,7 +46,7 @@ namespace SelvoRio {
 				} else if (o is Inspector) {
 					var registry = new ComRegistry();
 					try {
-						dynamic item = registry.Add(((Inspector)o).CurrentItem);
+						dynamic item = registry.Register(((Inspector)o).CurrentItem);
 						if (item is MailItem) {
 							return ((MailItem)item).Sent 
 								? OutlookRibbonController.OUTLOOK_MAIL_EXTENSION 
@@ -188,8 +188,8 @@ namespace SelvoRio {
 					var registry = new ComRegistry();
 					try {
 						if ((r.flags & FLAG_VISIBLE_ONLY_IN_EXPLORER) > 0) {
-							var explorer = registry.Add(Globals.ThisAddIn.Application.ActiveExplorer());
-							var currentFolder = explorer != null ? registry.Add(explorer.CurrentFolder) : null;
+							var explorer = registry.Register(Globals.ThisAddIn.Application.ActiveExplorer());
+							var currentFolder = explorer != null ? registry.Register(explorer.CurrentFolder) : null;
 							return explorer != null && currentFolder != null && currentFolder.DefaultItemType == OlItemType.olMailItem;
 						} else {
 							return true;

@@ -88,14 +88,14 @@ namespace SelvoRio
         {
             // Needs an inspector that uses Word as its editor; WordEditor is that inspector's Word
             // document.
-            return (Microsoft.Office.Interop.Word.Document)com.r(com.r<Microsoft.Office.Interop.Outlook.Inspector>(item.GetInspector).WordEditor);
+            return (Microsoft.Office.Interop.Word.Document)com.Register(com.Register<Microsoft.Office.Interop.Outlook.Inspector>(item.GetInspector).WordEditor);
         }
 
         public static Microsoft.Office.Interop.Word.Selection ThisSelection(ComRegistry com, MailItem item)
         {
             // The selection belongs to the Word application hosting the editor and follows the
             // caret in that document.
-            return com.r<Microsoft.Office.Interop.Word.Selection>(com.r<Microsoft.Office.Interop.Word.Application>(ThisDocument(com, item).Application).Selection);
+            return com.Register<Microsoft.Office.Interop.Word.Selection>(com.Register<Microsoft.Office.Interop.Word.Application>(ThisDocument(com, item).Application).Selection);
         }
 
         /// <summary>
@@ -116,10 +116,10 @@ namespace SelvoRio
                     // GetSMTPAddress, so a match needs both sides in the same address format. The
                     // mail counts as inbound when the current user is any recipient, whether To,
                     // CC or BCC. Any COM failure is logged at debug level and reported as false.
-                    address = com.r(com.r(com.r(item.Session).CurrentUser).AddressEntry).Address;
-                    foreach (var ri in com.list<Recipient>(com.r(item.Recipients)))
+                    address = com.Register(com.Register(com.Register(item.Session).CurrentUser).AddressEntry).Address;
+                    foreach (var ri in com.list<Recipient>(com.Register(item.Recipients)))
                     {
-                        if (String.Equals(com.r(ri.AddressEntry).Address,address,StringComparison.InvariantCultureIgnoreCase))
+                        if (String.Equals(com.Register(ri.AddressEntry).Address,address,StringComparison.InvariantCultureIgnoreCase))
                         {
                             return true;
                         }
@@ -140,10 +140,10 @@ namespace SelvoRio
         {
             try
             {
-                String address = com.r(com.r(com.r(item.Session).CurrentUser).AddressEntry).Address;
+                String address = com.Register(com.Register(com.Register(item.Session).CurrentUser).AddressEntry).Address;
                 // Outbound means the sender's address equals the current user's, ignoring case. A
                 // missing Sender ends in the catch and gives false.
-                if (String.Equals(com.r(item.Sender).Address, address, StringComparison.InvariantCultureIgnoreCase))
+                if (String.Equals(com.Register(item.Sender).Address, address, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return true;
                 }
@@ -167,7 +167,7 @@ namespace SelvoRio
             {
                 return item.SenderEmailAddress;
             }
-            return GetSMTPAddress(com, com.r(item.Sender));
+            return GetSMTPAddress(com, com.Register(item.Sender));
         }
 
         public static string GetSMTPAddress(ComRegistry com, AddressEntry ae)
@@ -188,7 +188,7 @@ namespace SelvoRio
                             // GetExchangeUser returns null when the entry cannot be resolved to an
                             // Exchange user, and null is then returned instead of a legacy
                             // address.
-                            var exu = com.r(ae.GetExchangeUser());
+                            var exu = com.Register(ae.GetExchangeUser());
                             if (exu == null)
                             {
                                 return null;
@@ -200,7 +200,7 @@ namespace SelvoRio
                         }
                     case OlAddressEntryUserType.olExchangeDistributionListAddressEntry:
                         {
-                            var edl = com.r(ae.GetExchangeDistributionList());
+                            var edl = com.Register(ae.GetExchangeDistributionList());
                             if (edl == null)
                             {
                                 return null;
@@ -220,7 +220,7 @@ namespace SelvoRio
                         {
                             // Other entry types fall back to the SMTP address property. The as
                             // cast gives null when the value is not a string.
-                            return com.r(ae.PropertyAccessor).GetProperty(SMTP_ADDRESS_SCHEMA) as string;
+                            return com.Register(ae.PropertyAccessor).GetProperty(SMTP_ADDRESS_SCHEMA) as string;
                         }
                 }
             }, ae.Address, () => "Oveview of SMTP addresses for '" + ae.AddressEntryUserType + "' : " + ae.Address);
@@ -263,8 +263,8 @@ namespace SelvoRio
             Preferences.Instance.OutlookMailComposeTaskPaneVisible = false;
             try {
                 _Application app = Globals.ThisAddIn.Application;
-                _MailItem item = com.r( app.CreateItem(OlItemType.olMailItem));
-                Inspector inspector = com.r(com.r(app.Inspectors).Add(item));
+                _MailItem item = com.Register( app.CreateItem(OlItemType.olMailItem));
+                Inspector inspector = com.Register(com.Register(app.Inspectors).Add(item));
                 inspector.Activate();
                 Uri url = webContext.NewPortalUrl("messages", token, action);
                 var aino = new MailInspectorAddIn(webContext, Globals.ThisAddIn.Factory, new SideBarControl(url), inspector);
@@ -461,9 +461,9 @@ namespace SelvoRio
                 Log.Debug("AddParticipant: " + p.text + "(" + p.email + ") role=" + p.role + " => " + otype, null);
                 if (p.email != null)
                 {
-                    foreach (var ri in com.list<Recipient>(com.r(item.Recipients)))
+                    foreach (var ri in com.list<Recipient>(com.Register(item.Recipients)))
                     {
-                        String address = GetSMTPAddress(com, com.r(ri.AddressEntry));
+                        String address = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                         Log.Trace("AddParticipant: ... " + address + "," + ri.Type + " ...", null);
                         // A recipient counts as present only when both the type and the SMTP
                         // address match, ignoring case. The same address under another type is
@@ -478,7 +478,7 @@ namespace SelvoRio
                 }
 
                 Log.Trace("AddParticipant: ... new recipient ...", null);
-                var ri2 = com.r(com.r(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
+                var ri2 = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
                 ri2.Type = otype;
                 // Resolve looks the display text up in the address books. Its result is not
                 // checked, so an entry that fails to resolve stays in the list unresolved.
@@ -494,7 +494,7 @@ namespace SelvoRio
                 if (p.role == 11)
                 {
                     Log.Debug("AddParticipant: sender " + p.email, null);
-                    var account = FindAccountByEmail(com, com.r(item.Application), p.email);
+                    var account = FindAccountByEmail(com, com.Register(item.Application), p.email);
                     if (account != null)
                     {
                         item.SendUsingAccount = account;
@@ -506,9 +506,9 @@ namespace SelvoRio
                 Log.Debug("AddParticipant: " + p.text + "(" + p.email + ") role=" + p.role + " => "  + otype, null);
                 if (p.email != null)
                 {
-                    foreach (var ri in com.list<Recipient>(com.r(item.Recipients)))
+                    foreach (var ri in com.list<Recipient>(com.Register(item.Recipients)))
                     {
-                        String address = GetSMTPAddress(com, com.r(ri.AddressEntry));
+                        String address = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                         Log.Trace("AddParticipant: ... " + address + "," + ri.Type + " ...", null);
                         if (ri.Type == otype && string.Equals(p.email, address, StringComparison.OrdinalIgnoreCase))
                         {
@@ -519,7 +519,7 @@ namespace SelvoRio
                 }
 
                 Log.Trace("AddParticipant: ... new recipient ...", null);
-                var ri2 = com.r(com.r(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
+                var ri2 = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
                 ri2.Type = otype;
                 ri2.Resolve();
             }
@@ -535,7 +535,7 @@ namespace SelvoRio
             Log.Trace("OutlookUtil::findAccountByEmail: searching '" + email, null);
             Account result = null;
             // The first account whose SMTP address matches, ignoring case, is taken.
-            foreach (var a in com.list<Account>(com.r(com.r(app.Session).Accounts)))
+            foreach (var a in com.list<Account>(com.Register(com.Register(app.Session).Accounts)))
             {
                 Log.Trace("OutlookUtil::findAccountByEmail: ... " + a.DisplayName + " => '" + a.SmtpAddress + "' ...", null);
                 if (string.Equals(email, a.SmtpAddress, StringComparison.OrdinalIgnoreCase))
@@ -603,29 +603,29 @@ namespace SelvoRio
             if (item0 is AppointmentItem)
             {
                 var item = item0 as AppointmentItem;
-                int ct = com.r(item.Recipients).Count;
+                int ct = com.Register(item.Recipients).Count;
                 // Walks from Count down to 1. Recipients is 1-based, and removing index i shifts
                 // every later entry down, so a forward walk would skip the entry after each
                 // removal. Every recipient with the address is removed, whatever its type.
                 for (int i = ct; i > 0; i--)
                 {
-                    var ri = com.r(com.r(item.Recipients)[i]);
-                    if (string.Equals(p.email, GetSMTPAddress(com, com.r(ri.AddressEntry)), StringComparison.OrdinalIgnoreCase))
+                    var ri = com.Register(com.Register(item.Recipients)[i]);
+                    if (string.Equals(p.email, GetSMTPAddress(com, com.Register(ri.AddressEntry)), StringComparison.OrdinalIgnoreCase))
                     {
-                        com.r(item.Recipients).Remove(i);
+                        com.Register(item.Recipients).Remove(i);
                     }
                 }
             }
             else if (item0 is MailItem)
             {
                 var item = item0 as MailItem;
-                int ct = com.r(item.Recipients).Count;
+                int ct = com.Register(item.Recipients).Count;
                 for (int i = ct; i > 0; i--)
                 {
-                    var ri = com.r(com.r(item.Recipients)[i]);
-                    if (string.Equals(p.email, GetSMTPAddress(com, com.r(ri.AddressEntry)), StringComparison.OrdinalIgnoreCase))
+                    var ri = com.Register(com.Register(item.Recipients)[i]);
+                    if (string.Equals(p.email, GetSMTPAddress(com, com.Register(ri.AddressEntry)), StringComparison.OrdinalIgnoreCase))
                     {
-                        com.r(item.Recipients).Remove(i);
+                        com.Register(item.Recipients).Remove(i);
                     }
                 }
             }
@@ -636,28 +636,28 @@ namespace SelvoRio
             if (item0 is AppointmentItem)
             {
                 var item = item0 as AppointmentItem;
-                int ct = com.r(item.Recipients).Count;
+                int ct = com.Register(item.Recipients).Count;
                 for (int i = ct; i > 0; i--)
                 {
-                    var ri = com.r(com.r(item.Recipients)[i]);
+                    var ri = com.Register(com.Register(item.Recipients)[i]);
                     // olOriginator and OlMeetingRecipientType.olOrganizer share the value 0. On
                     // appointments this keeps the organizer entry and removes everyone else.
                     if (ri.Type != (int)OlMailRecipientType.olOriginator)
                     {
-                        com.r(item.Recipients).Remove(i);
+                        com.Register(item.Recipients).Remove(i);
                     }
                 }
             }
             else if (item0 is MailItem)
             {
                 var item = item0 as MailItem;
-                int ct = com.r(item.Recipients).Count;
+                int ct = com.Register(item.Recipients).Count;
                 for (int i = ct; i > 0; i--)
                 {
-                    var ri = com.r(com.r(item.Recipients)[i]);
+                    var ri = com.Register(com.Register(item.Recipients)[i]);
                     if (ri.Type != (int)OlMailRecipientType.olOriginator)
                     {
-                        com.r(item.Recipients).Remove(i);
+                        com.Register(item.Recipients).Remove(i);
                     }
                 }
             }
@@ -675,14 +675,14 @@ namespace SelvoRio
             {
                 var item = item0 as AppointmentItem;
                 var result = new List<ParticipantDTO>();
-                foreach (var ri in com.list<Recipient>(com.r(item.Recipients))) {
+                foreach (var ri in com.list<Recipient>(com.Register(item.Recipients))) {
                     // Recipients without a raw address are left out, so the result can be shorter
                     // than Recipients.Count.
                     if (String.IsNullOrWhiteSpace(ri.Address)) {
                         continue;
                     }
                     var p = new ParticipantDTO();
-                    p.email = GetSMTPAddress(com, com.r(ri.AddressEntry));
+                    p.email = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                     switch (ri.Type)
                     {
                         case (int)OlMeetingRecipientType.olOrganizer: p.role = 20; break;
@@ -694,7 +694,7 @@ namespace SelvoRio
                     // Any recipient whose SMTP address equals the organizer's becomes role 20,
                     // whatever its recipient type. This comparison is ordinal and case-sensitive,
                     // unlike the one in AddParticipant.
-                    if (p.email != null && p.email == GetSMTPAddress(com, com.r(item.GetOrganizer())))
+                    if (p.email != null && p.email == GetSMTPAddress(com, com.Register(item.GetOrganizer())))
                     {
                         p.role = 20;
                     }
@@ -718,12 +718,12 @@ namespace SelvoRio
                     result.Add(p);
                 }
 
-                foreach (var ri in com.list<Recipient>(com.r(item.Recipients))) {
+                foreach (var ri in com.list<Recipient>(com.Register(item.Recipients))) {
                     if (String.IsNullOrWhiteSpace(ri.Address)) {
                         continue;
                     }
                     var p = new ParticipantDTO();
-                    p.email = GetSMTPAddress(com, com.r(ri.AddressEntry));
+                    p.email = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                     switch (ri.Type)
                     {
                         case (int)OlMailRecipientType.olOriginator: p.role = 11; break;
@@ -773,17 +773,17 @@ namespace SelvoRio
                 if (item0 is MailItem)
                 {
                     MailItem item = item0 as MailItem;
-                    return com.r(item.PropertyAccessor);
+                    return com.Register(item.PropertyAccessor);
                 }
                 if (item0 is AppointmentItem)
                 {
                     AppointmentItem item = item0 as AppointmentItem;
-                    return com.r(item.PropertyAccessor);
+                    return com.Register(item.PropertyAccessor);
                 }
                 if (item0 is TaskItem)
                 {
                     TaskItem item = item0 as TaskItem;
-                    return com.r(item.PropertyAccessor);
+                    return com.Register(item.PropertyAccessor);
                 }
                 return (PropertyAccessor)(null);
             });
@@ -1120,13 +1120,13 @@ namespace SelvoRio
                         int pos = html.IndexOf("\"cid:" + name + "\"");
                         if (pos >= 0)
                         {
-                            var att = com.r(com.r(item.Attachments).Add(f2.FullName, (int)OlAttachmentType.olByValue, null, f2.Name));
+                            var att = com.Register(com.Register(item.Attachments).Add(f2.FullName, (int)OlAttachmentType.olByValue, null, f2.Name));
                             // Slashes become underscores in the value stored on the attachment.
                             // "img/logo.png" is stored as "img_logo.png", and its reference is
                             // rewritten to "cid2:img_logo.png".
                             var name2  = name.Replace('/', '_');
                             Log.Trace("OutlookUtil::InsertMailContentFromZIP: add property '" + name2, null);
-                            com.r(att.PropertyAccessor).SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", name2);
+                            com.Register(att.PropertyAccessor).SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", name2);
                             html = html.Replace("\"cid:" + name + "\"", "\"cid2:" + name2 + "\"");
                         } else {
                             Log.Trace("OutlookUtil::InsertMailContentFromZIP: skip attachment '"+name+"' ...", null);
