@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Office.Interop.Outlook;
 using AbstractNorlaniaAddIn;
+using OfficeGlobals;
 
 namespace SelvoRio
 {
@@ -60,7 +61,7 @@ namespace SelvoRio
             ComRegistry com = new ComRegistry();
             try {
                 ItemHeaderDTO header = OutlookUtil.ItemToDTO(com, ThisContextItem(com));
-                FireEvent(AbstractAddIn.JS_EVENT_NORLANIA_CONTEXT_ITEM_CHANGED,header);
+                FireEvent(IAddIn.OUT_CONTEXT_ITEM_CHANGED,header);
             } finally {
                 com.ReleaseAll();
             }

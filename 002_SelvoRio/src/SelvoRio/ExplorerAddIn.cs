@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Office.Interop.Outlook;
 using AbstractNorlaniaAddIn;
+using OfficeGlobals;
 
 namespace SelvoRio
 {
@@ -58,7 +59,7 @@ namespace SelvoRio
             ComRegistry com = new ComRegistry();
             try {
                 ItemHeaderDTO header = OutlookUtil.ItemToDTO(com, ThisContextItem(com));
-                FireEvent(AbstractAddIn.JS_EVENT_NORLANIA_CONTEXT_ITEM_CHANGED,header);
+                FireEvent(IAddIn.OUT_CONTEXT_ITEM_CHANGED,header);
             } finally {
                 // The header DTO has already been built and sent at this point, so releasing the
                 // item here does not affect the event data.

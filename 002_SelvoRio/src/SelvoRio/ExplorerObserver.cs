@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
 using AbstractNorlaniaAddIn;
+using OfficeGlobals;
 using System.Windows.Threading;
 using System.Windows;
 
@@ -10,7 +11,20 @@ namespace SelvoRio
     public class ExplorerObserver
     {
         private Microsoft.Office.Interop.Outlook.Explorer _explorerObserver;
-        private CancellationTokenSource _cancelExplorerActivate;
+        private CancellationTokenSource _cancelExplorerActivate = new CancellationTokenSource();
+
+        /// <summary>
+        /// Activation and selection changes refresh the explorer's sidebar; a view switch refreshes
+        /// the ribbon.
+        /// </summary>
+        public ExplorerObserver(Microsoft.Office.Interop.Outlook.Explorer explorer)
+        {
+            _explorerObserver = explorer;
+            var events = (ExplorerEvents_10_Event)explorer;
+            events.Activate += OnExplorerActivities;
+            events.SelectionChange += OnExplorerActivities;
+            events.ViewSwitch += OnExplorerViewSwitch;
+        }
 
         private string SelectionItemInfo
         {
@@ -76,7 +90,7 @@ namespace SelvoRio
                 {
                     if (Log.IsTrace)
                         Log.Trace($"{nameof(OnExplorerEventsAsync)} Starts active processing", null);
-                    Globals.ThisAddIn.ExplorerActive(WebContextProvider.DEFAULT.WebContext, _explorerObserver);
+                    Globals.ThisAddIn.ShowThisPane(WebContextProvider.DEFAULT.WebContext, _explorerObserver);
                     if (Log.IsTrace)
                         Log.Trace($"{nameof(OnExplorerEventsAsync)} done", null);
                 }, DispatcherPriority.Normal, cancelToken);

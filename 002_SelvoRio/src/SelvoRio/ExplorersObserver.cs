@@ -7,6 +7,12 @@ namespace SelvoRio
     {
         private Explorers _explorersObserver;
 
+        public ExplorersObserver(Explorers explorers)
+        {
+            _explorersObserver = explorers;
+            ((ExplorersEvents_Event)explorers).NewExplorer += OnNewExplorer;
+        }
+
         private void OnNewExplorer(Explorer p)
         {
             SafeAction.Run(() => {

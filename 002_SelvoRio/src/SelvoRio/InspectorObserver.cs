@@ -83,7 +83,7 @@ namespace SelvoRio
         {
           dispatcher.InvokeAsync
           (
-            () => { Globals.ThisAddIn.ProcessInspectorMessage (WebContextProvider.DEFAULT.WebContext, inspector); },
+            () => { Globals.ThisAddIn.ShowThisPane (WebContextProvider.DEFAULT.WebContext, inspector); },
             DispatcherPriority.Normal,
             ct
           );

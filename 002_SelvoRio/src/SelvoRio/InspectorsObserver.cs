@@ -7,6 +7,12 @@ namespace SelvoRio
     {
         private Inspectors _inspectorsObserver;
 
+        public InspectorsObserver(Inspectors inspectors)
+        {
+            _inspectorsObserver = inspectors;
+            ((InspectorsEvents_Event)inspectors).NewInspector += OnNewInspector;
+        }
+
         private void OnNewInspector(Inspector p)
         {
             SafeAction.Run(() => {

@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
 using AbstractNorlaniaAddIn;
+using OfficeGlobals;
 
 namespace SelvoRio
 {

@@ -2,7 +2,6 @@ using System;
 using AbstractNorlaniaAddIn;
 using System.Collections.Generic;
 using SelvoRio.Properties;
-using SelvoRio.Controllers;
 using OfficeGlobals;
 using ExplorerTaskPanes;
 using MailReadTaskPanes;
@@ -33,26 +32,26 @@ namespace SelvoRio {
 
 		private void InitializeDelegates(Ribbon result) {
 			result.RibbonIDSupported = (id) => {
-				return id == OutlookRibbonController.OUTLOOK_EXPLORER_EXTENSION 
-					|| id == OutlookRibbonController.OUTLOOK_MAIL_EXTENSION 
-					|| id == OutlookRibbonController.OUTLOOK_MAIL_COMPOSE_EXTENSION 
-					|| id == OutlookRibbonController.OUTLOOK_APPOINTMENT_EXTENSION;
+				return id == RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER 
+					|| id == RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_READ 
+					|| id == RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_COMPOSE 
+					|| id == RibbonConstants.RIBBON_ID_OUTLOOK_APPOINTMENT;
 			};
 			// Sent mail maps to the read bar, unsent mail to the compose bar; other items or
 			// windows give null. The finally releases the item even on early return.
 			result.RibbonIDByWindow = (o) => {
 				if (o is Explorer) {
-					return OutlookRibbonController.OUTLOOK_EXPLORER_EXTENSION;
+					return RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER;
 				} else if (o is Inspector) {
 					var registry = new ComRegistry();
 					try {
 						dynamic item = registry.Register(((Inspector)o).CurrentItem);
 						if (item is MailItem) {
 							return ((MailItem)item).Sent 
-								? OutlookRibbonController.OUTLOOK_MAIL_EXTENSION 
-								: OutlookRibbonController.OUTLOOK_MAIL_COMPOSE_EXTENSION;
+								? RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_READ 
+								: RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_COMPOSE;
 						} else if (item is AppointmentItem) {
-							return OutlookRibbonController.OUTLOOK_APPOINTMENT_EXTENSION;
+							return RibbonConstants.RIBBON_ID_OUTLOOK_APPOINTMENT;
 						}
 					} finally {
 						registry.ReleaseAll();
@@ -64,9 +63,9 @@ namespace SelvoRio {
 			result.RibbonBarByWindow = (o) => {
 				IAddIn addIn;
 				if (o is Explorer) {
-					addIn = Globals.ThisAddIn.TaskPaneCollection.GetSideBarController<IAddIn>((Explorer)o);
+					addIn = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>((Explorer)o);
 				} else if (o is Inspector) {
-					addIn = Globals.ThisAddIn.TaskPaneCollection.GetSideBarController<IAddIn>((Inspector)o);
+					addIn = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>((Inspector)o);
 				}
 				else {
 					addIn = null;
@@ -78,22 +77,22 @@ namespace SelvoRio {
 		private void InitializeRibbonBars(Ribbon ribbon) {
 
 			SetupExplorerBar(ribbon, 
-				OutlookRibbonController.OUTLOOK_EXPLORER_EXTENSION, 
+				RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER, 
 				new ExplorerTaskPaneSetting(), 
 				SelvoRio.Properties.Resources.RibbonBar_Explorer_Group_CreateNew_Label);
 
 			SetupExplorerBar(ribbon, 
-				OutlookRibbonController.OUTLOOK_MAIL_EXTENSION, 
+				RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_READ, 
 				new MailReadTaskPaneSetting(), 
 				SelvoRio.Properties.Resources.RibbonBar_Explorer_Group_Context_Label);
 
 			SetupExplorerBar(ribbon, 
-				OutlookRibbonController.OUTLOOK_MAIL_COMPOSE_EXTENSION, 
+				RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_COMPOSE, 
 				new MailComposeTaskPaneSetting(), 
 				SelvoRio.Properties.Resources.RibbonBar_Explorer_Group_Context_Label);
 
 			SetupExplorerBar(ribbon, 
-				OutlookRibbonController.OUTLOOK_APPOINTMENT_EXTENSION, 
+				RibbonConstants.RIBBON_ID_OUTLOOK_APPOINTMENT, 
 				new AppointmentTaskPaneSetting(), 
 				SelvoRio.Properties.Resources.RibbonBar_Explorer_Group_Context_Label);
 
@@ -106,10 +105,10 @@ namespace SelvoRio {
 
 		private void SetSidebarCheckboxFor(WebContext newWebContext, Ribbon ribbon) {
 			SafeAction.Run(delegate () {
-				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(OutlookRibbonController.OUTLOOK_EXPLORER_EXTENSION));
-				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(OutlookRibbonController.OUTLOOK_MAIL_EXTENSION));
-				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(OutlookRibbonController.OUTLOOK_MAIL_COMPOSE_EXTENSION));
-				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(OutlookRibbonController.OUTLOOK_APPOINTMENT_EXTENSION));
+				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER));
+				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_READ));
+				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(RibbonConstants.RIBBON_ID_OUTLOOK_MAIL_COMPOSE));
+				SetupCheckboxSidebarFor(ribbon.GetRibbonBar(RibbonConstants.RIBBON_ID_OUTLOOK_APPOINTMENT));
 			});
 			ribbon.Refresh();
 		}
@@ -155,14 +154,14 @@ namespace SelvoRio {
 					if (c) {
 						Globals.ThisAddIn.ShowThisPane(bar.CurrentWebContext, o);
 					}
-					var customTaskPane = Globals.ThisAddIn.TaskPaneCollection.GetTaskPaneWithSideBar(o);
+					var customTaskPane = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(o);
 					if (customTaskPane != null && customTaskPane.Visible != c) {
 						customTaskPane.Visible = c;
 						if (!c) {
-							Globals.ThisAddIn.TaskPaneCollection.Remove(customTaskPane);
+							Globals.ThisAddIn.CustomTaskPanes.Remove(customTaskPane);
 						}
 					}
-					Globals.ThisAddIn.RibbonFactory.Refresh();
+					Globals.ThisAddIn.Ribbon.Refresh();
 				};
 			}
 

@@ -250,7 +250,7 @@ namespace SelvoRio
             return sb.ToString().Trim();
         }
 
-        public static void StartProcessForNewMail(ComRegistry com, WebContext webContext, string token, string action)
+        public static void StartProcessForNewMail(ComRegistry com, WebContext webContext, string token, string action = null)
         {
             // Without a web context no mail is created at all.
             if (webContext == null)
@@ -267,9 +267,9 @@ namespace SelvoRio
                 Inspector inspector = com.Register(com.Register(app.Inspectors).Add(item));
                 inspector.Activate();
                 Uri url = webContext.NewPortalUrl("messages", token, action);
-                var aino = new MailInspectorAddIn(webContext, Globals.ThisAddIn.Factory, new SideBarControl(url), inspector);
+                var aino = new MailInspectorAddIn(webContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), inspector);
                 ((IAddIn)aino).RibbonBar.GetOrCreateRibbonItem("ribbonButtonCreateNewObject").Visible = false;
-                var cp = Globals.ThisAddIn.GetCustomTaskPane(aino, new MailComposeTaskPaneStyle());
+                var cp = Globals.ThisAddIn.CreateTaskPane(aino, new MailComposeTaskPaneStyle());
                 cp.Control.Focus();
                 ((IAddIn)aino).RibbonBar.Refresh();
             }

@@ -12,6 +12,8 @@ namespace SelvoRio
     using Microsoft.Office.Interop.Outlook;
     using Microsoft.Office.Tools;
     using Microsoft.Office.Tools.Outlook;
+    using Microsoft.VisualStudio.Tools.Applications.Runtime;
+    using OfficeGlobals;
     using SWF=System.Windows.Forms;
     using OUTLOOK=Microsoft.Office.Interop.Outlook;
 
@@ -289,7 +291,7 @@ namespace SelvoRio
         [EditorBrowsable(EditorBrowsableState.Never)]
         private void InitializeComponents()
         {
-            this.CustomTaskPanes = Globals.Factory.CreateCustomTaskPaneCollection(null, null, ("NorlaniaCTPs"), ("NorlaniaCTPs"), this);
+            this.CustomTaskPanes = Globals.GetFactory().CreateCustomTaskPaneCollection(null, null, ("NorlaniaCTPs"), ("NorlaniaCTPs"), this);
         }
         
         [DebuggerNonUserCode]
