@@ -252,6 +252,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         public void SetProperty(string SchemaName, object Value) { values[SchemaName] = Value; }
 
+        /// <summary>The names of the properties set, for the host to list.</summary>
+        public IEnumerable<string> SchemaNames { get { return values.Keys; } }
+
         public void DeleteProperty(string SchemaName)
         {
             if (!values.Remove(SchemaName)) throw new COMException("The property \"" + SchemaName + "\" is unknown or cannot be found.");
@@ -342,7 +345,7 @@ namespace Microsoft.Office.Interop.Outlook
             string content = text.ToString();
             if (Equals(Type, OlSaveAsType.olHTML) || Equals(Type, OlSaveAsType.olMHTML))
                 content = "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(content) + "</pre></body></html>";
-            System.IO.File.WriteAllText(Path, content, Encoding.UTF8);
+            System.IO.File.WriteAllText(Path, content, new UTF8Encoding(false));
         }
 
         protected virtual IEnumerable<KeyValuePair<string, string>> Describe()

@@ -188,7 +188,7 @@ namespace Microsoft.Office.Interop.Word
             var format = FileFormat is WdSaveFormat f ? f : WdSaveFormat.wdFormatDocumentDefault;
             if (format == WdSaveFormat.wdFormatHTML || format == WdSaveFormat.wdFormatWebArchive)
                 text = "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(text) + "</pre></body></html>";
-            System.IO.File.WriteAllText((string)FileName, text, Encoding.UTF8);
+            System.IO.File.WriteAllText((string)FileName, text, new UTF8Encoding(false));
             FullName = (string)FileName;
             Name = System.IO.Path.GetFileName(FullName);
             SavedFormat = format;

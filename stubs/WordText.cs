@@ -232,7 +232,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Writes this range's text to the file.</summary>
         public void ExportFragment(string FileName, WdSaveFormat Format)
         {
-            System.IO.File.WriteAllText(FileName, Text, Encoding.UTF8);
+            System.IO.File.WriteAllText(FileName, Text, new UTF8Encoding(false));
         }
     }
 
