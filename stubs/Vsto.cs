@@ -140,4 +140,9 @@ namespace Microsoft.Office.Tools.Word
     public class Factory : Microsoft.Office.Tools.Factory
     {
     }
+
+    public abstract class WordAddInBase : AddInBase
+    {
+        protected WordAddInBase(Factory factory, IServiceProvider serviceProvider) : base(factory, serviceProvider) { }
+    }
 }

@@ -69,9 +69,16 @@ namespace Microsoft.Office.Interop.Word
 
         internal Selection SelectionOf(Document document) { return document.ActiveWindow.Selection; }
 
+        /// <summary>
+        /// Opens a new document, with the file's text when one is given. A file's custom
+        /// properties stand beside it in FILE.properties, a "name=value" line each.
+        /// </summary>
         internal Document Open(string file, bool fireOpen)
         {
             var document = new Document(this, file == null ? null : System.IO.File.ReadAllText(file, Encoding.UTF8), file == null ? "Document" + (documents.Count + 1) : System.IO.Path.GetFileName(file));
+            if (file != null && System.IO.File.Exists(file + ".properties"))
+                foreach (string line in System.IO.File.ReadAllLines(file + ".properties").Where(l => l.Contains("=")))
+                    ((DocumentProperties)document.CustomDocumentProperties).Add(line.Substring(0, line.IndexOf('=')), false, null, line.Substring(line.IndexOf('=') + 1));
             documents.Add(document);
             if (fireOpen) DocumentOpen?.Invoke(document);
             DocumentChange?.Invoke();
@@ -82,7 +89,8 @@ namespace Microsoft.Office.Interop.Word
         internal void Closed(Document document)
         {
             documents.Remove(document);
-            if (activeWindow == document.ActiveWindow) activeWindow = documents.LastOrDefault()?.ActiveWindow;
+            if (activeWindow == document.ActiveWindow) activeWindow = null;
+            documents.LastOrDefault()?.Activate();
             DocumentChange?.Invoke();
         }
 
@@ -189,6 +197,9 @@ namespace Microsoft.Office.Interop.Word
             if (format == WdSaveFormat.wdFormatHTML || format == WdSaveFormat.wdFormatWebArchive)
                 text = "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(text) + "</pre></body></html>";
             System.IO.File.WriteAllText((string)FileName, text, new UTF8Encoding(false));
+            var properties = (DocumentProperties)CustomDocumentProperties;
+            if (properties.Count > 0)
+                System.IO.File.WriteAllLines((string)FileName + ".properties", properties.Select(p => p.Name + "=" + p.Value));
             FullName = (string)FileName;
             Name = System.IO.Path.GetFileName(FullName);
             SavedFormat = format;
@@ -211,19 +222,30 @@ namespace Microsoft.Office.Interop.Word
 
     public class Window
     {
+        private readonly Document document;
+
         internal Window(Document document)
         {
-            Document = document;
+            this.document = document;
             Selection = new Selection(document.Body);
         }
 
-        public Document Document { get; }
+        /// <summary>The window of a closed document is gone: reading it throws, as in Word.</summary>
+        public Document Document
+        {
+            get
+            {
+                if (document.Closed) throw new System.Runtime.InteropServices.COMException("The object has been deleted.");
+                return document;
+            }
+        }
+
         public Selection Selection { get; }
-        public Application Application { get { return Document.Application; } }
+        public Application Application { get { return document.Application; } }
         public View View { get; } = new View();
         public string Caption { get { return Document.Name; } }
 
-        public void Activate() { Document.Application.Activated(this); }
+        public void Activate() { document.Application.Activated(this); }
     }
 
     public class View

@@ -21,9 +21,9 @@ namespace AbstractNorlaniaAddIn
             version = string.Concat(Assembly.GetExecutingAssembly().GetName().Version);
             embeddedByFirstSwitch = HasSwitch("");
             embeddedBySecondSwitch = HasSwitch("");
-            // Bits used: 1 ribbons, 4 observers, 8 VSTO observers, 0x10 store preferences, 0x20
-            // delete temp files. The value 2 is not read here. Example: a mask of 0x25 enables
-            // ribbons, observers and temp-file deletion.
+            // Bits used: 1 ribbons, 2 the Word add-in's document-variable handlers, 4 observers, 8
+            // VSTO observers, 0x10 store preferences, 0x20 delete temp files. Example: a mask of
+            // 0x25 enables ribbons, observers and temp-file deletion.
             featureMask = Preferences.Instance.FeatureMask;
         }
 
@@ -57,6 +57,14 @@ namespace AbstractNorlaniaAddIn
             get
             {
                 return ((featureMask & 1) != 0);
+            }
+        }
+
+        public static bool FeatureDebugDocVar
+        {
+            get
+            {
+                return ((featureMask & 2) != 0);
             }
         }
 

@@ -10,6 +10,20 @@ namespace WelsaTec
         private Word.Application application;
         private List<Word.Document> documents;
 
+        /// <summary>
+        /// Hooks the handlers to Word's events: a document opens, the selection changes, a window
+        /// is activated, and the documents change.
+        /// </summary>
+        public ApplicationObserver(Word.Application application)
+        {
+            this.application = application;
+            documents = new List<Word.Document>();
+            application.DocumentOpen += application_DocumentOpen;
+            application.WindowSelectionChange += selection_DocumentSelectionChange;
+            application.WindowActivate += (document, window) => onActiveWindowChange();
+            application.DocumentChange += openDocumentsList;
+        }
+
         #region OpenDocuments
 
         private void openDocumentsList()
@@ -22,7 +36,7 @@ namespace WelsaTec
 
             // Null sender and arguments are passed because this call is not driven by a control
             // event.
-            ThisAddIn.Instance.OpenSideBar(null, null);
+            Globals.ThisAddIn.OpenSideBar(null, null);
         }
 
         #endregion
@@ -42,7 +56,7 @@ namespace WelsaTec
                     // Each COM object taken from the selection is registered so the finally block
                     // can release it, even when no side bar exists or the handler throws.
                     var doc = com.Register(selection.Document);
-                    var sidebar = ThisAddIn.Instance.CustomTaskPanes.GetSideBarController<DocumentAddIn>(doc.ActiveWindow);
+                    var sidebar = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<DocumentAddIn>(doc.ActiveWindow);
                     // A window without a side bar controller is skipped; the selection change is
                     // then ignored for that document.
                     if (sidebar == null)
@@ -78,6 +92,15 @@ namespace WelsaTec
         private void onActiveWindowChange()
         {
             SafeAction.Run(onActiveWindowChange_);
+        }
+
+        /// <summary>
+        /// The ribbon follows the active window: its sidebar group and checkbox belong to it.
+        /// </summary>
+        private static void onActiveWindowChange_()
+        {
+            if (Log.IsTrace) Log.Trace("Active window changed");
+            Globals.ThisAddIn.Ribbon?.Refresh();
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ using office = Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
 using AbstractNorlaniaAddIn;
 using System.Windows.Forms;
+using WelsaTec.Properties;
 
 namespace WelsaTec
 {
@@ -34,6 +35,15 @@ namespace WelsaTec
             window) 
         {
             this.SideBar.Name = RegistryUtil.AppTitle + Resources.title;
+        }
+
+        /// <summary>
+        /// Bit 2 of the feature mask: with it the list, table, close and selection handlers run,
+        /// without it the open, hyperlink, replace and object handlers.
+        /// </summary>
+        private static bool DEBUG_DOCVAR
+        {
+            get { return AddInUtil.FeatureDebugDocVar; }
         }
 
         public word._Application ThisApplication(ComRegistry com)
@@ -266,7 +276,7 @@ namespace WelsaTec
             finally { com.ReleaseAll(); }
 
             // focus on the sidebar
-            Globals.ThisAddIn.TaskPaneWordNorlania.Activate();
+            SideBar.UserControl.Focus();
         }
 
         public override void OpenDocument(BlobDTO blob, string baseUrl, string rawToken) {
@@ -359,13 +369,13 @@ namespace WelsaTec
                 case 0:
                 default:
                     break;
-                case TextDTO.BLOCK_LEFT_ALIGN:
+                case TextDTO.ALIGN_LEFT:
                     selection.ParagraphFormat.Alignment = WdParagraphAlignment.wdAlignParagraphLeft;
                     break;
-                case TextDTO.BLOCK_CENTER_ALIGN:
+                case TextDTO.ALIGN_CENTER:
                     selection.ParagraphFormat.Alignment = WdParagraphAlignment.wdAlignParagraphCenter;
                     break;
-                case TextDTO.BLOCK_RIGHT_ALIGN:
+                case TextDTO.ALIGN_RIGHT:
                     selection.ParagraphFormat.Alignment = WdParagraphAlignment.wdAlignParagraphRight;
                     break;
             }
@@ -379,13 +389,13 @@ namespace WelsaTec
             selection.Font.Bold = 0;
             selection.Font.Italic = 0;
             selection.Font.Underline = WdUnderline.wdUnderlineNone;
-            if((styledText.styleFlags&TextDTO.INLINE_BOLD) != 0) {
+            if((styledText.styleFlags&TextDTO.STYLE_BOLD) != 0) {
                 selection.Font.Bold = 1;
             }
-            if((styledText.styleFlags&TextDTO.INLINE_ITALIC) != 0) {
+            if((styledText.styleFlags&TextDTO.STYLE_ITALIC) != 0) {
                 selection.Font.Italic = 1;
             }
-            if((styledText.styleFlags&TextDTO.INLINE_UNDERLINE) != 0) {
+            if((styledText.styleFlags&TextDTO.STYLE_UNDERLINE) != 0) {
                 selection.Font.Underline = WdUnderline.wdUnderlineSingle;
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using AbstractNorlaniaAddIn;
 using Microsoft.Office.Interop.Word;
-using OfficeAddIn.Hosting;
 
 namespace WelsaTec
 {
@@ -31,19 +30,19 @@ namespace WelsaTec
 
                     try
                     {
-                        baseUrl = WordUtil.GetCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_BSISERVER);
+                        baseUrl = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
                         Log.Debug("TriggerDocumentHandler.baseUrl: " + baseUrl);
                         if (string.IsNullOrEmpty(baseUrl))
                             return false;
 
-                        rawToken = WordUtil.GetCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_TOKEN);
+                        rawToken = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
                         // The token is masked as "***" whenever it has a value, and only a null or
                         // empty token is logged as is.
                         Log.Debug("TriggerDocumentHandler.rawToken: " + (string.IsNullOrEmpty(rawToken) ? rawToken : "***"));
                         if (string.IsNullOrEmpty(rawToken))
                             return false;
 
-                        emptyMarker = WordUtil.GetCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_EMPTY);
+                        emptyMarker = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
                         Log.Debug("TriggerDocumentHandler.emptyMarker: " + emptyMarker);
 
                         AddInAuthToken token = new AddInAuthToken();
@@ -60,11 +59,11 @@ namespace WelsaTec
                         // OnTrigger throws. This means a saved and reopened document does not
                         // trigger again.
                         if (false == string.IsNullOrEmpty(baseUrl))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_BSISERVER);
+                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
                         if (false == string.IsNullOrEmpty(rawToken))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_TOKEN);
+                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
                         if (false == string.IsNullOrEmpty(emptyMarker))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, WordUtil.PROPNAME_EMPTY);
+                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
                     }
                 }
                 finally
@@ -81,7 +80,7 @@ namespace WelsaTec
         /// </summary>
         protected virtual void OnTrigger(global::Microsoft.Office.Interop.Word._Document doc, string baseUrl, AddInAuthToken token, bool empty)
         {
-            if (false == ThisAddIn.Instance.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
                 return;
 
             ComRegistry registery = new ComRegistry();
@@ -98,7 +97,7 @@ namespace WelsaTec
                     window = generatedDocument.ActiveWindow;
                 }
 
-                DocumentAddIn sidebarController = AddInGlobals.ThisAddIn.CustomTaskPanes.GetSideBarController<DocumentAddIn>(window);
+                DocumentAddIn sidebarController = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<DocumentAddIn>(window);
                 // A window that already has a sidebar controller keeps it, and the new token is
                 // not applied.
                 if (sidebarController == null)
@@ -109,12 +108,12 @@ namespace WelsaTec
                     if (webContext == null)
                         return;
 
-                    Uri url = webContext.NewPortalUrl("frontend/pgrBindJS.ashx", token.RawToken);
+                    Uri url = webContext.NewPortalUrl("frontend/pgrBindJS.ashx", token.RawToken, null);
                     Log.Debug("TriggerDocumentHandler.payload: parsed");
 
-                    sidebarController = new DocumentAddIn(webContext, AddInGlobals.ThisAddIn.Application, new SideBarControl(url), window);
-                    AddInGlobals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
-                    AddInGlobals.ThisAddIn.Application.Activate();
+                    sidebarController = new DocumentAddIn(webContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), window);
+                    Globals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
+                    Globals.ThisAddIn.Application.Activate();
                     ((IAddIn)sidebarController).RibbonBar.Refresh();
                 }
             }

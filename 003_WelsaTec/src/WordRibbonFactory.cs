@@ -4,7 +4,6 @@ using AbstractNorlaniaAddIn;
 using WelsaTec.Properties;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools;
-using OfficeAddIn.Hosting;
 
 namespace WelsaTec
 {
@@ -15,12 +14,12 @@ namespace WelsaTec
             Ribbon ribbon = new Ribbon();
 
             // Only the built-in default ID is supported, and every window maps to it.
-            ribbon.RibbonIDSupported = (h) => h == Ribbon.BUILDIN_DEFAULT_ID;
-            ribbon.RibbonIDByWindow = (h) => Ribbon.BUILDIN_DEFAULT_ID;
+            ribbon.RibbonIDSupported = (h) => h == RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
+            ribbon.RibbonIDByWindow = (h) => RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
             ribbon.RibbonBarByWindow = (h) =>
             {
                 // Windows without a sidebar controller have no ribbon bar.
-                IAddIn addIn = AddInGlobals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>(h as Window);
+                IAddIn addIn = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>(h as Window);
                 if (addIn == null)
                     return null;
 
@@ -31,9 +30,9 @@ namespace WelsaTec
                 try
                 {
                     // Errors are swallowed so ribbon loading raises no alerts.
-                    if (AddInGlobals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(AddInGlobals.ThisAddIn.Application.ActiveWindow) != null)
+                    if (Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(Globals.ThisAddIn.Application.ActiveWindow) != null)
                     {
-                        AddInGlobals.ThisAddIn.Application.Activate();
+                        Globals.ThisAddIn.Application.Activate();
                     }
                 }
                 catch (Exception)
@@ -43,7 +42,7 @@ namespace WelsaTec
             };
 
             // first init
-            InitRibbonBar(ribbon, Ribbon.BUILDIN_DEFAULT_ID);
+            InitRibbonBar(ribbon, RibbonConstants.RIBBON_ID_WORD_DOCUMENT);
 
             // init after page context changed
             WebContextProvider.DEFAULT.Changed += delegate(WebContext newWebContext)
@@ -61,14 +60,14 @@ namespace WelsaTec
             // Failures in the button setup are swallowed, and the refresh still runs.
             SafeAction.Run(delegate
             {
-                InitMainBarButtons(ribbon.GetRibbonBar(Ribbon.BUILDIN_DEFAULT_ID));
+                InitMainBarButtons(ribbon.GetRibbonBar(RibbonConstants.RIBBON_ID_WORD_DOCUMENT));
             });
             ribbon.Refresh();
         }
 
         private void InitRibbonBar(Ribbon ribbon, string ribbonID)
         {
-            if (false == ThisAddIn.Instance.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
                 return;
 
             Log.Debug("Ribbon: startup " + ribbonID);
@@ -87,7 +86,7 @@ namespace WelsaTec
             // The group shows only in windows that have a sidebar task pane.
             main.VisibleFunc = (h) =>
             {
-                CustomTaskPane activateTaskPaneWin = AddInGlobals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
+                CustomTaskPane activateTaskPaneWin = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
                 return activateTaskPaneWin != null;
             };
 
@@ -100,16 +99,29 @@ namespace WelsaTec
             main.Supertip = TextUtil.Filter(Resources.RibbonBar_Document_Checkbox_Sidebar_Supertip);
             main.PressedFunc = (h) =>
             {
-                CustomTaskPane activateTaskPaneWin = AddInGlobals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
+                CustomTaskPane activateTaskPaneWin = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
                 // The box shows as checked only when the pane exists and is visible.
                 return activateTaskPaneWin != null && activateTaskPaneWin.Visible;
             };
             main.RibbonCheckboxAction = OnSidebarCheckboxToggled;
         }
 
+        /// <summary>
+        /// Shows or hides the window's sidebar pane.
+        /// </summary>
+        private void OnSidebarCheckboxToggled(object window, bool pressed)
+        {
+            CustomTaskPane pane = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(window);
+            if (pane != null)
+            {
+                pane.Visible = pressed;
+            }
+            Globals.ThisAddIn.Ribbon.Refresh();
+        }
+
         private void InitMainBarButtons(RibbonBar mainBar)
         {
-            if (false == ThisAddIn.Instance.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
                 return;
 
             // Buttons are named button1 to button5.
@@ -134,7 +146,7 @@ namespace WelsaTec
                 {
                     // These checks are repeated on each click because the version check and the
                     // web context are read at click time, not at setup.
-                    if (ThisAddIn.Instance.Is1_5WordOrNewer == false)
+                    if (Globals.ThisAddIn.Is1_5WordOrNewer == false)
                         return;
                     if (mainBar.CurrentWebContext == null)
                         return;
@@ -147,7 +159,7 @@ namespace WelsaTec
                         if ((ribbon.flags & 0x8) != 0)
                         {
                             // The new document is activated so that its window hosts the panel.
-                            Documents documents = registery.Register<Documents>(AddInGlobals.ThisAddIn.Application.Documents);
+                            Documents documents = registery.Register<Documents>(Globals.ThisAddIn.Application.Documents);
                             activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(documents.Add());
                             if (activeDoc == null)
                                 return;
@@ -155,7 +167,7 @@ namespace WelsaTec
                         }
                         else
                         {
-                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(AddInGlobals.ThisAddIn.Application.ActiveDocument);
+                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(Globals.ThisAddIn.Application.ActiveDocument);
                             if (activeDoc == null)
                                 return;
                         }
@@ -163,8 +175,8 @@ namespace WelsaTec
                         // Unlike the trigger path, this passes no token and sends the configured
                         // actionId instead.
                         Uri url = mainBar.CurrentWebContext.NewPortalUrl("frontend/pgrBindJS.ashx", null, ribbon.actionId);
-                        DocumentAddIn sidebarController = new DocumentAddIn(mainBar.CurrentWebContext, AddInGlobals.ThisAddIn.Application, new SideBarControl(url), activeDoc.ActiveWindow);
-                        CustomTaskPane taskPane = AddInGlobals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
+                        DocumentAddIn sidebarController = new DocumentAddIn(mainBar.CurrentWebContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), activeDoc.ActiveWindow);
+                        CustomTaskPane taskPane = Globals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
                         taskPane.Control.Focus();
                         ((IAddIn)sidebarController).RibbonBar.Refresh();
                     }

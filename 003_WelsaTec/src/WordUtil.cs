@@ -1,7 +1,6 @@
 using AbstractNorlaniaAddIn;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
-using OfficeAddIn.Hosting;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,16 +14,21 @@ namespace WelsaTec
     public sealed class WordUtil
     {
         /// <summary>
+        /// The value of the empty marker that asks for a fresh document.
+        /// </summary>
+        public const string PROPVALUE_TRUE = "1";
+
+        /// <summary>
         /// Close any currently opened document (prompting to save changes), and open a new <c>Document</c>. Optionally, open the specified file.
         /// </summary>
-        public static _Document ResetDocument(ComRegistry com, object window, WdSaveOptions saveOption, string newFile)
+        public static _Document ResetDocument(ComRegistry com, object window, WdSaveOptions saveOption, string newFile = null)
         {
             // Task panes stay disabled while documents are closed and opened. The finally block
             // re-enables them on every exit, including Cancel and failed closes.
-            CustomTaskPaneExtensions.ValidateEnabled(AddInGlobals.ThisAddIn.TaskPanes, false);
+            CustomTaskPaneExtensions.ValidateEnabled(Globals.ThisAddIn.CustomTaskPanes, false);
             try
             {
-                var taskPane = AddInGlobals.ThisAddIn.TaskPanes.GetTaskPaneWithSideBar(window);
+                var taskPane = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(window);
                 ISideBar sideBar = taskPane?.Control as ISideBar;
                 // The side bar is detached from the window before it closes and reattached to the
                 // new document's window afterwards.
@@ -69,9 +73,9 @@ namespace WelsaTec
 
                 // A non-null newFile is passed to Add as the template for the new document.
                 if (newFile != null)
-                    document = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
+                    document = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(newFile));
                 else
-                    document = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
+                    document = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
 
                 if (sideBar != null)
                     sideBar.Controller.Window = document.ActiveWindow;
@@ -80,7 +84,7 @@ namespace WelsaTec
             }
             finally
             {
-                CustomTaskPaneExtensions.ValidateEnabled(AddInGlobals.ThisAddIn.TaskPanes, true);
+                CustomTaskPaneExtensions.ValidateEnabled(Globals.ThisAddIn.CustomTaskPanes, true);
             }
         }
 
@@ -88,9 +92,9 @@ namespace WelsaTec
         {
             _Document d;
             if (newFile != null)
-                d = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(newFile));
+                d = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(newFile));
             else
-                d = com.Register(com.Register(AddInGlobals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
+                d = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
 
             WebContext context;
             // Without a base URL or a matching WebContext, the document is returned with no side
@@ -103,10 +107,9 @@ namespace WelsaTec
             // Only whether a token exists is logged, never the token itself.
             Log.Debug("NorlaniaAddIn - ReadNorlaniaToken WordUtil OpenDocument token: " + (string.IsNullOrEmpty(rawToken) ? "<none>" : "<redacted>"), null);
             Microsoft.Office.Interop.Word.Window w = d.ActiveWindow;
-            // The new add-in takes the current TaskPane as an argument before it replaces it.
-            DocumentAddIn documentAddIn = new DocumentAddIn(context, AddInGlobals.ThisAddIn.TaskPane, new SideBarControl(url), w);
-            AddInGlobals.ThisAddIn.TaskPane = documentAddIn;
-            AddInGlobals.ThisAddIn.TaskPane.Activate();
+            // The new add-in gets its own pane, which takes the focus.
+            DocumentAddIn documentAddIn = new DocumentAddIn(context, Globals.ThisAddIn.Ribbon, new SideBarControl(url), w);
+            Globals.ThisAddIn.CreateInitializedCustomTaskPane(documentAddIn).Control.Focus();
             ((IAddIn)documentAddIn).RibbonBar.Refresh();
             return d;
         }

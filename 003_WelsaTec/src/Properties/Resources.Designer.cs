@@ -103,5 +103,11 @@ namespace WelsaTec.Properties {
                 return ResourceManager.GetString("RibbonBar_Document_Group_CreateNew_Label", resourceCulture);
             }
         }
+
+        public static string title {
+            get {
+                return ResourceManager.GetString("title", resourceCulture);
+            }
+        }
     }
 }
