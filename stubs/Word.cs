@@ -80,9 +80,8 @@ namespace Microsoft.Office.Interop.Word
                 foreach (string line in System.IO.File.ReadAllLines(file + ".properties").Where(l => l.Contains("=")))
                     ((DocumentProperties)document.CustomDocumentProperties).Add(line.Substring(0, line.IndexOf('=')), false, null, line.Substring(line.IndexOf('=') + 1));
             documents.Add(document);
-            if (fireOpen) DocumentOpen?.Invoke(document);
-            DocumentChange?.Invoke();
             document.Activate();
+            if (fireOpen) DocumentOpen?.Invoke(document);
             return document;
         }
 
