@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AbstractNorlaniaAddIn;
+using Microsoft.Win32;
+using Xunit;
+
+namespace NorlaniaAddIns.Tests
+{
+    [Collection("Office")]
+    public class LibraryTests
+    {
+        private readonly OfficeFixture office;
+
+        public LibraryTests(OfficeFixture office) { this.office = office; }
+
+        [Fact]
+        public void PageRequestReachesItsHandlerWithTypedArgumentsAndIsAnswered()
+        {
+            PageSideBar page = office.Word.NewDocumentWithPage();
+            var answer = page.Call(IAddIn.IN_INSERT_TEXT, new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_NONE, "typed by the page"));
+            Assert.Equal("R", answer[Protocol.Status]);
+            Assert.Equal("ref-" + IAddIn.IN_INSERT_TEXT, answer[Protocol.RefNo]);
+            Assert.Equal("typed by the page", office.Word.Word.ActiveDocument.Text);
+            Assert.Equal(true, page.Call(IAddIn.IN_IS_SAVE_NEEDED).Arg());
+        }
+
+        [Fact]
+        public void FailingOrUnsupportedRequestIsAnsweredWithAnError()
+        {
+            PageSideBar page = office.Word.NewDocumentWithPage();
+            var failed = page.Call(IAddIn.IN_SAVE_AS, "report.unknown");
+            Assert.Equal("F", failed[Protocol.Status]);
+            Assert.False(string.IsNullOrEmpty((string)failed[Protocol.Message]));
+            // Word has no subject: the library's default answers the page with an error.
+            Assert.Equal("F", page.Call(IAddIn.IN_GET_SUBJECT)[Protocol.Status]);
+            Assert.Null(page.js2mscom(""));
+        }
+
+        [Fact]
+        public void EventsGoOutThroughMscom2js()
+        {
+            PageSideBar page = office.Word.NewDocumentWithPage();
+            ((IAddIn)page.Controller).SendPingEvent();
+            var ping = page.Sent.Last();
+            Assert.Equal(IAddIn.OUT_PING, ping[Protocol.Op]);
+            Assert.Equal("E", ping[Protocol.Status]);
+        }
+
+        internal void ThreeParameters(string a, DateTime b, int c) { }
+
+        [Fact]
+        public void ArgumentsAreTypedByTheHandlersParameters()
+        {
+            var handlers = new Dictionary<int, MethodInfo> { { 7, GetType().GetMethod(nameof(ThreeParameters), BindingFlags.NonPublic | BindingFlags.Instance) } };
+            AddInSpiMessage twoValues = JsonUtil.Decode(handlers, Protocol.Request(7, "x", null));
+            Assert.Equal(3, twoValues.args.Length);
+            Assert.Equal("x", twoValues.args[0]);
+            Assert.True(((DateTime)twoValues.args[1]).IsEmpty());
+            Assert.Null(twoValues.args[2]);
+            AddInSpiMessage extra = JsonUtil.Decode(handlers, Protocol.Request(7, "x", "", 5, "dropped"));
+            Assert.Equal(new object[] { "x", new DateTime(), 5 }, extra.args);
+            Assert.Throws<ArgumentException>(() => JsonUtil.Decode(handlers, Protocol.Request(8, "no handler")));
+
+            string written = JsonUtil.Encode(handlers, new AddInSpiMessage { op = 7, status = "R", args = new object[] { JsonDateTimeExtensions.EMPTY_COM_DATE } });
+            Assert.Equal(new object[] { null }, ((System.Collections.ArrayList)Protocol.Parse(written)[Protocol.Args]).ToArray());
+            Assert.Empty((System.Collections.ArrayList)Protocol.Parse(JsonUtil.Encode(handlers, new AddInSpiMessage { op = 7 }))[Protocol.Args]);
+        }
+
+        [Fact]
+        public void WebContextsComeFromTheMachineAndFromCheckedUserLinks()
+        {
+            WebContext portal = RegistryUtil.GetAllWebContexts().Single(c => c.Key == "test-portal");
+            Assert.Equal(OfficeFixture.PortalUrl, portal.Url);
+            Assert.Equal(0x1E90FF, portal.BackColor.ToArgb() & 0xFFFFFF);
+            Assert.Equal("Test portal", portal.Description);
+
+            var link = new Uri("http://localhost:8080/user-link/start.html");
+            Assert.False(RegistryUtil.ExistsWebContextFor(link));
+            RegistryUtil.CreateUserWebContextFor(link);
+            WebContext user = WebContext.Find("http://localhost:8080/user-link/");
+            Assert.NotNull(user.Key);
+            Assert.True(RegistryUtil.ExistsWebContextFor(link));
+
+            // A user link whose hash does not match its address is not offered.
+            using (var key = Registry.CurrentUser.OpenSubKey(OfficeFixture.Key + @"\Contexts\" + user.Key, true))
+                key.SetValue("UrlHash", "edited");
+            Assert.False(RegistryUtil.ExistsWebContextFor(link));
+            RegistryUtil.RemoveWebContextForCurrentUser(user.Key);
+            Assert.Null(WebContext.Find("http://localhost:8080/user-link/").Key);
+        }
+
+        [Fact]
+        public void RibbonsComeFromTheContextTheMachineOrTheDefaults()
+        {
+            // Without keys of its own, a context gets the machine's buttons and the defaults, in order.
+            List<RibbonDTO> machine = RegistryUtil.GetRibbons(WebContext.Find(OfficeFixture.PortalUrl), RibbonConstants.RIBBON_ID_WORD_DOCUMENT);
+            Assert.Equal(new[] { "test-action", GlobalVars.ActionId_EditAnalysisWS, GlobalVars.ActionId_EditAbstractProcess }, machine.Select(r => r.actionId));
+            Assert.All(machine.Skip(1), r => Assert.Equal(RibbonDTO.FLAG_NEW_DOCUMENT, r.flags));
+            Assert.All(RegistryUtil.GetRibbons(null, RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER), r => Assert.Equal(RibbonDTO.FLAG_COMPOSE_NEW_MAIL, r.flags));
+
+            WebContext other = WebContext.Find(OfficeFixture.OtherUrl);
+            List<RibbonDTO> own = RegistryUtil.GetRibbons(other, RibbonConstants.RIBBON_ID_WORD_DOCUMENT);
+            Assert.Equal(new[] { "test-action", GlobalVars.ActionId_EditAnalysisWS }, own.Select(r => r.actionId));
+            Assert.Empty(RegistryUtil.GetRibbons(other, RibbonConstants.RIBBON_ID_OUTLOOK_EXPLORER));
+        }
+
+        [Fact]
+        public void PreferencesAreStoredAndTheStartupModeSetsTheLogLevel()
+        {
+            int width = Preferences.Instance.WordTaskPaneWidth;
+            try
+            {
+                Preferences.Instance.WordTaskPaneWidth = 640;
+                Preferences.Store();
+                Assert.Equal(640, RegistryUtil.ReadPreference("WordTaskPaneWidth", 0));
+                Preferences.Instance.SetStartup(StartupMode.Info);
+                Preferences.Load();
+                Assert.Equal(LogLevel.INFO, Log.Level);
+                Assert.Equal(640, Preferences.Instance.WordTaskPaneWidth);
+            }
+            finally
+            {
+                Preferences.Instance.SetStartup(StartupMode.Default);
+                Preferences.Instance.WordTaskPaneWidth = width;
+                Preferences.Store();
+                Preferences.Load();
+            }
+            Assert.Equal(LogLevel.WARNING, Log.Level);
+        }
+
+        [Fact]
+        public void LogIsWrittenToTheAddInFolderAtTheChosenLevel()
+        {
+            string debug = "debug-" + Guid.NewGuid(), warning = "warning-" + Guid.NewGuid();
+            Log.Debug(debug);
+            Log.Warn(warning);
+            string text = File.ReadAllText(Log.ActiveLogFile);
+            Assert.StartsWith(Log.Folder, Log.ActiveLogFile);
+            Assert.Contains("#WARNING#" + warning, text);
+            Assert.DoesNotContain(debug, text);
+            Log.Level = LogLevel.ERROR;
+            try
+            {
+                Assert.True(Log.IsError);
+                Assert.False(Log.IsWarning);
+            }
+            finally { Log.Level = LogLevel.WARNING; }
+        }
+
+        [Fact]
+        public void SettingsDialogShowsAndStoresTheContextAndTheLogLevel()
+        {
+            WebContext portal = WebContext.Find(OfficeFixture.PortalUrl);
+            using (InfoForm form = new InfoForm().LoadData(portal))
+            {
+                T Find<T>(string name) where T : Control { return (T)form.Controls.Find(name, true).Single(); }
+                Assert.Equal(AddInUtil.Version, Find<TextBox>("versionField").Text);
+                Assert.Equal(portal.ToString(), Find<TextBox>("urlField").Text);
+                var contexts = Find<ComboBox>("webContextOptions");
+                Assert.Equal(portal, contexts.SelectedItem);
+                Assert.True(Find<RadioButton>("radioButton3").Checked);
+                try
+                {
+                    contexts.SelectedItem = contexts.Items.Cast<WebContext>().Single(c => c.Url == OfficeFixture.OtherUrl);
+                    Find<RadioButton>("radioButton4").Checked = true;
+                    Assert.Equal(LogLevel.DEBUG, Log.Level);
+                    Assert.Equal("Debug", RegistryUtil.ReadPreference<string>("Startup", null));
+                    Assert.True(form.StoreData());
+                    Assert.Equal(OfficeFixture.OtherUrl, WebContextProvider.DEFAULT.WebContext.Url);
+                    Assert.Equal("test-other", RegistryUtil.ReadPreference<string>("DefaultWebContext", null));
+                }
+                finally
+                {
+                    WebContextProvider.DEFAULT.WebContext = portal;
+                    Find<RadioButton>("radioButton3").Checked = true;
+                }
+            }
+            Assert.Equal(LogLevel.WARNING, Log.Level);
+        }
+
+        [Fact]
+        public void TempFilesAreMadeAndDeletedAndFileNamesCleaned()
+        {
+            string file = FileUtil.NewTempFile("report (2).txt", new byte[] { 65 });
+            Assert.Equal("report.txt", Path.GetFileName(file));
+            Assert.True(File.Exists(file));
+            string kept = FileUtil.NewTempFile("kept.txt", new byte[] { 66 }, false);
+            FileUtil.DeleteTempFiles();
+            Assert.False(File.Exists(file));
+            Assert.True(File.Exists(kept));
+            File.Delete(kept);
+
+            Assert.Equal("aUNNAMED_FILEb", FileUtil.ValidateFileName("a/b_12", 255));
+            Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName("...", 255));
+            Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName(null, 255));
+            Assert.Equal("abcdef.txt", FileUtil.ValidateFileName("abcdefghijkl.txt", 10));
+        }
+
+        [Fact]
+        public void TextHelpersOfTheAddIns()
+        {
+            Assert.Equal("a" + Environment.NewLine + "b" + Environment.NewLine + "c" + Environment.NewLine + "d", "a\r\nb\rc\nd".ConvertCRLFToNewLines());
+            Assert.Equal("Müller", "Müller".ToBase64().FromBase64());
+            Assert.Null("not base64!".FromBase64());
+            Assert.True("Notes.TXT".IsTextFile());
+            Assert.True("offer.docx".IsWordFile());
+            Assert.True("logo.png".IsImageFile());
+            Assert.True("scan.pdf".IsPdfFile());
+            Assert.True("sheet.xlsx".IsExcelFile());
+            Assert.False("archive.zip".IsWordFile() || "archive.zip".IsImageFile() || "archive.zip".IsTextFile());
+            Assert.False(AddInUtil.Embedded);
+            var token = new AddInAuthToken();
+            Assert.True(token.Parse("abc"));
+            Assert.Equal("abc", token.RawToken);
+            Assert.False(new AddInAuthToken().Parse(" "));
+        }
+
+        [Fact]
+        public void UnknownRibbonControlsAreHiddenAndImagesAreFramedOnce()
+        {
+            var adapter = office.Word.Adapter;
+            var unknown = new Microsoft.Office.Core.RibbonControl("no_such_control", office.Word.Window);
+            Assert.False(adapter.GetVisible(unknown));
+            Assert.Null(adapter.GetLabel(unknown));
+            Assert.Null(adapter.GetImage(unknown));
+            adapter.OnButtonAction(unknown);
+
+            var image = new System.Drawing.Bitmap(32, 32);
+            WebContext portal = WebContext.Find(OfficeFixture.PortalUrl);
+            var framed = (ImagePictureDisp)RibbonImageProvider.GetPictureDisp(image, portal);
+            Assert.Same(framed, RibbonImageProvider.GetPictureDisp(image, portal));
+            Assert.Equal(portal.BackColor.ToArgb(), ((System.Drawing.Bitmap)framed.Image).GetPixel(0, 0).ToArgb());
+            Assert.Equal(System.Drawing.Color.White.ToArgb(), ((System.Drawing.Bitmap)framed.Image).GetPixel(7, 7).ToArgb());
+            Assert.Same(image, ((ImagePictureDisp)RibbonImageProvider.GetPictureDisp(image, null)).Image);
+        }
+    }
+}
