@@ -180,6 +180,8 @@ namespace Microsoft.Office.Interop.Word
         public object BuiltInDocumentProperties { get; } = new DocumentProperties();
         public object CustomDocumentProperties { get; } = new DocumentProperties();
         public List<InlineShape> Shapes { get; } = new List<InlineShape>();
+        /// <summary>The formatting given to spans of the body and its tables, for the host to show.</summary>
+        public IEnumerable<FormatRun> Formats { get { return Body.WithCells().SelectMany(s => s.Anchored<FormatRun>()).ToList(); } }
 
         public Range Range(object Start = null, object End = null)
         {
@@ -191,7 +193,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Writes the text to the file: plain text, or in a web page for the HTML formats.</summary>
         public void SaveAs2(object FileName = null, object FileFormat = null, object LockComments = null, object Password = null, object AddToRecentFiles = null)
         {
-            string text = Body.Text.ToString().TrimEnd('\r').Replace("\r", Environment.NewLine);
+            string text = Text.Replace("\n", Environment.NewLine);
             var format = FileFormat is WdSaveFormat f ? f : WdSaveFormat.wdFormatDocumentDefault;
             if (format == WdSaveFormat.wdFormatHTML || format == WdSaveFormat.wdFormatWebArchive)
                 text = "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(text) + "</pre></body></html>";
@@ -216,7 +218,7 @@ namespace Microsoft.Office.Interop.Word
         public void Activate() { window.Activate(); }
 
         /// <summary>The body's text without the final paragraph mark, lines split by newlines.</summary>
-        public string Text { get { return Body.Text.ToString().TrimEnd('\r').Replace("\r", "\n"); } }
+        public string Text { get { return Body.Text.ToString(0, Body.Length - 1).Replace("\r", "\n"); } }
     }
 
     public class Window

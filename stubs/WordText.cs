@@ -20,6 +20,7 @@ namespace Microsoft.Office.Interop.Word
     /// <summary>Bold, italic, underline and alignment given to a span of text.</summary>
     public class FormatRun : Anchor
     {
+        public string Text { get { return Story.Substring(Start, End); } }
         public int Bold;
         public int Italic;
         public WdUnderline Underline;
@@ -74,6 +75,11 @@ namespace Microsoft.Office.Interop.Word
             return Text.ToString(start, end - start);
         }
 
+        private static int Move(int position, int start, int end, int length)
+        {
+            return position >= end ? position + length - (end - start) : position > start ? start + length : position;
+        }
+
         internal void Replace(int start, int end, string text)
         {
             start = Math.Max(0, Math.Min(start, Length));
@@ -97,6 +103,13 @@ namespace Microsoft.Office.Interop.Word
                 // A link or bookmark whose whole text was deleted goes with it.
                 if (!wasEmpty && anchor.Start == anchor.End && !(anchor is Table) && text.Length == 0)
                     Anchors.Remove(anchor);
+            }
+            // The window's selection moves with the text, as anchors do.
+            Selection selection = Document.ActiveWindow?.Selection;
+            if (selection != null && selection.Story == this)
+            {
+                selection.start = Move(selection.start, start, end, text.Length);
+                selection.end = Math.Max(selection.start, Move(selection.end, start, end, text.Length));
             }
             Document.Saved = false;
         }
@@ -133,7 +146,16 @@ namespace Microsoft.Office.Interop.Word
 
     public class ParagraphFormat
     {
-        public WdParagraphAlignment Alignment { get; set; }
+        private WdParagraphAlignment alignment;
+
+        /// <summary>An alignment set since the last typing, which the next typed text takes.</summary>
+        internal bool Pending;
+
+        public WdParagraphAlignment Alignment
+        {
+            get { return alignment; }
+            set { alignment = value; Pending = true; }
+        }
     }
 
     public class Range
@@ -294,11 +316,12 @@ namespace Microsoft.Office.Interop.Word
         public void TypeText(string Text)
         {
             string text = (Text ?? "").Replace("\r\n", "\r").Replace('\n', '\r');
-            if (Document.Application.BulletDefault && (Start == 0 || Story.Text[Start - 1] == '\r') && text.Length > 0)
+            if (Document.Application.BulletDefault && (Start == 0 || Story.Text[Start - 1] == '\r') && text.Length > 0 && text[0] != '\r')
                 text = "\u2022 " + text;
             int at = Start;
             Story.Replace(Start, End, text);
-            font.ApplyTo(Story, at, at + text.Length, paragraphFormat.Alignment);
+            font.ApplyTo(Story, at, at + text.Length, paragraphFormat.Pending ? paragraphFormat.Alignment : (WdParagraphAlignment?)null);
+            paragraphFormat.Pending = false;
             Collapse(at + text.Length);
         }
 
@@ -306,8 +329,9 @@ namespace Microsoft.Office.Interop.Word
 
         public new void InsertAfter(string Text)
         {
-            Story.Replace(End, End, Text);
-            SetRange(Story, Start, End + Text.Length);
+            int start = Start, end = End;
+            Story.Replace(end, end, Text);
+            SetRange(Story, start, end + Text.Length);
         }
 
         public void Delete(ref object Unit, ref object Count)

@@ -21,13 +21,23 @@ namespace NorlaniaAddIns.Tests
 
         public OutlookTests(OfficeFixture office) { world = office.Outlook; }
 
+        /// <summary>Runs the UI thread's message loop, as Outlook's, until the condition holds.</summary>
         private static void Pump(Func<bool> until)
         {
-            for (int i = 0; i < 200 && !until(); i++)
+            for (int i = 0; i < 400 && !until(); i++)
             {
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(5);
             }
+        }
+
+        private Inspector OpenTrigger(MailItem mail)
+        {
+            int before = world.Outlook.Inspectors.Count;
+            Inspector opened = world.Outlook.Inspectors.Add(mail);
+            Pump(() => opened.IsClosed && world.Outlook.Inspectors.Count > before);
+            Assert.Equal(OlInspectorClose.olDiscard, opened.ClosedWith);
+            return world.Outlook.Inspectors[world.Outlook.Inspectors.Count];
         }
 
         /// <summary>A new mail with its sidebar, as the ribbon's action button starts it.</summary>
@@ -282,24 +292,24 @@ namespace NorlaniaAddIns.Tests
         [Fact]
         public void TriggerMailIsDiscardedAndANewMailOpensForItsContext()
         {
-            MailItem trigger = world.ReceivedMail("Trigger", "X-Add-In-NORLANIA-Base-Url: " + OfficeFixture.OtherUrl + "\r\nX-Add-In-NORLANIA-Token: abc\r\n");
-            Inspector opened = world.Outlook.Inspectors.Add(trigger);
-            Pump(() => opened.IsClosed);
-            Assert.Equal(OlInspectorClose.olDiscard, opened.ClosedWith);
-            Inspector mail = world.Outlook.Inspectors[world.Outlook.Inspectors.Count];
-            Assert.Equal("http://localhost:8080/test-other/cecc/catalogapiredirection.ashx?addin_type=messages&addin_token=abc&forceNewClientSession=1", world.SideBar(mail).TargetUri.ToString());
-            mail.Close(OlInspectorClose.olDiscard);
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                Inspector mail = OpenTrigger(world.ReceivedMail("Trigger", "X-Add-In-NORLANIA-Base-Url: " + OfficeFixture.OtherUrl + "\r\nX-Add-In-NORLANIA-Token: abc\r\n"));
+                Assert.Equal("http://localhost:8080/test-other/cecc/catalogapiredirection.ashx?addin_type=messages&addin_token=abc&forceNewClientSession=1", world.SideBar(mail).TargetUri.ToString());
+                mail.Close(OlInspectorClose.olDiscard);
 
-            MailItem billed = world.ReceivedMail("Billed", "Subject: Billed\r\n");
-            billed.BillingInformation = "NORLANIA-Base-Url=" + OfficeFixture.PortalUrl + ",NORLANIA-Token=t=2";
-            opened = world.Outlook.Inspectors.Add(billed);
-            Pump(() => opened.IsClosed);
-            mail = world.Outlook.Inspectors[world.Outlook.Inspectors.Count];
-            Assert.Contains("addin_token=t=2", world.SideBar(mail).TargetUri.ToString());
-            mail.Close(OlInspectorClose.olDiscard);
+                MailItem billed = world.ReceivedMail("Billed", "Subject: Billed\r\n");
+                billed.BillingInformation = "NORLANIA-Base-Url=" + OfficeFixture.PortalUrl + ",NORLANIA-Token=t=2";
+                mail = OpenTrigger(billed);
+                Assert.Contains("addin_token=t=2", world.SideBar(mail).TargetUri.ToString());
+                mail.Close(OlInspectorClose.olDiscard);
 
-            MailItem plain = world.ReceivedMail("Plain", "Subject: Plain\r\n");
-            Assert.False(new TriggerDocumentHandler().Handle(world.Outlook.Inspectors.Add(plain)));
+                MailItem plain = world.ReceivedMail("Plain", "Subject: Plain\r\n");
+                Assert.False(new TriggerDocumentHandler().Handle(world.Outlook.Inspectors.Add(plain)));
+            }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
         }
 
         [Fact]
