@@ -271,6 +271,22 @@ namespace NorlaniaAddIns.Tests
         }
 
         [Fact]
+        public void SignatureIsKeptWhenTheContentAsksForIt()
+        {
+            Inspector inspector = NewMailFromRibbon();
+            var mail = (MailItem)inspector.CurrentItem;
+            var document = (Microsoft.Office.Interop.Word.Document)inspector.WordEditor;
+            document.Content.Text = "Hi\r-- \rAnn\r";
+            document.Bookmarks.Add("_MailAutoSig", document.Range(3, 10));
+            Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "body.txt", contentAsByteArray = Encoding.UTF8.GetBytes("Dear Bob\n"), preserveMailSignature = true });
+            Assert.Equal("Dear Bob\n-- \nAnn", mail.Body);
+            Assert.Equal("-- \rAnn\r", document.Bookmarks["__initialMailSignature"].Range.Text);
+            Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "body.txt", contentAsByteArray = Encoding.UTF8.GetBytes("Plain") });
+            Assert.Equal("Plain", mail.Body);
+            inspector.Close(OlInspectorClose.olDiscard);
+        }
+
+        [Fact]
         public void ZipContentBecomesTheHtmlBodyWithItsReferencedImages()
         {
             Inspector inspector = NewMailFromRibbon();

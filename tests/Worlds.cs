@@ -22,15 +22,21 @@ namespace NorlaniaAddIns.Tests
             Outlook.Session.Accounts.Add("Ann Lee", "ann.lee@example.org");
             Explorer = Outlook.Explorers.Add(Inbox);
             AddIn = new SelvoRio.ThisAddIn(new Microsoft.Office.Tools.Outlook.Factory(), this);
-            IEntryPoint entry = AddIn;
-            entry.Initialize();
-            entry.InitializeDataBindings();
-            Adapter = (RibbonUIAdapter)entry.CreateRibbonExtensibilityObject();
-            Adapter.Ribbon_load(RibbonUI);
-            entry.FinishInitialization();
+            Adapter = Load(AddIn, RibbonUI);
         }
 
         public object GetService(Type serviceType) { return serviceType == typeof(Application) ? Outlook : null; }
+
+        /// <summary>VSTO's part: initialize, ask for the ribbon, load it, start.</summary>
+        internal static RibbonUIAdapter Load(IEntryPoint entry, RibbonUI ribbonUI)
+        {
+            entry.Initialize();
+            entry.InitializeDataBindings();
+            var adapter = (RibbonUIAdapter)entry.CreateRibbonExtensibilityObject();
+            adapter.Ribbon_load(ribbonUI);
+            entry.FinishInitialization();
+            return adapter;
+        }
 
         public MailItem ReceivedMail(string subject, string headers = "")
         {
@@ -81,12 +87,7 @@ namespace NorlaniaAddIns.Tests
         {
             Word.Documents.Add();
             AddIn = new WelsaTec.ThisAddIn(new Microsoft.Office.Tools.Word.Factory(), this);
-            IEntryPoint entry = AddIn;
-            entry.Initialize();
-            entry.InitializeDataBindings();
-            Adapter = (RibbonUIAdapter)entry.CreateRibbonExtensibilityObject();
-            Adapter.Ribbon_load(RibbonUI);
-            entry.FinishInitialization();
+            Adapter = OutlookWorld.Load(AddIn, RibbonUI);
         }
 
         public object GetService(Type serviceType) { return serviceType == typeof(Word.Application) ? Word : null; }

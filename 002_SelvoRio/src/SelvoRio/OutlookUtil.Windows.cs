@@ -15,37 +15,37 @@ namespace SelvoRio
         /// </summary>
         public static void ActivateMailInspectorAddIn(ComRegistry com, WebContext context, Inspector inspector)
         {
-            if (Globals.ThisAddIn.CustomTaskPanes.GetSideBar(inspector) != null)
-            {
-                return;
-            }
             MailItem item = com.Register(inspector.CurrentItem) as MailItem;
             bool sent = item != null && item.Sent;
-            var sideBar = new SideBarControl(context.NewPortalUrl(WebContext.TYPE_OUTLOOK, null, sent ? WebContext.ACTION_MAIL_READ : WebContext.ACTION_MAIL_COMPOSE));
-            var addIn = new MailInspectorAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, inspector);
-            Globals.ThisAddIn.CreateTaskPane(addIn, sent ? (CustomTaskPaneStyle)new MailReadTaskPaneStyle() : new MailComposeTaskPaneStyle());
+            Activate(inspector, context, sent ? WebContext.ACTION_MAIL_READ : WebContext.ACTION_MAIL_COMPOSE,
+                sent ? (CustomTaskPaneStyle)new MailReadTaskPaneStyle() : new MailComposeTaskPaneStyle(),
+                sideBar => new MailInspectorAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, inspector));
         }
 
         public static void ActivateAppointmentInspectorAddIn(ComRegistry com, WebContext context, Inspector inspector)
         {
-            if (Globals.ThisAddIn.CustomTaskPanes.GetSideBar(inspector) != null)
-            {
-                return;
-            }
-            var sideBar = new SideBarControl(context.NewPortalUrl(WebContext.TYPE_OUTLOOK, null, WebContext.ACTION_APPOINTMENT));
-            var addIn = new AppointmentInspectorAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, inspector);
-            Globals.ThisAddIn.CreateTaskPane(addIn, new AppointmentTaskPaneStyle());
+            Activate(inspector, context, WebContext.ACTION_APPOINTMENT, new AppointmentTaskPaneStyle(),
+                sideBar => new AppointmentInspectorAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, inspector));
         }
 
         public static void ActivateExplorerAddIn(ComRegistry com, WebContext context, Explorer explorer)
         {
-            if (Globals.ThisAddIn.CustomTaskPanes.GetSideBar(explorer) != null)
+            Activate(explorer, context, WebContext.ACTION_EXPLORER, new ExplorerTaskPaneStyle(),
+                sideBar => new ExplorerAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, explorer));
+        }
+
+        /// <summary>
+        /// Unless the window has a sidebar already, builds its add-in on a sidebar for the portal's
+        /// page of this action, and the add-in's task pane in the given style.
+        /// </summary>
+        private static void Activate(object window, WebContext context, string action, CustomTaskPaneStyle style, System.Func<SideBarControl, IAddIn> newAddIn)
+        {
+            if (Globals.ThisAddIn.CustomTaskPanes.GetSideBar(window) != null)
             {
                 return;
             }
-            var sideBar = new SideBarControl(context.NewPortalUrl(WebContext.TYPE_OUTLOOK, null, WebContext.ACTION_EXPLORER));
-            var addIn = new ExplorerAddIn(context, Globals.ThisAddIn.Ribbon, sideBar, explorer);
-            Globals.ThisAddIn.CreateTaskPane(addIn, new ExplorerTaskPaneStyle());
+            IAddIn addIn = newAddIn(new SideBarControl(context.NewPortalUrl(WebContext.TYPE_OUTLOOK, null, action)));
+            Globals.ThisAddIn.CreateTaskPane(addIn, style);
         }
 
         /// <summary>
