@@ -17,7 +17,6 @@ namespace WelsaTec
         public ApplicationObserver(Word.Application application)
         {
             this.application = application;
-            documents = new List<Word.Document>();
             application.DocumentOpen += application_DocumentOpen;
             application.WindowSelectionChange += selection_DocumentSelectionChange;
             application.WindowActivate += (document, window) => onActiveWindowChange();

@@ -108,6 +108,9 @@ namespace OutlookHost
             string verb = words[0];
             string argument = words.Length > 1 ? words[1] : "";
             if (HostShell.SettingsCommand(verb, argument)) return true;
+            // A closed window hands the focus on to the newest window.
+            if (window is Inspector current && current.IsClosed)
+                window = outlook.Inspectors.Count > 0 ? (object)outlook.Inspectors[outlook.Inspectors.Count] : Explorer;
             int inspectors = outlook.Inspectors.Count;
             bool goOn = Execute(verb, argument);
             // A window that the add-in opens becomes the active one, as in Outlook.
