@@ -29,21 +29,15 @@ namespace NorlaniaAddIns.Tests
             return file;
         }
 
-        private CustomTaskPaneOf Pane { get { return new CustomTaskPaneOf(world); } }
-
-        private sealed class CustomTaskPaneOf
-        {
-            private readonly WordWorld world;
-            public CustomTaskPaneOf(WordWorld world) { this.world = world; }
-            public Microsoft.Office.Tools.CustomTaskPane Active { get { return world.AddIn.CustomTaskPanes.GetTaskPaneWithSideBar(world.Window); } }
-        }
+        /// <summary>The sidebar pane of the active window.</summary>
+        private Microsoft.Office.Tools.CustomTaskPane ActivePane { get { return world.AddIn.CustomTaskPanes.GetTaskPaneWithSideBar(world.Window); } }
 
         [Fact]
         public void StartupHooksTheObserverAndShutdownStoresPreferencesAndDeletesTempFiles()
         {
             Assert.True(world.AddIn.Is1_5WordOrNewer);
             world.Word.Documents.Open(TempFile("observed.txt", "x", IAddIn.CUSTOMDOCPROPERTY_BASE_URL + "=" + OfficeFixture.PortalUrl, IAddIn.CUSTOMDOCPROPERTY_TOKEN + "=t"));
-            Assert.NotNull(Pane.Active);
+            Assert.NotNull(ActivePane);
 
             int width = Preferences.Instance.WordTaskPaneWidth;
             string temp = FileUtil.NewTempFile("shutdown.txt", new byte[] { 1 });
@@ -72,14 +66,14 @@ namespace NorlaniaAddIns.Tests
             int documents = world.Word.Documents.Count;
             world.Click("button2");
             Assert.Equal(documents + 1, world.Word.Documents.Count);
-            Assert.Contains("addin_action=" + GlobalVars.ActionId_EditAnalysisWS, ((ISideBar)Pane.Active.Control).TargetUri.ToString());
+            Assert.Contains("addin_action=" + GlobalVars.ActionId_EditAnalysisWS, ((ISideBar)ActivePane.Control).TargetUri.ToString());
             Assert.True(world.Visible("groupSidebar"));
             Assert.True(world.Adapter.GetPressed(new RibbonControl("checkboxSidebar", world.Window)));
             world.Check("checkboxSidebar", false);
-            Assert.False(Pane.Active.Visible);
+            Assert.False(ActivePane.Visible);
             Assert.False(world.Adapter.GetPressed(new RibbonControl("checkboxSidebar", world.Window)));
             world.Check("checkboxSidebar", true);
-            Assert.True(Pane.Active.Visible);
+            Assert.True(ActivePane.Visible);
 
             // The machine's own button has no new-document flag: it opens on the active document.
             // Another context brings its own buttons and colour.
@@ -93,7 +87,7 @@ namespace NorlaniaAddIns.Tests
                 Assert.Equal("Test button", world.Adapter.GetLabel(new RibbonControl("button1", world.Window)));
                 world.Click("button1");
                 Assert.Same(active, world.Word.ActiveDocument);
-                Assert.StartsWith(OfficeFixture.OtherUrl, ((ISideBar)Pane.Active.Control).TargetUri.ToString());
+                Assert.StartsWith(OfficeFixture.OtherUrl, ((ISideBar)ActivePane.Control).TargetUri.ToString());
                 var image = (ImagePictureDisp)world.Adapter.GetImage(new RibbonControl("button1", world.Window));
                 Assert.Equal(System.Drawing.Color.Teal.ToArgb(), ((System.Drawing.Bitmap)image.Image).GetPixel(0, 0).ToArgb());
             }
@@ -107,17 +101,17 @@ namespace NorlaniaAddIns.Tests
                 IAddIn.CUSTOMDOCPROPERTY_BASE_URL + "=" + OfficeFixture.OtherUrl, IAddIn.CUSTOMDOCPROPERTY_TOKEN + "=abc"));
             Assert.Same(opened, world.Word.ActiveDocument);
             Assert.Equal("http://localhost:8080/test-other/cecc/catalogapiredirection.ashx?addin_type=frontend/pgrBindJS.ashx&addin_token=abc&forceNewClientSession=1",
-                ((ISideBar)Pane.Active.Control).TargetUri.ToString());
+                ((ISideBar)ActivePane.Control).TargetUri.ToString());
             Assert.Equal(0, ((DocumentProperties)opened.CustomDocumentProperties).Count);
 
             Word.Document empty = world.Word.Documents.Open(TempFile("empty.txt", "Old text",
                 IAddIn.CUSTOMDOCPROPERTY_BASE_URL + "=" + OfficeFixture.PortalUrl, IAddIn.CUSTOMDOCPROPERTY_TOKEN + "=t2", IAddIn.CUSTOMDOCPROPERTY_EMPTY + "=" + WordUtil.PROPVALUE_TRUE));
             Assert.True(empty.Closed);
             Assert.Equal("", world.Word.ActiveDocument.Text);
-            Assert.Contains("addin_token=t2", ((ISideBar)Pane.Active.Control).TargetUri.ToString());
+            Assert.Contains("addin_token=t2", ((ISideBar)ActivePane.Control).TargetUri.ToString());
 
             Word.Document plain = world.Word.Documents.Open(TempFile("plain.txt", "x", IAddIn.CUSTOMDOCPROPERTY_BASE_URL + "=" + OfficeFixture.PortalUrl));
-            Assert.Null(Pane.Active);
+            Assert.Null(ActivePane);
             Assert.Equal(0, ((DocumentProperties)plain.CustomDocumentProperties).Count);
         }
 
@@ -151,7 +145,7 @@ namespace NorlaniaAddIns.Tests
             page.Call(IAddIn.IN_SELECT_ALL);
             Assert.Equal(document.Content.End, world.Window.Selection.End);
             page.Call(IAddIn.IN_SET_SIDEBAR_VISIBLE, false);
-            Assert.False(Pane.Active.Visible);
+            Assert.False(ActivePane.Visible);
 
             page.Call(IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "letter.txt", contentAsByteArray = Encoding.UTF8.GetBytes("Dear Sir") });
             Assert.True(document.Closed);
