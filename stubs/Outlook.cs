@@ -174,7 +174,6 @@ namespace Microsoft.Office.Interop.Outlook
         public Application Application { get; }
         public string Name { get; private set; }
         public int Type { get; set; } = (int)OlMailRecipientType.olTo;
-        public bool Resolved { get; private set; }
         public AddressEntry AddressEntry { get; private set; }
         public string Address { get { return AddressEntry?.Address; } }
 
@@ -184,7 +183,6 @@ namespace Microsoft.Office.Interop.Outlook
             OutlookParse.Split(text, out string name, out string address);
             if (address == null) return false;
             AddressEntry = new AddressEntry(name, address);
-            Resolved = true;
             return true;
         }
     }
@@ -308,7 +306,6 @@ namespace Microsoft.Office.Interop.Outlook
         public PropertyAccessor PropertyAccessor { get; } = new PropertyAccessor();
         public Attachments Attachments { get; } = new Attachments();
         public bool Saved { get; internal set; }
-        public int SaveCount { get; private set; }
         public virtual string Body { get; set; }
 
         public string Subject
@@ -323,11 +320,7 @@ namespace Microsoft.Office.Interop.Outlook
             propertyChange?.Invoke(property);
         }
 
-        public void Save()
-        {
-            Saved = true;
-            SaveCount++;
-        }
+        public void Save() { Saved = true; }
 
         internal bool RaiseOpen()
         {

@@ -44,7 +44,6 @@ namespace Microsoft.Office.Interop.Word
         private Window activeWindow;
 
         public string Version { get; set; } = "16.0";
-        public bool Quitted { get; private set; }
         public string ClipboardText { get; set; }
         internal bool BulletDefault;
 
@@ -52,19 +51,17 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get { return activeWindow; } }
         public Document ActiveDocument { get { return activeWindow?.Document; } }
         public Selection Selection { get { return activeWindow?.Selection; } }
-        public int ActivateCount { get; private set; }
 
         public event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
         public event ApplicationEvents4_DocumentChangeEventHandler DocumentChange;
         public event ApplicationEvents4_WindowActivateEventHandler WindowActivate;
         public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
 
-        public void Activate() { ActivateCount++; }
+        public void Activate() { }
 
         public void Quit(object SaveChanges = null, object OriginalFormat = null, object RouteDocument = null)
         {
             foreach (var document in documents.ToArray()) document.Close(SaveChanges);
-            Quitted = true;
         }
 
         internal Selection SelectionOf(Document document) { return document.ActiveWindow.Selection; }
