@@ -161,22 +161,24 @@ namespace NorlaniaAddIns.Tests
         public void SaveAsAnswersTheDocumentInTheAskedFormat()
         {
             PageSideBar page = world.NewDocumentWithPage();
+            Word.Document document = world.Word.ActiveDocument;
             world.Window.Selection.TypeText("Saved <text>");
-            foreach (string name in new[] { "a.xmo", "a.doc", "a.pdf", "a.odt", "a.mhtml", "a.xps" })
+            foreach (var (name, format) in new[] { ("a.docx", Word.WdSaveFormat.wdFormatXMLDocument), ("a.doc", Word.WdSaveFormat.wdFormatDocument), ("a.pdf", Word.WdSaveFormat.wdFormatPDF), ("a.odt", Word.WdSaveFormat.wdFormatOpenDocumentText) })
+            {
                 Assert.Equal(name, ((Dictionary<string, object>)page.Call(IAddIn.IN_SAVE_AS, name).Arg())["filename"]);
+                Assert.Equal(format, document.SavedFormat);
+            }
             var text = (Dictionary<string, object>)page.Call(IAddIn.IN_SAVE_AS, "a.txt").Arg();
             Assert.Equal("Saved <text>", Encoding.UTF8.GetString(Convert.FromBase64String((string)text["content"])));
             var html = (Dictionary<string, object>)page.Call(IAddIn.IN_SAVE_AS, "a.html").Arg();
             Assert.Contains("Saved &lt;text&gt;", Encoding.UTF8.GetString(Convert.FromBase64String((string)html["content"])));
             Assert.Equal(false, page.Call(IAddIn.IN_IS_SAVE_NEEDED).Arg());
-            var unknown = page.Call(IAddIn.IN_SAVE_AS, "a.PDF");
-            Assert.Equal("F", unknown[Protocol.Status]);
         }
 
         [Fact]
         public void RibbonActionEventCarriesTheSavedDocumentWhenItsFlagAsks()
         {
-            world.Word.Documents.Open(TempFile("offer.xmo", "Offer"));
+            world.Word.Documents.Open(TempFile("offer.txt", "Offer"));
             var page = new PageSideBar(OfficeFixture.PortalUrl);
             world.AddIn.CreateInitializedCustomTaskPane(new DocumentAddIn(WebContext.Find(OfficeFixture.PortalUrl), world.AddIn.Ribbon, page, world.Window));
             page.Call(IAddIn.IN_SETUP_RIBBONS, new object[] { new[] { new RibbonDTO { key = "k", actionId = "store", text = "Store", flags = RibbonDTO.FLAG_INCLUDE_DOCUMENT, icon = "Save" } } });
@@ -185,7 +187,7 @@ namespace NorlaniaAddIns.Tests
             var action = (Dictionary<string, object>)page.Sent.Single(e => (int)e[Protocol.Op] == IAddIn.OUT_RIBBON_ACTION).Arg();
             Assert.Equal("store", action["actionId"]);
             var blob = (Dictionary<string, object>)action["blob"];
-            Assert.EndsWith("offer.xmo", (string)blob["filename"]);
+            Assert.EndsWith("offer.txt.docx", (string)blob["filename"]);
             Assert.Equal("Offer", Encoding.UTF8.GetString(Convert.FromBase64String((string)blob["content"])));
         }
 

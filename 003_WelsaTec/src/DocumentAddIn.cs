@@ -201,8 +201,6 @@ namespace WelsaTec
                 {
                     currentDocFile = currentDocFile + ".docx";
                 }
-                // The ".docx" name goes through SaveAs, whose switch has no "docx" case, so this
-                // call reaches the Unsupported format exception.
                 return SaveAs(currentDocFile);
             }
             finally { com.ReleaseAll(); }
@@ -217,6 +215,7 @@ namespace WelsaTec
             word.WdSaveFormat saveFormat;
             // The match is case-sensitive, so "PDF" is rejected while "pdf" is accepted.
             switch(ext) {
+                case "docx":
                 case "xmo":  saveFormat = word.WdSaveFormat.wdFormatXMLDocument;  break;
                 case "doc":  saveFormat = word.WdSaveFormat.wdFormatDocument;  break;
                 case "pdf":  saveFormat = word.WdSaveFormat.wdFormatPDF;  break;
