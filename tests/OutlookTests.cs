@@ -312,7 +312,7 @@ namespace NorlaniaAddIns.Tests
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
-                Inspector mail = OpenTrigger(world.ReceivedMail("Trigger", "X-Add-In-NORLANIA-Base-Url: " + OfficeFixture.OtherUrl + "\r\nX-Add-In-NORLANIA-Token: abc\r\n"));
+                Inspector mail = OpenTrigger(world.ReceivedMail("Trigger", "Received: from a by b\r\nReceived: from c by a\r\nX-Add-In-NORLANIA-Base-Url: " + OfficeFixture.OtherUrl + "\r\nX-Add-In-NORLANIA-Token: abc\r\n"));
                 Assert.Equal("http://localhost:8080/test-other/cecc/catalogapiredirection.ashx?addin_type=messages&addin_token=abc&forceNewClientSession=1", world.SideBar(mail).TargetUri.ToString());
                 mail.Close(OlInspectorClose.olDiscard);
 
@@ -337,7 +337,7 @@ namespace NorlaniaAddIns.Tests
             Assert.Equal("1", headers["X-A"]);
             Assert.False(headers.ContainsKey("X-Last"));
             MailItem twice = world.ReceivedMail("Twice", "Received: a\r\nReceived: b\r\n");
-            Assert.Throws<ArgumentException>(() => OutlookUtil.GetMailHeaders(new ComRegistry(), twice));
+            Assert.Equal("a", OutlookUtil.GetMailHeaders(new ComRegistry(), twice)["Received"]);
         }
 
         [Fact]

@@ -800,9 +800,9 @@ namespace SelvoRio
         {
             string headers = GetMailHeaderString(com, item);
             // Keys are header names exactly as written and are compared case-sensitively.
-            // ToDictionary throws ArgumentException when a name occurs twice, as with several
-            // Received lines. Regex.Matches throws on a null header string.
-            return (Dictionary<string, string>)(Regex.Matches(headers, HEADERS_REGEX, RegexOptions.Multiline).Cast<Match>().ToDictionary(p => p.Groups["name"].Value, p => p.Groups["value"].Value));
+            // A name that occurs twice, as with several Received lines, keeps its first value.
+            // Regex.Matches throws on a null header string.
+            return (Dictionary<string, string>)(Regex.Matches(headers, HEADERS_REGEX, RegexOptions.Multiline).Cast<Match>().GroupBy(p => p.Groups["name"].Value).ToDictionary(g => g.Key, g => g.First().Groups["value"].Value));
         }
 
         public static string GetNorlaniaProperty(ComRegistry com, object item0, string name)
