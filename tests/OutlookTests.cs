@@ -299,8 +299,10 @@ namespace NorlaniaAddIns.Tests
                 archive.CreateEntry("img/unused.png").Open().Dispose();
             }
             Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "mail.zip", contentAsByteArray = zip.ToArray() });
-            Assert.Equal("<img src=\"cid2:img_logo.png\">", mail.HTMLBody);
-            Assert.Equal("logo.png", mail.Attachments.Cast<Attachment>().Single().DisplayName);
+            Assert.Equal("<img src=\"cid:img_logo.png\">", mail.HTMLBody);
+            Attachment logo = mail.Attachments.Cast<Attachment>().Single();
+            Assert.Equal("logo.png", logo.DisplayName);
+            Assert.Equal("img_logo.png", logo.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"));
             Assert.Equal("F", Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "mail.HTML", contentAsByteArray = new byte[0] })[Protocol.Status]);
             inspector.Close(OlInspectorClose.olDiscard);
         }

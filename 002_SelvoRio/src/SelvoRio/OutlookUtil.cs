@@ -1123,11 +1123,11 @@ namespace SelvoRio
                             var att = com.Register(com.Register(item.Attachments).Add(f2.FullName, (int)OlAttachmentType.olByValue, null, f2.Name));
                             // Slashes become underscores in the value stored on the attachment.
                             // "img/logo.png" is stored as "img_logo.png", and its reference is
-                            // rewritten to "cid2:img_logo.png".
+                            // rewritten to "cid:img_logo.png".
                             var name2  = name.Replace('/', '_');
                             Log.Trace("OutlookUtil::InsertMailContentFromZIP: add property '" + name2, null);
                             com.Register(att.PropertyAccessor).SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", name2);
-                            html = html.Replace("\"cid:" + name + "\"", "\"cid2:" + name2 + "\"");
+                            html = html.Replace("\"cid:" + name + "\"", "\"cid:" + name2 + "\"");
                         } else {
                             Log.Trace("OutlookUtil::InsertMailContentFromZIP: skip attachment '"+name+"' ...", null);
                         }
