@@ -26,6 +26,7 @@ namespace Microsoft.Office.Interop.Word
     public enum WdFieldType { wdFieldDocVariable = 64 }
     public enum WdInformation { wdHeaderFooterType = 33 }
     public enum WdRecoveryType { wdFormatOriginalFormatting = 16 }
+    public enum WdCollapseDirection { wdCollapseStart = 1, wdCollapseEnd = 0 }
 
     public delegate void ApplicationEvents4_DocumentOpenEventHandler(Document Doc);
     public delegate void ApplicationEvents4_DocumentChangeEventHandler();

@@ -312,6 +312,9 @@ namespace Microsoft.Office.Interop.Word
 
         internal void Collapse(int position) { SetRange(Story, position, position); }
 
+        /// <summary>Shrinks the selection to its start, or to its end with wdCollapseEnd.</summary>
+        public void Collapse(object Direction = null) { Collapse(Equals(Direction, WdCollapseDirection.wdCollapseEnd) ? End : Start); }
+
         /// <summary>Replaces the selection with the text; a line break becomes a paragraph mark.</summary>
         public void TypeText(string Text)
         {

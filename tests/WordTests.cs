@@ -362,13 +362,13 @@ namespace NorlaniaAddIns.Tests
                 world.Window.Selection.TypeText("See");
                 page.Call(IAddIn.IN_INSERT_HYPERLINK, new HyperlinkDTO("cust-7", new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_ITALIC, "ACME")) { screenTip = "Customer" });
                 Word.Hyperlink link = document.Hyperlinks[1];
-                Assert.Equal("SeeACME", document.Text);
+                Assert.Equal("See ACME", document.Text);
                 Assert.Equal("cust-7", link.SubAddress.FromBase64());
                 Assert.Equal("Customer", link.ScreenTip);
                 page.Call(IAddIn.IN_MODIFY_HYPERLINK, "cust-7", "ACME Ltd", null);
-                Assert.Equal("SeeACME Ltd", document.Text);
+                Assert.Equal("See ACME Ltd", document.Text);
                 page.Call(IAddIn.IN_REMOVE_HYPERLINK, "cust-7");
-                Assert.Equal("See", document.Text);
+                Assert.Equal("See ", document.Text);
                 Assert.Equal(0, document.Hyperlinks.Count);
             });
         }

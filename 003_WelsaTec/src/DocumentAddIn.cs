@@ -582,6 +582,7 @@ namespace WelsaTec
                 // A space is added before the link so that it does not merge with the preceding
                 // text.
                 ThisSelection(com).InsertAfter(" ");
+                ThisSelection(com).Collapse(word.WdCollapseDirection.wdCollapseEnd);
 
                 InlineText_Set_Styles(ThisSelection(com), h.text);
                 
