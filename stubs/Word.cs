@@ -279,7 +279,7 @@ namespace Microsoft.Office.Interop.Word
         internal Row AddRow(int columns)
         {
             var row = new Row(this);
-            for (int c = 0; c < columns; c++) row.CellList.Add(new Cell(this, row));
+            for (int c = 0; c < columns; c++) row.CellList.Add(new Cell(this, row) { Alignment = RowList.LastOrDefault()?.CellList[c].Alignment });
             RowList.Add(row);
             return row;
         }
@@ -333,6 +333,8 @@ namespace Microsoft.Office.Interop.Word
     {
         internal readonly Story Story;
         internal readonly Table Table;
+        /// <summary>The alignment that text typed in the cell takes; a new row copies the row above.</summary>
+        internal WdParagraphAlignment? Alignment;
 
         internal Cell(Table table, Row row)
         {
@@ -362,8 +364,21 @@ namespace Microsoft.Office.Interop.Word
             this.index = index;
         }
 
-        /// <summary>Selects the column's first cell.</summary>
-        public void Select() { table.RowList[0].CellList[index].Select(); }
+        /// <summary>Selects the column: an alignment set on the selection then goes to each of its cells.</summary>
+        public void Select()
+        {
+            table.RowList[0].CellList[index].Select();
+            table.Story.Document.Application.SelectionOf(table.Story.Document).Column = this;
+        }
+
+        internal void Align(WdParagraphAlignment alignment)
+        {
+            foreach (Cell cell in table.RowList.Select(r => r.CellList[index]))
+            {
+                cell.Alignment = alignment;
+                if (cell.Story.Length > 0) cell.Story.Add(new FormatRun { Alignment = alignment }, 0, cell.Story.Length);
+            }
+        }
     }
 
     /// <summary>A picture or an embedded object, kept with what it was made from.</summary>

@@ -146,15 +146,19 @@ namespace Microsoft.Office.Interop.Word
 
     public class ParagraphFormat
     {
+        private readonly Selection selection;
         private WdParagraphAlignment alignment;
+
+        internal ParagraphFormat(Selection selection) { this.selection = selection; }
 
         /// <summary>An alignment set since the last typing, which the next typed text takes.</summary>
         internal bool Pending;
 
+        /// <summary>On a selected column it aligns the column's cells; else the next typed text takes it.</summary>
         public WdParagraphAlignment Alignment
         {
             get { return alignment; }
-            set { alignment = value; Pending = true; }
+            set { alignment = value; if (selection.Column != null) selection.Column.Align(value); else Pending = true; }
         }
     }
 
@@ -279,11 +283,14 @@ namespace Microsoft.Office.Interop.Word
     public class Selection : Range
     {
         private readonly Font font;
-        private readonly ParagraphFormat paragraphFormat = new ParagraphFormat();
+        private readonly ParagraphFormat paragraphFormat;
+        /// <summary>The column that Column.Select chose, until the selection moves.</summary>
+        internal Column Column;
 
         internal Selection(Story story) : base(story, 0, 0)
         {
             font = new Font(this);
+            paragraphFormat = new ParagraphFormat(this);
         }
 
         public new Font Font { get { return font; } }
@@ -305,6 +312,7 @@ namespace Microsoft.Office.Interop.Word
         internal void SetRange(Story story, int start, int end)
         {
             Story = story;
+            Column = null;
             this.start = Math.Max(0, Math.Min(start, story.Length));
             this.end = Math.Max(this.start, Math.Min(end, story.Length));
             Document.Application.OnSelectionChange(this);
@@ -323,7 +331,7 @@ namespace Microsoft.Office.Interop.Word
                 text = "\u2022 " + text;
             int at = Start;
             Story.Replace(Start, End, text);
-            font.ApplyTo(Story, at, at + text.Length, paragraphFormat.Pending ? paragraphFormat.Alignment : (WdParagraphAlignment?)null);
+            font.ApplyTo(Story, at, at + text.Length, paragraphFormat.Pending ? paragraphFormat.Alignment : Story.Cell?.Alignment);
             paragraphFormat.Pending = false;
             Collapse(at + text.Length);
         }

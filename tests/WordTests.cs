@@ -135,7 +135,7 @@ namespace NorlaniaAddIns.Tests
 
             page.Call(IAddIn.IN_INSERT_NEW_LINE, false);
             page.Call(IAddIn.IN_INSERT_LIST, new object[] { new[] { new TextDTO { text = "one" }, new TextDTO { text = "two" } } });
-            page.Call(IAddIn.IN_INSERT_TABLE, new object[] { new[] { new TextDTO { text = "Name" }, new TextDTO { text = "Price" } }, new[] { new[] { new TextDTO { text = "A" } }, new[] { new TextDTO { text = "B" }, new TextDTO { text = "2" } } } });
+            page.Call(IAddIn.IN_INSERT_TABLE, new object[] { new[] { new TextDTO { text = "Name" }, new TextDTO(TextDTO.ALIGN_RIGHT, TextDTO.STYLE_NONE, "Price") }, new[] { new[] { new TextDTO { text = "A" } }, new[] { new TextDTO { text = "B" }, new TextDTO { text = "2" } } } });
             page.Call(IAddIn.IN_INSERT_DOCVARIABLE_FIELD, "Total");
             Assert.Equal("Title\nBody\n\u2022 one\n\u2022 two\nTotal", document.Text);
             Assert.Equal("Name | Price\nA | \nB | 2", document.Tables[1].ToString());
