@@ -306,6 +306,7 @@ namespace Microsoft.Office.Interop.Outlook
         public PropertyAccessor PropertyAccessor { get; } = new PropertyAccessor();
         public Attachments Attachments { get; } = new Attachments();
         public bool Saved { get; internal set; }
+        public OlSaveAsType? SavedAsType { get; private set; }
         public virtual string Body { get; set; }
 
         public string Subject
@@ -339,6 +340,7 @@ namespace Microsoft.Office.Interop.Outlook
             if (Equals(Type, OlSaveAsType.olHTML) || Equals(Type, OlSaveAsType.olMHTML))
                 content = "<html><body><pre>" + System.Net.WebUtility.HtmlEncode(content) + "</pre></body></html>";
             System.IO.File.WriteAllText(Path, content, new UTF8Encoding(false));
+            SavedAsType = Type as OlSaveAsType?;
         }
 
         protected virtual IEnumerable<KeyValuePair<string, string>> Describe()

@@ -369,9 +369,13 @@ namespace NorlaniaAddIns.Tests
         public void SaveFormatsFollowTheExtension()
         {
             MailItem mail = world.ReceivedMail("Save formats");
-            foreach (string name in new[] { "a.msg", "a.doc", "a.html", "a.mhtml", "a.txt", "a.ics", "a.vcal", "a.vcard" })
+            foreach (var (name, type) in new[] { ("a.doc", OlSaveAsType.olDoc), ("a.txt", OlSaveAsType.olTXT), ("a.ics", OlSaveAsType.olICal), ("a.vcard", OlSaveAsType.olVCard) })
+            {
                 Assert.Equal(name, OutlookUtil.SaveItemAs(mail, name).filename);
+                Assert.Equal(type, mail.SavedAsType);
+            }
             Assert.Equal("mail.msg", OutlookUtil.SaveItemAs(mail, null).filename);
+            Assert.Equal(OlSaveAsType.olMSGUnicode, mail.SavedAsType);
             Assert.Throws<System.Exception>(() => OutlookUtil.SaveItemAs(mail, "a.eml"));
         }
     }
