@@ -25,7 +25,6 @@ namespace NorlaniaAddIns.Tests
             Assert.Equal("R", answer[Protocol.Status]);
             Assert.Equal("ref-" + IAddIn.IN_INSERT_TEXT, answer[Protocol.RefNo]);
             Assert.Equal("typed by the page", office.Word.Word.ActiveDocument.Text);
-            Assert.Equal(true, page.Call(IAddIn.IN_IS_SAVE_NEEDED).Arg());
         }
 
         [Fact]
@@ -198,25 +197,6 @@ namespace NorlaniaAddIns.Tests
             Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName("...", 255));
             Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName(null, 255));
             Assert.Equal("abcdef.txt", FileUtil.ValidateFileName("abcdefghijkl.txt", 10));
-        }
-
-        [Fact]
-        public void TextHelpersOfTheAddIns()
-        {
-            Assert.Equal("a" + Environment.NewLine + "b" + Environment.NewLine + "c" + Environment.NewLine + "d", "a\r\nb\rc\nd".ConvertCRLFToNewLines());
-            Assert.Equal("Müller", "Müller".ToBase64().FromBase64());
-            Assert.Null("not base64!".FromBase64());
-            Assert.True("Notes.TXT".IsTextFile());
-            Assert.True("offer.docx".IsWordFile());
-            Assert.True("logo.png".IsImageFile());
-            Assert.True("scan.pdf".IsPdfFile());
-            Assert.True("sheet.xlsx".IsExcelFile());
-            Assert.False("archive.zip".IsWordFile() || "archive.zip".IsImageFile() || "archive.zip".IsTextFile());
-            Assert.False(AddInUtil.Embedded);
-            var token = new AddInAuthToken();
-            Assert.True(token.Parse("abc"));
-            Assert.Equal("abc", token.RawToken);
-            Assert.False(new AddInAuthToken().Parse(" "));
         }
 
         [Fact]

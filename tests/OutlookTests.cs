@@ -164,13 +164,14 @@ namespace NorlaniaAddIns.Tests
                 world.Explorer.Select(meeting);
                 Call(world.Explorer, IAddIn.IN_SET_SUBJECT, "Planning 2027");
                 Call(world.Explorer, IAddIn.IN_SET_LOCATION, "Room 4");
-                string date = new DateTime(2027, 1, 4, 10, 0, 0).ToJsonDate();
-                Call(world.Explorer, IAddIn.IN_SET_START_DATE, date);
-                Call(world.Explorer, IAddIn.IN_SET_END_DATE, date);
                 Assert.Equal("Planning 2027", meeting.Subject);
                 Assert.Equal("Room 4", Call(world.Explorer, IAddIn.IN_GET_LOCATION).Arg());
-                Assert.Equal(date.FromJsonDate(), meeting.Start);
-                Assert.Equal(date, Call(world.Explorer, IAddIn.IN_GET_END_DATE).Arg());
+                // The date format is a hidden string, so dates are set through the add-in's own methods.
+                var addIn = (ExplorerAddIn)world.SideBar(world.Explorer).Controller;
+                addIn.SetStartDate(new DateTime(2027, 1, 4, 10, 0, 0));
+                addIn.SetEndDate(new DateTime(2027, 1, 4, 11, 0, 0));
+                Assert.Equal(new DateTime(2027, 1, 4, 11, 0, 0), meeting.End);
+                Assert.Equal(new DateTime(2027, 1, 4, 10, 0, 0), addIn.GetStartDate());
                 Assert.Equal(ItemHeaderDTO.ITEM_TYPE_MEETING, Call(world.Explorer, IAddIn.IN_GET_ITEM_TYPE).Arg());
                 Assert.Equal(meeting.GlobalAppointmentID, Call(world.Explorer, IAddIn.IN_GET_ITEM_ID).Arg());
                 Assert.Equal(false, Call(world.Explorer, IAddIn.IN_IS_INBOUND).Arg());

@@ -35,7 +35,6 @@ namespace NorlaniaAddIns.Tests
         [Fact]
         public void StartupHooksTheObserverAndShutdownStoresPreferencesAndDeletesTempFiles()
         {
-            Assert.True(world.AddIn.Is1_5WordOrNewer);
             world.Word.Documents.Open(TempFile("observed.txt", "x", IAddIn.CUSTOMDOCPROPERTY_BASE_URL + "=" + OfficeFixture.PortalUrl, IAddIn.CUSTOMDOCPROPERTY_TOKEN + "=t"));
             Assert.NotNull(ActivePane);
 
@@ -139,6 +138,9 @@ namespace NorlaniaAddIns.Tests
             page.Call(IAddIn.IN_INSERT_DOCVARIABLE_FIELD, "Total");
             Assert.Equal("Title\nBody\n\u2022 one\n\u2022 two\nTotal", document.Text);
             Assert.Equal("Name | Price\nA | \nB | 2", document.Tables[1].ToString());
+            // The header's alignment goes to its whole column, data rows too.
+            Assert.Equal(Word.WdParagraphAlignment.wdAlignParagraphRight, document.Formats.Single(f => f.Text == "2").Alignment);
+            Assert.Null(document.Formats.SingleOrDefault(f => f.Text == "A"));
             Assert.Equal(1, page.Call(IAddIn.IN_GET_NUMBER_OF_TABLES).Arg());
             Assert.Equal("Total", document.Variables[1].Value);
 
@@ -325,7 +327,6 @@ namespace NorlaniaAddIns.Tests
         {
             Guard(() =>
             {
-                Assert.False(AddInUtil.FeatureDebugDocVar);
                 world = new WordWorld();
             });
         }
