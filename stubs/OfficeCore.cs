@@ -1,8 +1,6 @@
 // Stand-in for the Office host's Microsoft.Office.Core ribbon interfaces (office.dll), which
 // belong to Office and are not served. RibbonUI and RibbonControl play the host's part: Office
 // hands such objects to the add-in's ribbon callbacks.
-using System.Collections.Generic;
-
 namespace Microsoft.Office.Core
 {
     public interface IRibbonExtensibility
@@ -29,16 +27,14 @@ namespace Microsoft.Office.Core
         RibbonControlSizeLarge = 1
     }
 
-    /// <summary>The host's ribbon: it records what the add-in asked it to redraw or activate.</summary>
+    /// <summary>The host's ribbon: it counts the add-in's requests to redraw it whole.</summary>
     public class RibbonUI : IRibbonUI
     {
         public int InvalidateCount { get; private set; }
-        public List<string> InvalidatedControls { get; } = new List<string>();
-        public string ActiveTab { get; private set; }
 
         public void Invalidate() { InvalidateCount++; }
-        public void InvalidateControl(string ControlID) { InvalidatedControls.Add(ControlID); }
-        public void ActivateTab(string ControlID) { ActiveTab = ControlID; }
+        public void InvalidateControl(string ControlID) { }
+        public void ActivateTab(string ControlID) { }
     }
 
     /// <summary>The control Office passes to a callback: its id and the window it sits in.</summary>

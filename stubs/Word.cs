@@ -569,7 +569,6 @@ namespace Microsoft.Office.Interop.Word
 
         internal Characters(Story story) { this.story = story; }
 
-        public int Count { get { return story.Length; } }
         public Range Last { get { return new Range(story, Math.Max(0, story.Length - 1), story.Length); } }
     }
 }
