@@ -23,7 +23,7 @@ namespace SelvoRio
         var com = new ComRegistry ();
         try
         {
-          object item = com.Register(inspector.CurrentItem);
+          object item = com.Register (inspector.CurrentItem);
           Log.Debug ("Inspecting mail with caption " + inspector.Caption);
           // Headers are tried first. Custom properties are read only when headers lack the base
           // URL or token, and each reader resets the fields, so sources never mix.
