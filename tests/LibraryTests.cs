@@ -40,6 +40,19 @@ namespace NorlaniaAddIns.Tests
         }
 
         [Fact]
+        public void FileUrlOfAProgramIsNotStarted()
+        {
+            PageSideBar page = office.Word.NewDocumentWithPage();
+            Log.Level = LogLevel.DEBUG;
+            try
+            {
+                Assert.Equal("R", page.Call(IAddIn.IN_OPEN_URL_IN_BROWSER, "file:///tmp/setup.exe")[Protocol.Status]);
+                Assert.Contains("OpenUrlInBrowser ignored 'file:///tmp/setup.exe'", File.ReadAllText(Log.ActiveLogFile));
+            }
+            finally { Log.Level = LogLevel.WARNING; }
+        }
+
+        [Fact]
         public void EventsGoOutThroughMscom2js()
         {
             PageSideBar page = office.Word.NewDocumentWithPage();
@@ -113,18 +126,22 @@ namespace NorlaniaAddIns.Tests
             int width = Preferences.Instance.WordTaskPaneWidth;
             try
             {
+                Assert.Equal(500, Preferences.Instance.OneNoteTaskPaneWidth);
                 Preferences.Instance.WordTaskPaneWidth = 640;
+                Preferences.Instance.OneNoteTaskPaneWidth = 620;
                 Preferences.Store();
                 Assert.Equal(640, RegistryUtil.ReadPreference("WordTaskPaneWidth", 0));
                 Preferences.Instance.SetStartup(StartupMode.Info);
                 Preferences.Load();
                 Assert.Equal(LogLevel.INFO, Log.Level);
                 Assert.Equal(640, Preferences.Instance.WordTaskPaneWidth);
+                Assert.Equal(620, Preferences.Instance.OneNoteTaskPaneWidth);
             }
             finally
             {
                 Preferences.Instance.SetStartup(StartupMode.Default);
                 Preferences.Instance.WordTaskPaneWidth = width;
+                Preferences.Instance.OneNoteTaskPaneWidth = 500;
                 Preferences.Store();
                 Preferences.Load();
             }
@@ -193,6 +210,25 @@ namespace NorlaniaAddIns.Tests
             Assert.True(File.Exists(kept));
             File.Delete(kept);
 
+            // A cached file moves to the same subfolder under the temp folder.
+            string sub = "cache-" + Guid.NewGuid().ToString("N");
+            string cached = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), sub, "page.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            File.WriteAllText(cached, "cached");
+            string moved = null;
+            try
+            {
+                moved = FileUtil.MoveInternetCacheToTemp(cached, true);
+                Assert.Equal("cached", File.ReadAllText(moved));
+                Assert.Equal(Path.GetFullPath(Path.Combine(Path.GetTempPath(), sub)), Path.GetDirectoryName(Path.GetFullPath(moved)));
+                Assert.False(File.Exists(cached));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(cached), true);
+                if (moved != null) Directory.Delete(Path.GetDirectoryName(moved), true);
+            }
+
             Assert.Equal("aUNNAMED_FILEb", FileUtil.ValidateFileName("a/b_12", 255));
             Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName("...", 255));
             Assert.Equal("UNNAMED_FILE", FileUtil.ValidateFileName(null, 255));
@@ -216,6 +252,39 @@ namespace NorlaniaAddIns.Tests
             Assert.Equal(portal.BackColor.ToArgb(), ((System.Drawing.Bitmap)framed.Image).GetPixel(0, 0).ToArgb());
             Assert.Equal(System.Drawing.Color.White.ToArgb(), ((System.Drawing.Bitmap)framed.Image).GetPixel(7, 7).ToArgb());
             Assert.Same(image, ((ImagePictureDisp)RibbonImageProvider.GetPictureDisp(image, null)).Image);
+
+            // The picture stream reads from its first byte, each time it is handed out, and seeks
+            // to its end.
+            for (int i = 0; i < 2; i++)
+            {
+                byte[] png = new byte[8];
+                var stream = RibbonImageProvider.GetPictureStream(image, portal);
+                stream.Read(png, png.Length, IntPtr.Zero);
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, png);
+                stream.Stat(out var stat, 1);
+                IntPtr position = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
+                try
+                {
+                    stream.Seek(0, (int)SeekOrigin.End, position);
+                    Assert.Equal(stat.cbSize, System.Runtime.InteropServices.Marshal.ReadInt64(position));
+                }
+                finally { System.Runtime.InteropServices.Marshal.FreeHGlobal(position); }
+            }
+        }
+
+        [Fact]
+        public void BrowserFormBuildsOneBrowserHoweverOftenItIsPainted()
+        {
+            using (var form = new WorkaroundForm(new SideBarControl(new Uri(OfficeFixture.PortalUrl)), new Uri(OfficeFixture.PortalUrl), System.Drawing.Color.Teal))
+            {
+                form.Show();
+                form.Refresh();
+                WebBrowser browser = form.IE11Control;
+                form.Refresh();
+                Assert.NotNull(browser);
+                Assert.Same(browser, form.IE11Control);
+                Assert.Single(form.Controls);
+            }
         }
     }
 }

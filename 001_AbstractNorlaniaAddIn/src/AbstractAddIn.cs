@@ -308,8 +308,23 @@ namespace AbstractNorlaniaAddIn {
 
 		private SelectionEventDTO m_oldSelectionEvent;
 
+		/// <summary>
+		/// Extensions that the shell runs as programs instead of opening them as documents.
+		/// </summary>
+		private static readonly string[] PROGRAM_EXTENSIONS = { ".exe", ".com", ".bat", ".cmd", ".pif", ".scr", ".msi", ".msp", ".lnk", ".cpl", ".hta", ".js", ".jse", ".vbs", ".vbe", ".wsf", ".wsh", ".ps1", ".jar", ".reg", ".url", ".application", ".appref-ms" };
+
+		/// <summary>
+		/// True when the file URL names a program; the trailing dots and spaces that the shell drops
+		/// are dropped first.
+		/// </summary>
+		private static bool IsProgram(string fileUrl) {
+			string extension = System.IO.Path.GetExtension(new Uri(fileUrl).LocalPath.TrimEnd('.', ' '));
+			return Array.IndexOf(PROGRAM_EXTENSIONS, extension.ToLowerInvariant()) >= 0;
+		}
+
 		public virtual void OpenUrlInBrowser(string url) {
-			if (url.StartsWith("file://") || url.StartsWith("mailto:")) {
+			// A file URL opens a folder or a document, never a program.
+			if ((url.StartsWith("file://") && !IsProgram(url)) || url.StartsWith("mailto:")) {
 				Log.Debug("OpenUrlInBrowser '" + url + "'");
 				Process.Start(url);
 			} else {

@@ -79,9 +79,15 @@ namespace AbstractNorlaniaAddIn {
 
             CustomTaskPane retVal = null;
             try {
-                // First throws when nothing matches; the catch turns that, and any failure reading
-                // a pane's controller, into a null result. Windows are matched by reference.
-                retVal = customTaskPanes.First(x => x != null && (x.Control is ISideBar) && (x.Control as ISideBar).Controller.Window == window);
+                // First throws when nothing matches; the catch turns that into a null result. A pane
+                // whose controller cannot be read is skipped. Windows are matched by reference.
+                retVal = customTaskPanes.First(x => {
+                    try {
+                        return x != null && (x.Control is ISideBar) && (x.Control as ISideBar).Controller.Window == window;
+                    } catch (Exception) {
+                        return false;
+                    }
+                });
             } catch (Exception) {
             }
 

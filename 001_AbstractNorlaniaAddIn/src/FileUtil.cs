@@ -156,8 +156,9 @@ namespace AbstractNorlaniaAddIn
         }
 
         /// <summary>
-        /// All errors are swallowed. The path leaves the list only after Delete succeeded. The
-        /// folder delete is not recursive, so it fails unless the folder is empty.
+        /// All errors are swallowed. The path leaves the list only after Delete succeeded. A path
+        /// that is a folder, such as a per-call temp folder, is deleted as a folder. The folder
+        /// delete is not recursive, so it fails unless the folder is empty.
         /// </summary>
         public static void DeleteTempFile(string path, bool includeFolder=false)
         {
@@ -166,7 +167,10 @@ namespace AbstractNorlaniaAddIn
                 var fileInfo = new FileInfo(path);
                 var dirInfo  = fileInfo.Directory;
 
-                fileInfo.Delete();
+                if (Directory.Exists(path))
+                    Directory.Delete(path);
+                else
+                    fileInfo.Delete();
                 tempFiles.Remove(path);
 
                 // versuchen auch das Verzeichnis zu löschen. Darin dürfte nur noch diese Datei
@@ -197,9 +201,10 @@ namespace AbstractNorlaniaAddIn
             // Paths outside the cache stay in place, and only the attribute step applies to them.
             if (path.StartsWith(InternetCache))
             {
-                // Keeps the relative subpath below the cache. The same subfolders must already
-                // exist under the temp folder, or File.Move throws.
+                // Keeps the relative subpath below the cache; its subfolders are made under the
+                // temp folder.
                 String newPath = newTemp + path.Substring(InternetCache.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(newPath));
 
                 // workaround: frühere Dateien werden nicht gelöscht, so dass neue Dateien nicht umbenannt werden können
                 if (System.IO.File.Exists(newPath))

@@ -24,6 +24,8 @@ namespace AbstractNorlaniaAddIn
             // PNG is lossless and keeps the alpha channel, so transparent areas of the image
             // survive the conversion.
             image.Save(ms, ImageFormat.Png);
+            // Saving leaves the position at the end; a reader starts at the first byte.
+            ms.Position = 0;
             
             return new ImageStreamWrapper(ms);
         }
@@ -106,8 +108,8 @@ namespace StreamAdapters
                 default:
                     return;
             }
-            // A target outside 0 to Length-1 leaves the position where it was.
-            if(newPosition >= 0 && newPosition < _underlyingStream.Length) 
+            // A target outside 0 to Length leaves the position where it was.
+            if(newPosition >= 0 && newPosition <= _underlyingStream.Length) 
             {
                 _underlyingStream.Position = newPosition;
                 if (plibNewPosition != System.IntPtr.Zero)

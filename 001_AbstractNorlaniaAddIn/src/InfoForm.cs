@@ -347,7 +347,10 @@ namespace AbstractNorlaniaAddIn
                 // = 2 + 16 + 4 = 22.
                 int x = e.Bounds.X + 2, y = e.Bounds.Top + 1;
                 Rectangle rect = new Rectangle(x, y, e.Bounds.Height - 1, e.Bounds.Height - 3);
-                e.Graphics.DrawRectangle(new Pen(Color.Black), rect);
+                using (Pen pen = new Pen(Color.Black))
+                {
+                    e.Graphics.DrawRectangle(pen, rect);
+                }
                 if (!item.BackColor.IsEmpty)
                 {
                     // The fill is inset by one pixel so the black border drawn above stays visible
@@ -356,7 +359,10 @@ namespace AbstractNorlaniaAddIn
                     rect.Y += 1;
                     rect.Width -= 1;
                     rect.Height -= 1;
-                    e.Graphics.FillRectangle(new SolidBrush(item.BackColor), rect);
+                    using (SolidBrush brush = new SolidBrush(item.BackColor))
+                    {
+                        e.Graphics.FillRectangle(brush, rect);
+                    }
                     
                 }
                 x += e.Bounds.Height + 4;

@@ -181,6 +181,7 @@ namespace AbstractNorlaniaAddIn {
 
                 // Without a stored value each panel opens 500 pixels wide.
                 Instance.WordTaskPaneWidth = RegistryUtil.ReadPreference("WordTaskPaneWidth", 500);
+                Instance.OneNoteTaskPaneWidth = RegistryUtil.ReadPreference("OneNoteTaskPaneWidth", 500);
                 Instance.OutlookExplorerTaskPaneWidth = RegistryUtil.ReadPreference("OutlookExplorerTaskPaneWidth", 500);
                 Instance.OutlookMailReadTaskPaneWidth = RegistryUtil.ReadPreference("OutlookMailReadTaskPaneWidth", 500);
                 Instance.OutlookMailComposeTaskPaneWidth = RegistryUtil.ReadPreference("OutlookMailComposeTaskPaneWidth", 500);
@@ -213,6 +214,7 @@ namespace AbstractNorlaniaAddIn {
                 // SetStartup, and the feature mask, signature, script error and browser values are
                 // never written by this class.
                 RegistryUtil.WritePreference("WordTaskPaneWidth", Instance.WordTaskPaneWidth, true);
+                RegistryUtil.WritePreference("OneNoteTaskPaneWidth", Instance.OneNoteTaskPaneWidth, true);
                 RegistryUtil.WritePreference("OutlookExplorerTaskPaneWidth", Instance.OutlookExplorerTaskPaneWidth, true);
                 RegistryUtil.WritePreference("OutlookMailReadTaskPaneWidth", Instance.OutlookMailReadTaskPaneWidth, true);
                 RegistryUtil.WritePreference("OutlookMailComposeTaskPaneWidth", Instance.OutlookMailComposeTaskPaneWidth, true);

@@ -457,9 +457,10 @@ namespace AbstractNorlaniaAddIn {
 		public static string InternalVersionedKey(RegistryKey hive, params string[] keys) {
 			return SafeAction.Call(() => {
 				foreach (string key in keys) {
-					RegistryKey SubTree = hive.OpenSubKey(key);
-					if (SubTree != null) {
-						return key;
+					using (RegistryKey SubTree = hive.OpenSubKey(key)) {
+						if (SubTree != null) {
+							return key;
+						}
 					}
 				}
 				return keys[0];
@@ -472,11 +473,12 @@ namespace AbstractNorlaniaAddIn {
 			object rawValue = defaultValue;
 			return SafeAction.Call(() => {
 
-				RegistryKey Subtree = hive.OpenSubKey(key);
-				if (Subtree != null) {
-					rawValue = Subtree.GetValue(name, defaultValue);
-				} else {
-					return defaultValue;
+				using (RegistryKey Subtree = hive.OpenSubKey(key)) {
+					if (Subtree != null) {
+						rawValue = Subtree.GetValue(name, defaultValue);
+					} else {
+						return defaultValue;
+					}
 				}
 
 				if (typeof(T) == typeof(Int32)) {
@@ -508,9 +510,10 @@ namespace AbstractNorlaniaAddIn {
 				// later read falls back to the machine value.
 				if (value == null || (removeIfTypeDefault && object.Equals(value, default(T)))) {
 					// Deleting never creates the key, and a missing value is not an error.
-					RegistryKey Subtree = hive.OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
-					if (Subtree != null) {
-						Subtree.DeleteValue(name, false);
+					using (RegistryKey Subtree = hive.OpenSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree)) {
+						if (Subtree != null) {
+							Subtree.DeleteValue(name, false);
+						}
 					}
 					return;
 				}
@@ -525,8 +528,9 @@ namespace AbstractNorlaniaAddIn {
 					valueToWrite = object.Equals(value, true) ? 1 : 0;
 				}
 
-				RegistryKey NewSubtree = hive.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
-				NewSubtree.SetValue(name, valueToWrite, kind);
+				using (RegistryKey NewSubtree = hive.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree)) {
+					NewSubtree.SetValue(name, valueToWrite, kind);
+				}
 			}, () => "write=" + hive.Name + Cons.cPATHSYM + key + Cons.cPATHSYM + name + Cons.cEQ + value);
 		}
 
@@ -543,11 +547,12 @@ namespace AbstractNorlaniaAddIn {
 		public static List<string> InternalEnumSubKeys(RegistryKey hive, string key) {
 			List<string> result = new List<string>();
 			SafeAction.Run(() => {
-				RegistryKey Subtree = hive.OpenSubKey(key);
-				if (Subtree != null) {
-					foreach (var subKey in Subtree.GetSubKeyNames()) {
-						if (!string.IsNullOrEmpty(subKey) && !result.Contains(subKey)) {
-							result.Add(subKey);
+				using (RegistryKey Subtree = hive.OpenSubKey(key)) {
+					if (Subtree != null) {
+						foreach (var subKey in Subtree.GetSubKeyNames()) {
+							if (!string.IsNullOrEmpty(subKey) && !result.Contains(subKey)) {
+								result.Add(subKey);
+							}
 						}
 					}
 				}

@@ -49,6 +49,8 @@ namespace AbstractNorlaniaAddIn
             IStream result;
             if (pictureStreams.TryGetValue(cacheKey, out result))
             {
+                // An earlier reader left the shared stream at its end.
+                result.Seek(0, 0, System.IntPtr.Zero);
                 return result;
             }
 
@@ -77,9 +79,11 @@ namespace AbstractNorlaniaAddIn
                 for (int num = 8, i = 0; i < num; i++)
                 {
                     Color color = 3 * i < 2 * num ? webContextBackColor : Color.White;
-                    Pen pen = new Pen(color);
-                    Rectangle rect = new Rectangle(i, i, result.Width - i - i - 1, result.Height - i - i - 1);
-                    g.DrawRectangle(pen, rect);
+                    using (Pen pen = new Pen(color))
+                    {
+                        Rectangle rect = new Rectangle(i, i, result.Width - i - i - 1, result.Height - i - i - 1);
+                        g.DrawRectangle(pen, rect);
+                    }
                 }
             }
             return result;

@@ -62,8 +62,8 @@ namespace AbstractNorlaniaAddIn {
     //
     private void SideBarForm_Paint(object c, EventArgs e) {
       SafeAction.Run(() => {
-        // Both creators lack a once-only guard, so a later paint of this form would build another
-        // browser control.
+        // Only the first paint builds the browser control; later paints only repaint.
+        if (null != IE11Control || null != WebView2Control) { return; }
         if (Preferences.Instance.WebView2Enabled) {
           new_WebView2_control();
         } else {
