@@ -373,6 +373,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private static readonly DateTime none = new DateTime(4501, 1, 1);
         private string htmlBody;
+        private byte[] rtfBody;
         private Microsoft.Office.Interop.Word.Document editor;
 
         internal MailItem(Application application) : base(application) { }
@@ -421,6 +422,20 @@ namespace Microsoft.Office.Interop.Outlook
                 Body = System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(value ?? "", "<(br|/p|/div)[^>]*>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", ""));
                 htmlBody = value;
                 Changed("HTMLBody");
+            }
+        }
+
+        /// <summary>The RTF body's bytes; setting them also sets the text body to the text without
+        /// control words and groups.</summary>
+        public object RTFBody
+        {
+            get { return rtfBody; }
+            set
+            {
+                rtfBody = (byte[])value;
+                string rtf = Regex.Replace(Encoding.ASCII.GetString(rtfBody), "\r|\n", "");
+                Body = Regex.Replace(Regex.Replace(rtf, @"\\par(?![a-z])\s?", "\n"), @"\\[a-z]+-?\d*\s?|[{}]", "");
+                Changed("RTFBody");
             }
         }
 

@@ -397,9 +397,10 @@ namespace Microsoft.Office.Interop.Word
 
         public void ClearFormatting() { }
 
+        /// <summary>"^p" stands for the paragraph mark "\r"; a line feed is not one.</summary>
         private static string Special(string text)
         {
-            return (text ?? "").Replace("^p", "\r").Replace("\r\n", "\r").Replace('\n', '\r');
+            return (text ?? "").Replace("^p", "\r");
         }
 
         /// <summary>Finds the text in the range; with wdReplaceAll every match is replaced.</summary>

@@ -255,6 +255,8 @@ namespace NorlaniaAddIns.Tests
             Call(inspector, IAddIn.IN_INSERT_TEXT0, " follows");
             Call(inspector, IAddIn.IN_REPLACE_TEXT, "offer", "quote");
             Assert.Equal("Dear Bob,\nour quote follows", mail.Body);
+            Call(inspector, IAddIn.IN_REPLACE_TEXT, "Bob,\nour", "Ann,\nyour");
+            Assert.Equal("Dear Ann,\nyour quote follows", mail.Body);
             Call(inspector, IAddIn.IN_INSERT_LIST, new object[] { new[] { new TextDTO { text = "one" }, new TextDTO { text = "two" } } });
             Call(inspector, IAddIn.IN_INSERT_TABLE, new object[] { new[] { new TextDTO { text = "Name" }, new TextDTO { text = "Price" } }, new[] { new[] { new TextDTO { text = "A" }, new TextDTO { text = "1" }, new TextDTO { text = "cut" } } } });
             Assert.Equal("Name | Price\nA | 1", document.Tables[1].ToString());
@@ -305,6 +307,15 @@ namespace NorlaniaAddIns.Tests
             Assert.Equal("logo.png", logo.DisplayName);
             Assert.Equal("img_logo.png", logo.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"));
             Assert.Equal("F", Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "mail.HTML", contentAsByteArray = new byte[0] })[Protocol.Status]);
+
+            // An RTF body file becomes the rich text body.
+            byte[] rtf = Encoding.ASCII.GetBytes("{\\rtf1\\ansi Dear {\\b Bob}\\par}");
+            zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                using (var body = archive.CreateEntry("body.rtf").Open()) body.Write(rtf, 0, rtf.Length);
+            Call(inspector, IAddIn.IN_NEW_DOCUMENT, new BlobDTO { filename = "mail.zip", contentAsByteArray = zip.ToArray() });
+            Assert.Equal(OlBodyFormat.olFormatRichText, mail.BodyFormat);
+            Assert.Equal(rtf, mail.RTFBody);
             inspector.Close(OlInspectorClose.olDiscard);
         }
 
@@ -315,7 +326,14 @@ namespace NorlaniaAddIns.Tests
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
+                // The headers are logged, the token's value not.
+                long logged = new FileInfo(Log.ActiveLogFile).Length;
+                Log.Level = LogLevel.DEBUG;
                 Inspector mail = OpenTrigger(world.ReceivedMail("Trigger", "Received: from a by b\r\nReceived: from c by a\r\nX-Add-In-NORLANIA-Base-Url: " + OfficeFixture.OtherUrl + "\r\nX-Add-In-NORLANIA-Token: abc\r\n"));
+                Log.Level = LogLevel.WARNING;
+                string log = File.ReadAllText(Log.ActiveLogFile).Substring((int)logged);
+                Assert.Contains("X-Add-In-NORLANIA-Token:", log);
+                Assert.DoesNotContain("abc", log);
                 Assert.Equal("http://localhost:8080/test-other/cecc/catalogapiredirection.ashx?addin_type=messages&addin_token=abc&forceNewClientSession=1", world.SideBar(mail).TargetUri.ToString());
                 mail.Close(OlInspectorClose.olDiscard);
 
@@ -328,7 +346,11 @@ namespace NorlaniaAddIns.Tests
                 MailItem plain = world.ReceivedMail("Plain", "Subject: Plain\r\n");
                 Assert.False(new TriggerDocumentHandler().Handle(world.Outlook.Inspectors.Add(plain)));
             }
-            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
+            finally
+            {
+                Log.Level = LogLevel.WARNING;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
 
         [Fact]

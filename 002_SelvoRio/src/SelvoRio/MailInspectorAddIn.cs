@@ -148,11 +148,10 @@ namespace SelvoRio
                 Microsoft.Office.Interop.Word._Document doc = ThisDocument(com);
                 Microsoft.Office.Interop.Word.Find find = com.Register<Microsoft.Office.Interop.Word.Find>(com.Register<Microsoft.Office.Interop.Word.Range>(doc.Content).Find);
                 find.ClearFormatting();
-                find.Text = oldText;
+                // Word marks a paragraph break with "\r", in the search text as in the replacement
+                // text, so each newline is rewritten to "\r".
+                find.Text = oldText.Replace(Environment.NewLine, "\r");
                 com.Register<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).ClearFormatting();
-                // Word marks a paragraph break with "\r" in replacement text, so each newline is
-                // rewritten to "\r" here. The search text set above is left with its newlines as
-                // they are.
                 com.Register<Microsoft.Office.Interop.Word.Replacement>(find.Replacement).Text = newText.Replace(Environment.NewLine, "\r");
                 // wdReplaceAll with wdFindContinue replaces every match in the body, not only
                 // those after the cursor. The search runs on the whole Content range, so the
@@ -220,7 +219,7 @@ namespace SelvoRio
                     // alignment is applied to the whole column.
                     ApplyAlignment(selection, headers[i]);
                 }
-                for (int i = 0; i < data.Length; i++) {
+                for (int i = 0; data != null && i < data.Length; i++) {
                     Microsoft.Office.Interop.Word.Row rw = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows).Add(Type.Missing));
                     // Data rows longer than the header row are cut to the header count, because
                     // the table only has headers.Length columns. Shorter rows leave their trailing
@@ -237,8 +236,8 @@ namespace SelvoRio
                 }
                 // After the loop the table has 1 + data.Length rows, with the header in row 1. For
                 // example, three data rows give a last row of 4, and the first cell of that row is
-                // selected.
-                com.Register<Microsoft.Office.Interop.Word.Cell>(table.Cell(1 + data.Length, 1)).Select();
+                // selected. Without data only the header row is there.
+                com.Register<Microsoft.Office.Interop.Word.Cell>(table.Cell(1 + (data == null ? 0 : data.Length), 1)).Select();
                 // Moving down one line from the last row puts the cursor below the table, so text
                 // inserted next does not land inside it.
                 selection.MoveDown(Unit: WdUnits.wdLine, Count: 1, Extend: Type.Missing);

@@ -1082,9 +1082,8 @@ namespace SelvoRio
                 var r = document.Range(endPosOfBody, document.Range(Missing.Value, Missing.Value).End);
                 Log.Trace("OutlookUtil::RestoreMailSignatureAsFormattedText: added range ["+r.Start+", "+ r.End+"].", null);
                 document.Bookmarks.Add(SIGNATURE_TEXT_KEY, r);
-
-                FileUtil.DeleteTempFile(filename, false);
             }
+            FileUtil.DeleteTempFile(filename, false);
         }
 
         private static void InsertMailContentFromZIP(ComRegistry com, MailItem item, BlobDTO blob)
@@ -1136,8 +1135,8 @@ namespace SelvoRio
                 item.HTMLBody = html;
             } else if (rtfFile != null) {
                 Log.Trace("OutlookUtil::InsertMailContentFromZIP: item is rtf: " + rtfFile.FullName, null);
-                item.BodyFormat = OlBodyFormat.olFormatPlain;
-                item.HTMLBody = File.ReadAllText(rtfFile.FullName, Encoding.UTF8);
+                item.BodyFormat = OlBodyFormat.olFormatRichText;
+                item.RTFBody = File.ReadAllBytes(rtfFile.FullName);
             }
             d.Delete(true);
             FileUtil.DeleteTempFile(filename, true);

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows.Forms.VisualStyles;
 using AbstractNorlaniaAddIn;
 using Microsoft.Office.Interop.Outlook;
@@ -65,7 +66,8 @@ namespace SelvoRio
 
       if (Log.IsDebug)
       {
-        Log.Debug("Headers: " + OutlookUtil.GetMailHeaderString(com, item));
+        // The token's value, folded lines too, is left out of the log.
+        Log.Debug("Headers: " + Regex.Replace(OutlookUtil.GetMailHeaderString(com, item), "^(X-Add-In-NORLANIA-Token:)([^\\r\\n]|\\r\\n[ \\t])*", "$1 ***", RegexOptions.Multiline));
       }
 
       var headers = OutlookUtil.GetMailHeaders (com, item);
