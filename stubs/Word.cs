@@ -456,13 +456,15 @@ namespace Microsoft.Office.Interop.Word
 
         internal Fields(Document document, Func<List<Field>> list) : base(list) { this.document = document; }
 
-        /// <summary>A field at the range; a DOCVARIABLE field shows the value of its variable.</summary>
+        /// <summary>A field at the range; a DOCVARIABLE field shows the value of its variable, whose
+        /// name is quoted or ends at the first space.</summary>
         public Field Add(Range Range, object Type = null, object Text = null, object PreserveFormatting = null)
         {
             var type = (WdFieldType)Type;
             string code = "DOCVARIABLE " + Text;
             string name = ((string)Text ?? "").Trim();
             if (name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"")) name = name.Substring(1, name.Length - 2);
+            else name = name.Split(' ')[0];
             string result = document.Variables.Value(name) ?? "";
             Range.Text = result;
             var field = Range.Story.Add(new Field { Type = type, CodeText = code }, Range.Start, Range.Start + result.Length);

@@ -352,14 +352,22 @@ namespace Microsoft.Office.Interop.Word
             Collapse(Start);
         }
 
-        /// <summary>Going to the last line puts the cursor at the end of the body.</summary>
+        /// <summary>Going to the last line puts the cursor at its start; a paragraph is a line.</summary>
         public Range GoTo(ref object What, ref object Which, ref object Count, ref object Name)
         {
             Story body = Document.Body;
-            int last = Math.Max(0, body.Length - 1);
+            int last = body.Length < 2 ? 0 : body.Text.ToString().LastIndexOf('\r', body.Length - 2) + 1;
             if (Equals(Which, WdGoToDirection.wdGoToFirst)) last = 0;
             SetRange(body, last, last);
             return Range;
+        }
+
+        /// <summary>To the end of the line, before its paragraph mark.</summary>
+        public int EndKey(ref object Unit, ref object Extend)
+        {
+            int mark = Story.Text.ToString().IndexOf('\r', End);
+            Collapse(mark < 0 ? Story.Length : mark);
+            return 1;
         }
 
         /// <summary>One line down: out of a table below it, or to the start of the next paragraph.</summary>

@@ -146,6 +146,9 @@ namespace NorlaniaAddIns.Tests
 
             page.Call(IAddIn.IN_SELECT_ALL);
             Assert.Equal(document.Content.End, world.Window.Selection.End);
+            // Going to the end passes the last line's text.
+            ((DocumentAddIn)page.Controller).GotoEnd();
+            Assert.Equal(document.Content.End - 1, world.Window.Selection.Start);
             page.Call(IAddIn.IN_SET_SIDEBAR_VISIBLE, false);
             Assert.False(ActivePane.Visible);
 
@@ -229,11 +232,11 @@ namespace NorlaniaAddIns.Tests
         [Fact]
         public void DocVariableNamesAreEncodedAndFoundUnderTheSelection()
         {
-            Assert.Equal("\"Total\"", WordUtil.EncodeDocVariableName("Total"));
+            Assert.Equal("Total", WordUtil.EncodeDocVariableName("Total"));
             Assert.Equal("\"Total\"", WordUtil.EncodeDocVariableName("\"Total\""));
-            Assert.Equal("a b", WordUtil.EncodeDocVariableName("a b"));
+            Assert.Equal("\"a b\"", WordUtil.EncodeDocVariableName("a b"));
             Assert.Null(WordUtil.EncodeDocVariableName(null));
-            Assert.Equal("Total", WordUtil.DecodeDocVariableName(WordUtil.EncodeDocVariableName("Total")));
+            Assert.Equal("it's \"a b\"", WordUtil.DecodeDocVariableName(WordUtil.EncodeDocVariableName("it's \"a b\"")));
             Assert.Equal("plain", WordUtil.DecodeDocVariableName("plain"));
 
             world.Word.Documents.Add();
@@ -241,11 +244,12 @@ namespace NorlaniaAddIns.Tests
             var com = new ComRegistry();
             var header = document.Sections[1].Headers[1];
             WordUtil.InsertDocVariableField(com, document, header.Range, "InHeader");
-            WordUtil.InsertDocVariableField(com, document, document.Range(0, 0), "InBody");
-            Assert.Equal("InBody", WordUtil.GetDocVariable(com, document, "InBody", false).Value);
+            WordUtil.InsertDocVariableField(com, document, document.Range(0, 0), "In body");
+            Assert.Equal("In body", document.Text);
+            Assert.Equal("In body", WordUtil.GetDocVariable(com, document, "In body", false).Value);
             Assert.Null(WordUtil.GetDocVariable(com, document, "Missing", false));
             document.Range(0, 0).Select();
-            Assert.Equal("InBody", WordUtil.GetSelectedDocVariableFieldName(com, document, world.Window.Selection));
+            Assert.Equal("In body", WordUtil.GetSelectedDocVariableFieldName(com, document, world.Window.Selection));
             header.Range.Select();
             Assert.Equal("InHeader", WordUtil.GetSelectedDocVariableFieldName(com, document, world.Window.Selection));
         }
@@ -386,6 +390,8 @@ namespace NorlaniaAddIns.Tests
                 world.Window.Selection.TypeText("one two one");
                 page.Call(IAddIn.IN_REPLACE_TEXT, "one", "1\n");
                 Assert.Equal("1\n two 1\n", document.Text.Replace("\r", "\n"));
+                page.Call(IAddIn.IN_REPLACE_TEXT, "1\n two", "2\n three");
+                Assert.Equal("2\n three 1\n", document.Text.Replace("\r", "\n"));
                 page.Call(IAddIn.IN_INSERT_OBJECT, new BlobDTO { filename = "note.txt", contentAsByteArray = Encoding.UTF8.GetBytes("[note]") });
                 page.Call(IAddIn.IN_INSERT_OBJECT, new BlobDTO { filename = "logo.png", contentAsByteArray = new byte[] { 1 } });
                 page.Call(IAddIn.IN_INSERT_OBJECT, new BlobDTO { filename = "scan.pdf", contentAsByteArray = new byte[] { 2 } });

@@ -55,7 +55,7 @@ namespace WelsaTec
                     // Each COM object taken from the selection is registered so the finally block
                     // can release it, even when no side bar exists or the handler throws.
                     var doc = com.Register(selection.Document);
-                    var sidebar = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<DocumentAddIn>(doc.ActiveWindow);
+                    var sidebar = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<DocumentAddIn>(com.Register(doc.ActiveWindow));
                     // A window without a side bar controller is skipped; the selection change is
                     // then ignored for that document.
                     if (sidebar == null)

@@ -166,13 +166,15 @@ namespace WelsaTec
             try
             {
                 word.Selection sel = ThisSelection(com);
-                // Jumping to the last line puts the cursor at the end of the document without
-                // changing its content.
+                // Jumping to the last line puts the cursor at its start; going to the end of that
+                // line puts it at the end of the document, without changing its content.
                 object o1 = word.WdGoToItem.wdGoToLine;
                 object o2 = word.WdGoToDirection.wdGoToLast;
                 object o3 = System.Reflection.Missing.Value;
                 object o4 = System.Reflection.Missing.Value;
                 sel.GoTo(ref o1, ref o2, ref o3, ref o4);
+                object o5 = word.WdUnits.wdLine;
+                sel.EndKey(ref o5, ref o4);
             }
             finally { com.ReleaseAll(); }
         }
@@ -433,7 +435,8 @@ namespace WelsaTec
                 word._Document doc = ThisDocument(com);
                 word.Find findParams = com.Register(com.Register(doc.Content).Find);
                 findParams.ClearFormatting();
-                findParams.Text = oldText;
+                // "^p" is a paragraph mark in the search text too.
+                findParams.Text = oldText.Replace(System.Environment.NewLine, "^p");
 
                 word.Replacement replParams = com.Register(findParams.Replacement);
                 replParams.ClearFormatting();
@@ -544,7 +547,7 @@ namespace WelsaTec
                         InlineText_Set_Alignment(selection, headers[c]); 
                     }
                     
-                    for(int i=0; i<data.Length; i++) {
+                    for(int i=0; data != null && i<data.Length; i++) {
                         word.Row row = com.Register(com.Register(tab.Rows).Add());
                         // Data cells beyond the header count are dropped, and short rows leave
                         // their remaining cells empty.
@@ -559,7 +562,7 @@ namespace WelsaTec
                     }
                     // Row count is the header row plus one per data row, so this lands on the last
                     // row; moving down one line then leaves the table.
-                    com.Register(tab.Cell(1 + data.Length, 1)).Select();
+                    com.Register(tab.Cell(1 + (data == null ? 0 : data.Length), 1)).Select();
                     selection.MoveDown(WdUnits.wdLine, 1); 
                 }
                 finally { com.ReleaseAll(); } 

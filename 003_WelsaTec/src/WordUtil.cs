@@ -278,13 +278,14 @@ namespace WelsaTec
                 return docVarName;
             }
             Regex r = new Regex("[ @!<>&*\'\"/]");
-            if (r.IsMatch(docVarName))
+            if (!r.IsMatch(docVarName))
             {
                 return docVarName;
             }
 
-            // Names free of the listed characters are wrapped in double quotes, so Total becomes
-            // "Total". The Replace calls are reversed by DecodeDocVariableName.
+            // Names with one of the listed characters are wrapped in double quotes, so Grand total
+            // becomes "Grand total"; names free of them stay as they are. The Replace calls are
+            // reversed by DecodeDocVariableName.
             return '"' + docVarName.Replace("\'", "''").Replace("\"", ";:;:||<space>||") + '"';
         }
 
