@@ -2,11 +2,11 @@
 // run time; this one never holds them and answers each number with a placeholder such as
 // "[4716]". Texts built from them (JSON keys, date and hash formats, log lines) are placeholders
 // too.
-namespace OFO5O0eE1YyalbQTTc
+namespace AbstractNorlaniaAddIn
 {
-    public static class T0s3NmCR6ehBKL4gTB
+    public static class StringTable
     {
-        public static string KHNbkHXq5h(int number)
+        public static string Get(int number)
         {
             return "[" + number + "]";
         }
@@ -19,7 +19,7 @@ namespace SelvoRio
     {
         public static string Get(int number)
         {
-            return OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(number);
+            return AbstractNorlaniaAddIn.StringTable.Get(number);
         }
     }
 }

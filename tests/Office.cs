@@ -132,11 +132,11 @@ namespace NorlaniaAddIns.Tests
     /// <summary>The page's side of the protocol, keyed by the string table's placeholders.</summary>
     public static class Protocol
     {
-        public static readonly string Op = OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4716);
-        public static readonly string RefNo = OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724);
-        public static readonly string Args = OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734);
-        public static readonly string Status = OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746);
-        public static readonly string Message = OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762);
+        public static readonly string Op = StringTable.Get(4716);
+        public static readonly string RefNo = StringTable.Get(4724);
+        public static readonly string Args = StringTable.Get(4734);
+        public static readonly string Status = StringTable.Get(4746);
+        public static readonly string Message = StringTable.Get(4762);
         private static readonly JavaScriptSerializer serializer = new JavaScriptSerializer();
 
         public static string Request(int op, params object[] args)

@@ -35,8 +35,8 @@ namespace AbstractNorlaniaAddIn
             {
                 System.Collections.Generic.IDictionary<string, object> result = new System.Collections.Generic.Dictionary<string, object>();
                 AbstractNorlaniaAddIn.AddInSpiMessage message = obj as AbstractNorlaniaAddIn.AddInSpiMessage;
-                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4716)] = message.op;
-                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724)] = message.refNo;
+                result[StringTable.Get(4716)] = message.op;
+                result[StringTable.Get(4724)] = message.refNo;
                 ArrayList argsList = new ArrayList();
                 // A null or empty args array is still written as an empty list, so the args key is
                 // always present in the output.
@@ -59,17 +59,17 @@ namespace AbstractNorlaniaAddIn
                         }
                     }
                 }
-                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)] = argsList;
-                result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746)] = message.status;
+                result[StringTable.Get(4734)] = argsList;
+                result[StringTable.Get(4746)] = message.status;
                 // Message and version keys are written only when set; Deserialize treats a missing
                 // key as null.
                 if (message.message != null)
                 {
-                    result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762)] = message.message;
+                    result[StringTable.Get(4762)] = message.message;
                 }
                 if (message.version != null)
                 {
-                    result[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780)] = message.version;
+                    result[StringTable.Get(4780)] = message.version;
                 }
                 return result;
             }
@@ -77,7 +77,7 @@ namespace AbstractNorlaniaAddIn
             {
                 // Any failure, including a null or non-AddInSpiMessage obj, is rethrown as
                 // ArgumentException with the original as inner exception.
-                throw new ArgumentException(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4798) + obj,
+                throw new ArgumentException(StringTable.Get(4798) + obj,
                                             ex);
             }
         }
@@ -90,25 +90,25 @@ namespace AbstractNorlaniaAddIn
                 AbstractNorlaniaAddIn.AddInSpiMessage message = new AbstractNorlaniaAddIn.AddInSpiMessage();
                 // The op key is required; a missing key throws, which surfaces as the
                 // ArgumentException below.
-                message.op = serializer.ConvertToType<int>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4716)]);
-                message.refNo = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724))
-                                    ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4724)])
+                message.op = serializer.ConvertToType<int>(dictionary[StringTable.Get(4716)]);
+                message.refNo = dictionary.ContainsKey(StringTable.Get(4724))
+                                    ? serializer.ConvertToType<String>(dictionary[StringTable.Get(4724)])
                                     : null;
-                message.status = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746))
-                                    ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4746)])
+                message.status = dictionary.ContainsKey(StringTable.Get(4746))
+                                    ? serializer.ConvertToType<String>(dictionary[StringTable.Get(4746)])
                                     : null;
-                message.message = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762))
-                                      ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4762)])
+                message.message = dictionary.ContainsKey(StringTable.Get(4762))
+                                      ? serializer.ConvertToType<String>(dictionary[StringTable.Get(4762)])
                                       : null;
-                message.version = dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780))
-                                      ? serializer.ConvertToType<String>(dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4780)])
+                message.version = dictionary.ContainsKey(StringTable.Get(4780))
+                                      ? serializer.ConvertToType<String>(dictionary[StringTable.Get(4780)])
                                       : null;
 
-                if (dictionary.ContainsKey(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)))
+                if (dictionary.ContainsKey(StringTable.Get(4734)))
                 {
                     // The cast assumes the serializer produced an ArrayList for a JSON array; any
                     // other shape throws.
-                    ArrayList argsList = (ArrayList)dictionary[OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4734)];
+                    ArrayList argsList = (ArrayList)dictionary[StringTable.Get(4734)];
                     if (argsList != null)
                     {
                         MethodInfo method = null;
@@ -120,7 +120,7 @@ namespace AbstractNorlaniaAddIn
                         // code is an error, not a message with raw args.
                         if (method == null)
                         {
-                            throw new Exception(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4828)
+                            throw new Exception(StringTable.Get(4828)
                                                 + message.op);
                         }
                         ParameterInfo[] parameters = method.GetParameters();
@@ -148,7 +148,7 @@ namespace AbstractNorlaniaAddIn
             }
             catch (Exception ex)
             {
-                throw new ArgumentException(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4902)
+                throw new ArgumentException(StringTable.Get(4902)
                                             + dictionary,
                                             ex);
             }

@@ -10,7 +10,7 @@ namespace AbstractNorlaniaAddIn
         /// </summary>
         public static DateTime FromJsonDate(this string jsonDate)
         {
-            return DateTime.ParseExact(jsonDate, OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4936), CultureInfo.InvariantCulture);
+            return DateTime.ParseExact(jsonDate, StringTable.Get(4936), CultureInfo.InvariantCulture);
         }
     }
 }

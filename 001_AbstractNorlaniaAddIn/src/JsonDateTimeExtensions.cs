@@ -15,7 +15,7 @@ namespace AbstractNorlaniaAddIn
         public static string ToJsonDate(this DateTime dt)
         {
             // Uses invariant culture so the text does not depend on the user's regional settings.
-            return dt.ToString(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4936), CultureInfo.InvariantCulture);
+            return dt.ToString(StringTable.Get(4936), CultureInfo.InvariantCulture);
         }
 
         public static bool IsEmpty(this DateTime dt)

@@ -17,7 +17,7 @@ namespace AbstractNorlaniaAddIn
             {
                 return text;
             }
-            return text.Replace(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(4986), RegistryUtil.AppTitle);
+            return text.Replace(StringTable.Get(4986), RegistryUtil.AppTitle);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace AbstractNorlaniaAddIn
                 for (int i = 0; i < data.Length; i++)
                 {
                     // Each of the 32 hash bytes is formatted and appended in order.
-                    sb.Append(data[i].ToString(OFO5O0eE1YyalbQTTc.T0s3NmCR6ehBKL4gTB.KHNbkHXq5h(1956)));
+                    sb.Append(data[i].ToString(StringTable.Get(1956)));
                 }
 
                 return sb.ToString();
