@@ -26,15 +26,15 @@ namespace AbstractNorlaniaAddIn
 
         public override IEnumerable<Type> SupportedTypes
         {
-            get { return Enumerable.Repeat<Type>(typeof(AbstractNorlaniaAddIn.AddInSpiMessage), 1); }
+            get { return Enumerable.Repeat<Type>(typeof(AddInSpiMessage), 1); }
         }
 
-        public override System.Collections.Generic.IDictionary<string, object> Serialize(object obj, JavaScriptSerializer serializer)
+        public override IDictionary<string, object> Serialize(object obj, JavaScriptSerializer serializer)
         {
             try
             {
-                System.Collections.Generic.IDictionary<string, object> result = new System.Collections.Generic.Dictionary<string, object>();
-                AbstractNorlaniaAddIn.AddInSpiMessage message = obj as AbstractNorlaniaAddIn.AddInSpiMessage;
+                IDictionary<string, object> result = new Dictionary<string, object>();
+                AddInSpiMessage message = obj as AddInSpiMessage;
                 result[StringTable.Get(4716)] = message.op;
                 result[StringTable.Get(4724)] = message.refNo;
                 ArrayList argsList = new ArrayList();
@@ -82,12 +82,12 @@ namespace AbstractNorlaniaAddIn
             }
         }
 
-        public override object Deserialize(System.Collections.Generic.IDictionary<string, object> dictionary, Type type,
+        public override object Deserialize(IDictionary<string, object> dictionary, Type type,
                                            JavaScriptSerializer serializer)
         {
             try
             {
-                AbstractNorlaniaAddIn.AddInSpiMessage message = new AbstractNorlaniaAddIn.AddInSpiMessage();
+                AddInSpiMessage message = new AddInSpiMessage();
                 // The op key is required; a missing key throws, which surfaces as the
                 // ArgumentException below.
                 message.op = serializer.ConvertToType<int>(dictionary[StringTable.Get(4716)]);
@@ -135,7 +135,7 @@ namespace AbstractNorlaniaAddIn
                             if (parameters[i].ParameterType == typeof(DateTime))
                             {
                                 String date = serializer.ConvertToType<String>(argsList[i]);
-                                message.args[i] = !string.IsNullOrEmpty(date) ? AbstractNorlaniaAddIn.JsonDateStringExtension.FromJsonDate(date) : new DateTime();
+                                message.args[i] = !string.IsNullOrEmpty(date) ? date.FromJsonDate() : new DateTime();
                             }
                             else
                             {

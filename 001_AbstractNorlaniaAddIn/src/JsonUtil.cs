@@ -13,33 +13,23 @@ namespace AbstractNorlaniaAddIn
 
         public static string Encode(Dictionary<int, MethodInfo> eventHandlerMethods, AddInSpiMessage o)
         {
-            JavaScriptSerializer obj = new JavaScriptSerializer
+            JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer
             {
                 MaxJsonLength = MAX_LENGTH
             };
-            JavaScriptSerializer javaScriptSerializer = obj;
-            JavaScriptConverter[] array = new JavaScriptConverter[1];
-            JavaScriptConverter[] array2 = array;
             // Each call builds a new serializer whose converter uses the given handler map. No
             // settings are shared between calls.
-            JavaScriptConverter javaScriptConverter = new AddInSpiMessageConverter(eventHandlerMethods);
-            array2[0] = javaScriptConverter;
-            javaScriptSerializer.RegisterConverters(array2);
+            javaScriptSerializer.RegisterConverters(new JavaScriptConverter[] { new AddInSpiMessageConverter(eventHandlerMethods) });
             return javaScriptSerializer.Serialize(o);
         }
 
         public static AddInSpiMessage Decode(Dictionary<int, MethodInfo> eventHandlerMethods, string json)
         {
-            JavaScriptSerializer obj = new JavaScriptSerializer
+            JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer
             {
                 MaxJsonLength = MAX_LENGTH
             };
-            JavaScriptSerializer javaScriptSerializer = obj;
-            JavaScriptConverter[] array = new JavaScriptConverter[1];
-            JavaScriptConverter[] array2 = array;
-            JavaScriptConverter javaScriptConverter = new AddInSpiMessageConverter(eventHandlerMethods);
-            array2[0] = javaScriptConverter;
-            javaScriptSerializer.RegisterConverters(array2);
+            javaScriptSerializer.RegisterConverters(new JavaScriptConverter[] { new AddInSpiMessageConverter(eventHandlerMethods) });
             // Malformed input, or input longer than MAX_LENGTH, makes Deserialize throw. It does
             // not return null in those cases.
             return javaScriptSerializer.Deserialize<AddInSpiMessage>(json);

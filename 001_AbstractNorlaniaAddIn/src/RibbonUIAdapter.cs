@@ -225,8 +225,7 @@ namespace AbstractNorlaniaAddIn {
                 if (string.Compare(name, names[i], StringComparison.OrdinalIgnoreCase) == 0) {
                     using (var stream = new System.IO.StreamReader(myAssembly.GetManifestResourceStream(names[i]))) {
                         if (stream != null) {
-                            string res = stream.ReadToEnd();
-                            return res;
+                            return stream.ReadToEnd();
                         }
                     }
                 }

@@ -156,13 +156,11 @@ namespace AbstractNorlaniaAddIn {
         // Empty input and a missing subscriber both give null, not an error.
         if (String.IsNullOrEmpty(json)) { return null; }
         if (this.InboundJsonEvent == null) { return null; }
-        String result = this.InboundJsonEvent(json);
-        return result;
+        return this.InboundJsonEvent(json);
       };
       if (this.DesignMode) { return null; };
       // Any exception in the handler becomes the string "ERROR" for the page.
-      String callResult = SafeAction.Call(action, null, () => { return "ERROR"; });
-      return callResult;
+      return SafeAction.Call(action, null, () => { return "ERROR"; });
     }
     #endregion
 
