@@ -95,7 +95,7 @@ namespace AbstractNorlaniaAddIn {
 			Log.Debug("sending ribbon-action-event, actionId: " + dto.actionId);
 			RibbonEventDTO ribbonEventDto = new RibbonEventDTO();
 			ribbonEventDto.actionId = dto.actionId;
-			if ((dto.flags & 1) != 0) {
+			if ((dto.flags & RibbonDTO.FLAG_INCLUDE_DOCUMENT) != 0) {
 				ribbonEventDto.blob = SaveForRibbonAction();
 			}
 			FireEvent(IAddIn.OUT_RIBBON_ACTION, ribbonEventDto);
@@ -127,11 +127,11 @@ namespace AbstractNorlaniaAddIn {
 				ribbon.RibbonButtonAction = new RibbonButtonAction(window => {
 					SafeAction.Run(
 						() => {
-							RibbonDTO dto2;
-							if (!m_ribbonDtoById.TryGetValue(dto.actionId, out dto2)) {
+							RibbonDTO registeredDto;
+							if (!m_ribbonDtoById.TryGetValue(dto.actionId, out registeredDto)) {
 								return;
 							}
-							SendRibbonActionEvent(dto2);
+							SendRibbonActionEvent(registeredDto);
 						},
 					   () => "RibbonButtonAction-" + dto.actionId);
 				});
