@@ -12,7 +12,7 @@ namespace AbstractNorlaniaAddIn
         /// <summary>
         /// PropertySet-GUID für alle NORLANIA-Properties
         /// </summary>
-        public const String NORLANIA_PROPETY_SET_GUID = "6f873b60-b30c-47da-bd3f-e9f1d518df8f";
+        public const String NORLANIA_PROPERTY_SET_GUID = "6f873b60-b30c-47da-bd3f-e9f1d518df8f";
 
         /// <summary>
         /// Names of the properties that GetNorlaniaProperties reads from an item.

@@ -7,7 +7,7 @@ namespace AbstractNorlaniaAddIn
     /// </summary>
     public class Ribbon
     {
-        private readonly Dictionary<string, RibbonBar> ribbonCart;
+        private readonly Dictionary<string, RibbonBar> ribbonBars;
 
         private RibbonIDSupportedDelegate ribbonIDSupported;
         private RibbonIDByWindowDelegate ribbonIDByWindow;
@@ -17,7 +17,7 @@ namespace AbstractNorlaniaAddIn
 
         public Ribbon()
         {
-            ribbonCart = new Dictionary<string, RibbonBar>();
+            ribbonBars = new Dictionary<string, RibbonBar>();
         }
 
         public RibbonBar GetRibbonBar(string ribbonID)
@@ -26,7 +26,7 @@ namespace AbstractNorlaniaAddIn
             // rather than thrown to the Office callback.
             return SafeAction.Call(() =>
             {
-                if (ribbonCart.TryGetValue(ribbonID, out var res)) return res;
+                if (ribbonBars.TryGetValue(ribbonID, out var res)) return res;
                 return null;
             });
         }
@@ -35,10 +35,10 @@ namespace AbstractNorlaniaAddIn
         {
             return SafeAction.Call(() =>
             {
-                if (ribbonCart.TryGetValue(ribbonID, out var res)) return res;
+                if (ribbonBars.TryGetValue(ribbonID, out var res)) return res;
                 // New bars always start with the default web context provider.
                 res = new RibbonBar(this, ribbonID, WebContextProvider.DEFAULT);
-                ribbonCart[ribbonID] = res;
+                ribbonBars[ribbonID] = res;
                 return res;
             });
         }

@@ -11,7 +11,7 @@ namespace AbstractNorlaniaAddIn
     {
         private readonly Ribbon ribbon;
         private readonly WebContextProvider webContextProvider;
-        private readonly Dictionary<string, RibbonItem> ribbonIitemMap;
+        private readonly Dictionary<string, RibbonItem> ribbonItemMap;
 
         private string ribbonID;
 
@@ -20,7 +20,7 @@ namespace AbstractNorlaniaAddIn
             this.ribbon = ribbon;
             this.RibbonID = ribbonID;
             this.webContextProvider = webContextProvider;
-            this.ribbonIitemMap = new Dictionary<string, RibbonItem>();
+            this.ribbonItemMap = new Dictionary<string, RibbonItem>();
             // The tab item is created up front so it exists before any other group is configured.
             ConfigureBasisGroup();
         }
@@ -33,7 +33,7 @@ namespace AbstractNorlaniaAddIn
         /// </summary>
         public RibbonItem GetRibbonItem(string id)
         {
-            if (ribbonIitemMap.TryGetValue(id, out var res))
+            if (ribbonItemMap.TryGetValue(id, out var res))
                 return res;
             return null;
         }
@@ -44,15 +44,15 @@ namespace AbstractNorlaniaAddIn
         /// </summary>
         public RibbonItem GetOrCreateRibbonItem(string id)
         {
-            if (ribbonIitemMap.TryGetValue(id, out var res))
+            if (ribbonItemMap.TryGetValue(id, out var res))
                 return res;
-            ribbonIitemMap[id] = new RibbonItem(ribbon, this, id);
-            return ribbonIitemMap[id];
+            ribbonItemMap[id] = new RibbonItem(ribbon, this, id);
+            return ribbonItemMap[id];
         }
 
         public void RemoveRibbonItem(string id)
         {
-            ribbonIitemMap.Remove(id);
+            ribbonItemMap.Remove(id);
         }
         public void Refresh()
         {

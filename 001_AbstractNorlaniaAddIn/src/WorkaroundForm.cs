@@ -98,7 +98,7 @@ namespace AbstractNorlaniaAddIn {
       // CreateAsync completes off the UI thread; every control call is marshalled back through
       // InvokeUI.
       CoreWebView2Environment.CreateAsync(null, userFolder, options).ContinueWith(task => {  // Note: Invoke UI for Control-Operations
-        SafeAction.InvokeUI(WebView2Control, () => { emded_WebView2_control(task.Result); });
+        SafeAction.InvokeUI(WebView2Control, () => { embed_WebView2_control(task.Result); });
       });
     }
 
@@ -128,7 +128,7 @@ namespace AbstractNorlaniaAddIn {
     #endregion
 
     #region call form other thread
-    private void emded_WebView2_control(CoreWebView2Environment env) {
+    private void embed_WebView2_control(CoreWebView2Environment env) {
       Log.Info("EnsureCoreWebView2Async ...");
       // Navigation waits until CoreWebView2 exists; calling Navigate earlier would find
       // CoreWebView2 null.
