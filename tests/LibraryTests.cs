@@ -178,11 +178,11 @@ namespace NorlaniaAddIns.Tests
                 Assert.Equal(portal.ToString(), Find<TextBox>("urlField").Text);
                 var contexts = Find<ComboBox>("webContextOptions");
                 Assert.Equal(portal, contexts.SelectedItem);
-                Assert.True(Find<RadioButton>("radioButton3").Checked);
+                Assert.True(Find<RadioButton>("warningLevelButton").Checked);
                 try
                 {
                     contexts.SelectedItem = contexts.Items.Cast<WebContext>().Single(c => c.Url == OfficeFixture.OtherUrl);
-                    Find<RadioButton>("radioButton4").Checked = true;
+                    Find<RadioButton>("debugLevelButton").Checked = true;
                     Assert.Equal(LogLevel.DEBUG, Log.Level);
                     Assert.Equal("Debug", RegistryUtil.ReadPreference<string>("Startup", null));
                     Assert.True(form.StoreData());
@@ -192,7 +192,7 @@ namespace NorlaniaAddIns.Tests
                 finally
                 {
                     WebContextProvider.DEFAULT.WebContext = portal;
-                    Find<RadioButton>("radioButton3").Checked = true;
+                    Find<RadioButton>("warningLevelButton").Checked = true;
                 }
             }
             Assert.Equal(LogLevel.WARNING, Log.Level);

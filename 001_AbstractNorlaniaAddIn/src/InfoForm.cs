@@ -27,13 +27,13 @@ namespace AbstractNorlaniaAddIn
         private System.Windows.Forms.ComboBox webContextOptions;
         private System.Windows.Forms.Label selectIdLabel;
         internal System.Windows.Forms.TextBox logPathField;
-        private System.Windows.Forms.RadioButton radioButton5;
-        private System.Windows.Forms.RadioButton radioButton1;
-        private System.Windows.Forms.RadioButton radioButton2;
-        private System.Windows.Forms.RadioButton radioButton3;
-        private System.Windows.Forms.RadioButton radioButton4;
-        private System.Windows.Forms.GroupBox groupBox1;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.RadioButton infoLevelButton;
+        private System.Windows.Forms.RadioButton traceLevelButton;
+        private System.Windows.Forms.RadioButton errorLevelButton;
+        private System.Windows.Forms.RadioButton warningLevelButton;
+        private System.Windows.Forms.RadioButton debugLevelButton;
+        private System.Windows.Forms.GroupBox logLevelGroup;
+        private System.Windows.Forms.Label logPathLabel;
 
         /// <summary>
         /// InfoForm constructor
@@ -91,14 +91,14 @@ namespace AbstractNorlaniaAddIn
             this.webContextOptions = new System.Windows.Forms.ComboBox();
             this.selectIdLabel = new System.Windows.Forms.Label();
             this.logPathField = new System.Windows.Forms.TextBox();
-            this.radioButton1 = new System.Windows.Forms.RadioButton();
-            this.radioButton2 = new System.Windows.Forms.RadioButton();
-            this.radioButton3 = new System.Windows.Forms.RadioButton();
-            this.radioButton4 = new System.Windows.Forms.RadioButton();
-            this.radioButton5 = new System.Windows.Forms.RadioButton();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.label1 = new System.Windows.Forms.Label();
-            this.groupBox1.SuspendLayout();
+            this.traceLevelButton = new System.Windows.Forms.RadioButton();
+            this.errorLevelButton = new System.Windows.Forms.RadioButton();
+            this.warningLevelButton = new System.Windows.Forms.RadioButton();
+            this.debugLevelButton = new System.Windows.Forms.RadioButton();
+            this.infoLevelButton = new System.Windows.Forms.RadioButton();
+            this.logLevelGroup = new System.Windows.Forms.GroupBox();
+            this.logPathLabel = new System.Windows.Forms.Label();
+            this.logLevelGroup.SuspendLayout();
             this.SuspendLayout();
             // 
             // submit
@@ -165,61 +165,61 @@ namespace AbstractNorlaniaAddIn
             this.logPathField.Name = "logfileName";
             this.logPathField.ReadOnly = true;
             // 
-            // radioButton1
+            // traceLevelButton
             // 
-            resources.ApplyResources(this.radioButton1, "radioButton1");
-            this.radioButton1.Name = "radioButton1";
-            this.radioButton1.TabStop = true;
-            this.radioButton1.UseVisualStyleBackColor = true;
-            this.radioButton1.CheckedChanged += new System.EventHandler(this.OnSetLogLevelTrace);
+            resources.ApplyResources(this.traceLevelButton, "traceLevelButton");
+            this.traceLevelButton.Name = "traceLevelButton";
+            this.traceLevelButton.TabStop = true;
+            this.traceLevelButton.UseVisualStyleBackColor = true;
+            this.traceLevelButton.CheckedChanged += new System.EventHandler(this.OnSetLogLevelTrace);
             // 
-            // radioButton2
+            // errorLevelButton
             // 
-            resources.ApplyResources(this.radioButton2, "radioButton2");
-            this.radioButton2.Name = "radioButton2";
-            this.radioButton2.TabStop = true;
-            this.radioButton2.UseVisualStyleBackColor = true;
-            this.radioButton2.CheckedChanged += new System.EventHandler(this.OnSetLogLevelError);
+            resources.ApplyResources(this.errorLevelButton, "errorLevelButton");
+            this.errorLevelButton.Name = "errorLevelButton";
+            this.errorLevelButton.TabStop = true;
+            this.errorLevelButton.UseVisualStyleBackColor = true;
+            this.errorLevelButton.CheckedChanged += new System.EventHandler(this.OnSetLogLevelError);
             // 
-            // radioButton3
+            // warningLevelButton
             // 
-            resources.ApplyResources(this.radioButton3, "radioButton3");
-            this.radioButton3.Name = "radioButton3";
-            this.radioButton3.TabStop = true;
-            this.radioButton3.UseVisualStyleBackColor = true;
-            this.radioButton3.CheckedChanged += new System.EventHandler(this.OnSetLogLevelWarning);
+            resources.ApplyResources(this.warningLevelButton, "warningLevelButton");
+            this.warningLevelButton.Name = "warningLevelButton";
+            this.warningLevelButton.TabStop = true;
+            this.warningLevelButton.UseVisualStyleBackColor = true;
+            this.warningLevelButton.CheckedChanged += new System.EventHandler(this.OnSetLogLevelWarning);
             // 
-            // radioButton4
+            // debugLevelButton
             // 
-            resources.ApplyResources(this.radioButton4, "radioButton4");
-            this.radioButton4.Name = "radioButton4";
-            this.radioButton4.TabStop = true;
-            this.radioButton4.UseVisualStyleBackColor = true;
-            this.radioButton4.CheckedChanged += new System.EventHandler(this.OnSetLogLevelDebug);
+            resources.ApplyResources(this.debugLevelButton, "debugLevelButton");
+            this.debugLevelButton.Name = "debugLevelButton";
+            this.debugLevelButton.TabStop = true;
+            this.debugLevelButton.UseVisualStyleBackColor = true;
+            this.debugLevelButton.CheckedChanged += new System.EventHandler(this.OnSetLogLevelDebug);
             // 
-            // radioButton5
+            // infoLevelButton
             // 
-            resources.ApplyResources(this.radioButton5, "radioButton5");
-            this.radioButton5.Name = "radioButton5";
-            this.radioButton5.TabStop = true;
-            this.radioButton5.UseVisualStyleBackColor = true;
-            this.radioButton5.CheckedChanged += new System.EventHandler(this.OnSetLogLevelInfo);
+            resources.ApplyResources(this.infoLevelButton, "infoLevelButton");
+            this.infoLevelButton.Name = "infoLevelButton";
+            this.infoLevelButton.TabStop = true;
+            this.infoLevelButton.UseVisualStyleBackColor = true;
+            this.infoLevelButton.CheckedChanged += new System.EventHandler(this.OnSetLogLevelInfo);
             // 
-            // groupBox1
+            // logLevelGroup
             // 
-            resources.ApplyResources(this.groupBox1, "groupBox1");
-            this.groupBox1.Controls.Add(this.radioButton1);
-            this.groupBox1.Controls.Add(this.radioButton2);
-            this.groupBox1.Controls.Add(this.radioButton3);
-            this.groupBox1.Controls.Add(this.radioButton4);
-            this.groupBox1.Controls.Add(this.radioButton5);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.TabStop = false;
+            resources.ApplyResources(this.logLevelGroup, "logLevelGroup");
+            this.logLevelGroup.Controls.Add(this.traceLevelButton);
+            this.logLevelGroup.Controls.Add(this.errorLevelButton);
+            this.logLevelGroup.Controls.Add(this.warningLevelButton);
+            this.logLevelGroup.Controls.Add(this.debugLevelButton);
+            this.logLevelGroup.Controls.Add(this.infoLevelButton);
+            this.logLevelGroup.Name = "logLevelGroup";
+            this.logLevelGroup.TabStop = false;
             // 
-            // label1
+            // logPathLabel
             // 
-            resources.ApplyResources(this.label1, "label1");
-            this.label1.Name = "label1";
+            resources.ApplyResources(this.logPathLabel, "logPathLabel");
+            this.logPathLabel.Name = "logPathLabel";
             // 
             // InfoForm
             // 
@@ -227,9 +227,9 @@ namespace AbstractNorlaniaAddIn
             resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.cancel;
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.logPathLabel);
             this.Controls.Add(this.logPathField);
-            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.logLevelGroup);
             this.Controls.Add(this.selectIdLabel);
             this.Controls.Add(this.webContextOptions);
             this.Controls.Add(this.urlField);
@@ -241,8 +241,8 @@ namespace AbstractNorlaniaAddIn
             this.Controls.Add(this.submit);
             this.Name = "InfoForm";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnClosing);
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.logLevelGroup.ResumeLayout(false);
+            this.logLevelGroup.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -303,23 +303,23 @@ namespace AbstractNorlaniaAddIn
             // are written again.
             if (Log.IsTrace)
             {
-                radioButton1.Checked = true;
+                traceLevelButton.Checked = true;
             }
             else if (Log.IsDebug)
             {
-                radioButton4.Checked = true;
+                debugLevelButton.Checked = true;
             }
             else if (Log.IsInfo)
             {
-                radioButton5.Checked = true;
+                infoLevelButton.Checked = true;
             }
             else if (Log.IsWarning)
             {
-                radioButton3.Checked = true;
+                warningLevelButton.Checked = true;
             }
             else if (Log.IsError)
             {
-                radioButton2.Checked = true;
+                errorLevelButton.Checked = true;
             }
             // Returns the form so a caller can chain, for example LoadData(ctx).ShowDialog().
             return this;
@@ -452,7 +452,7 @@ namespace AbstractNorlaniaAddIn
             // The Checked test acts only on the newly chosen level.
             SafeAction.Run(() =>
             {
-                if (radioButton1.Checked)
+                if (traceLevelButton.Checked)
                 {
                     Log.Level = LogLevel.TRACE;
                     Preferences.Instance.SetStartup(StartupMode.Trace);
@@ -465,7 +465,7 @@ namespace AbstractNorlaniaAddIn
         {
             SafeAction.Run(() =>
             {
-                if (radioButton4.Checked)
+                if (debugLevelButton.Checked)
                 {
                     Log.Level = LogLevel.DEBUG;
                     Preferences.Instance.SetStartup(StartupMode.Debug);
@@ -477,7 +477,7 @@ namespace AbstractNorlaniaAddIn
         {
             SafeAction.Run(() =>
             {
-                if (radioButton5.Checked)
+                if (infoLevelButton.Checked)
                 {
                     Log.Level = LogLevel.INFO;
                     Preferences.Instance.SetStartup(StartupMode.Info);
@@ -489,7 +489,7 @@ namespace AbstractNorlaniaAddIn
         {
             SafeAction.Run(() =>
             {
-                if (radioButton3.Checked)
+                if (warningLevelButton.Checked)
                 {
                     Log.Level = LogLevel.WARNING;
                     // Warning and Error both store StartupMode.Default, so the saved startup mode
@@ -503,7 +503,7 @@ namespace AbstractNorlaniaAddIn
         {
             SafeAction.Run(() =>
             {
-                if (radioButton2.Checked)
+                if (errorLevelButton.Checked)
                 {
                     Log.Level = LogLevel.ERROR;
                     Preferences.Instance.SetStartup(StartupMode.Default);

@@ -160,7 +160,7 @@ namespace OfficeHosts
                     Console.WriteLine("  context: " + Find<TextBox>("urlField").Text);
                     for (int i = 0; i < contexts.Items.Count; i++)
                         Console.WriteLine("  " + (i == contexts.SelectedIndex ? "*" : " ") + (i + 1) + " " + contexts.Items[i]);
-                    foreach (RadioButton level in Find<GroupBox>("groupBox1").Controls.OfType<RadioButton>().Where(r => r.Checked))
+                    foreach (RadioButton level in Find<GroupBox>("logLevelGroup").Controls.OfType<RadioButton>().Where(r => r.Checked))
                         Console.WriteLine("  log level: " + level.Text);
                     Console.WriteLine("  log file: " + Find<TextBox>("logfileName").Text);
                     return true;
@@ -168,7 +168,7 @@ namespace OfficeHosts
                     contexts.SelectedIndex = int.Parse(argument) - 1;
                     return true;
                 case "settings-level":
-                    Find<GroupBox>("groupBox1").Controls.OfType<RadioButton>().First(r => string.Equals(r.Text, argument, StringComparison.OrdinalIgnoreCase)).Checked = true;
+                    Find<GroupBox>("logLevelGroup").Controls.OfType<RadioButton>().First(r => string.Equals(r.Text, argument, StringComparison.OrdinalIgnoreCase)).Checked = true;
                     return true;
                 case "settings-ok":
                     form.AcceptButton.PerformClick();
