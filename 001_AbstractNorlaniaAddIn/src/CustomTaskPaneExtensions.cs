@@ -38,13 +38,13 @@ namespace AbstractNorlaniaAddIn {
 
                 // Copies the collection first so that removing panes inside the loop does not
                 // change the sequence being enumerated.
-                var doneCustomTasks = customTaskPanes.ToArray();
+                var panes = customTaskPanes.ToArray();
 
                 if (Log.IsTrace) {
-                    Log.Trace("got " + doneCustomTasks.Length + " custom task panes");
+                    Log.Trace("got " + panes.Length + " custom task panes");
                 }
 
-                foreach (var pane in doneCustomTasks) {
+                foreach (var pane in panes) {
                     // Each pane runs in its own action, so a failure on one pane does not stop the
                     // others from being checked.
                     SafeAction.Run(() => {
@@ -128,14 +128,14 @@ namespace AbstractNorlaniaAddIn {
                 Log.Debug("Add Controller " + controller.DebugId + " with width " + width);
             }
 
-            CustomTaskPane trackAndTagPane = customTaskPanes.Add(sideBar.UserControl, sideBar.Name, controller.Window);
-            trackAndTagPane.Visible = true;
+            CustomTaskPane newPane = customTaskPanes.Add(sideBar.UserControl, sideBar.Name, controller.Window);
+            newPane.Visible = true;
 
             // Only widths strictly between 100 and 10000 are applied, so an unset or zero stored
             // width keeps the pane's default width.
             if (width is > 100 and < 10000) {
                 try {
-                    trackAndTagPane.Width = width;
+                    newPane.Width = width;
                 } catch (Exception) {
                 }
             }
@@ -154,7 +154,7 @@ namespace AbstractNorlaniaAddIn {
                 }
             };
 
-            return trackAndTagPane;
+            return newPane;
         }
 
 
