@@ -267,11 +267,11 @@ namespace SelvoRio
                 Inspector inspector = com.Register(com.Register(app.Inspectors).Add(item));
                 inspector.Activate();
                 Uri url = webContext.NewPortalUrl("messages", token, action);
-                var aino = new MailInspectorAddIn(webContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), inspector);
-                ((IAddIn)aino).RibbonBar.GetOrCreateRibbonItem("ribbonButtonCreateNewObject").Visible = false;
-                var cp = Globals.ThisAddIn.CreateTaskPane(aino, new MailComposeTaskPaneStyle());
-                cp.Control.Focus();
-                ((IAddIn)aino).RibbonBar.Refresh();
+                var addIn = new MailInspectorAddIn(webContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), inspector);
+                addIn.RibbonBar.GetOrCreateRibbonItem("ribbonButtonCreateNewObject").Visible = false;
+                var taskPane = Globals.ThisAddIn.CreateTaskPane(addIn, new MailComposeTaskPaneStyle());
+                taskPane.Control.Focus();
+                addIn.RibbonBar.Refresh();
             }
             finally {
                 Preferences.Instance.OutlookMailComposeTaskPaneVisible = current;
@@ -288,9 +288,8 @@ namespace SelvoRio
             {
                 AppointmentItem item = item0 as AppointmentItem;
                 ItemHeaderDTO  dto = new ItemHeaderDTO();
-                // Appointments are item type 2 and mails item type 1. Appointments are always
-                // reported as inbound.
-                dto.itemType = 2;
+                // Appointments are always reported as inbound.
+                dto.itemType = ItemHeaderDTO.ITEM_TYPE_MEETING;
                 dto.itemId = OutlookUtil.GetItemId(item);
                 dto.subject = item.Subject;
                 dto.startDateAsDateTime = item.Start;
@@ -305,7 +304,7 @@ namespace SelvoRio
             {
                 MailItem item = item0 as MailItem;
                 ItemHeaderDTO dto = new ItemHeaderDTO();
-                dto.itemType = 1;
+                dto.itemType = ItemHeaderDTO.ITEM_TYPE_MAIL;
                 dto.itemId = OutlookUtil.GetItemId(item);
                 dto.subject = item.Subject;
                 // Dates are filled only once the mail has been sent; a draft keeps the DTO
@@ -457,7 +456,7 @@ namespace SelvoRio
             if (item0 is AppointmentItem)
             {
                 var item = item0 as AppointmentItem;
-                int otype = otypeByRole(p.role);
+                int otype = MeetingRecipientTypeByRole(p.role);
                 Log.Debug("AddParticipant: " + p.text + "(" + p.email + ") role=" + p.role + " => " + otype, null);
                 if (p.email != null)
                 {
@@ -478,11 +477,11 @@ namespace SelvoRio
                 }
 
                 Log.Trace("AddParticipant: ... new recipient ...", null);
-                var ri2 = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
-                ri2.Type = otype;
+                var newRecipient = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
+                newRecipient.Type = otype;
                 // Resolve looks the display text up in the address books. Its result is not
                 // checked, so an entry that fails to resolve stays in the list unresolved.
-                ri2.Resolve();
+                newRecipient.Resolve();
             }
             else if (item0 is MailItem)
             {
@@ -491,7 +490,7 @@ namespace SelvoRio
                 // account matches the address ignoring case, the item stays unchanged. Role 10,
                 // which GetParticipants reports for the sender, is not handled here and becomes a
                 // To recipient.
-                if (p.role == 11)
+                if (p.role == ParticipantDTO.ROLE_MAIL_ORIGINATOR)
                 {
                     Log.Debug("AddParticipant: sender " + p.email, null);
                     var account = FindAccountByEmail(com, com.Register(item.Application), p.email);
@@ -502,7 +501,7 @@ namespace SelvoRio
                     return;
                 }
 
-                int otype = otypeByRole2(p.role);
+                int otype = MailRecipientTypeByRole(p.role);
                 Log.Debug("AddParticipant: " + p.text + "(" + p.email + ") role=" + p.role + " => "  + otype, null);
                 if (p.email != null)
                 {
@@ -519,9 +518,9 @@ namespace SelvoRio
                 }
 
                 Log.Trace("AddParticipant: ... new recipient ...", null);
-                var ri2 = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
-                ri2.Type = otype;
-                ri2.Resolve();
+                var newRecipient = com.Register(com.Register(item.Recipients).Add(CreateSMTPDisplayText(p.text, p.email)));
+                newRecipient.Type = otype;
+                newRecipient.Resolve();
             }
         }
 
@@ -558,14 +557,14 @@ namespace SelvoRio
         /// becomes a required attendee. GetParticipants applies the reverse mapping and uses 99 for
         /// unknown types.
         /// </summary>
-        private static int otypeByRole(int role)
+        private static int MeetingRecipientTypeByRole(int role)
         {
             switch (role)
             {
-                case  20: return (int)OlMeetingRecipientType.olOrganizer;
-                case  21: return (int)OlMeetingRecipientType.olRequired;
-                case  22: return (int)OlMeetingRecipientType.olOptional;
-                case  23: return (int)OlMeetingRecipientType.olResource;
+                case ParticipantDTO.ROLE_MEETING_ORGANIZER: return (int)OlMeetingRecipientType.olOrganizer;
+                case ParticipantDTO.ROLE_MEETING_REQUIRED: return (int)OlMeetingRecipientType.olRequired;
+                case ParticipantDTO.ROLE_MEETING_OPTIONAL: return (int)OlMeetingRecipientType.olOptional;
+                case ParticipantDTO.ROLE_MEETING_RESOURCE: return (int)OlMeetingRecipientType.olResource;
                 default: return (int)OlMeetingRecipientType.olRequired;
             }
         }
@@ -574,14 +573,14 @@ namespace SelvoRio
         /// Role codes 11 to 14 map to originator, To, CC and BCC. Any other code, including 10,
         /// becomes To.
         /// </summary>
-        private static int otypeByRole2(int role)
+        private static int MailRecipientTypeByRole(int role)
         {
             switch (role)
             {
-                case  11: return (int)OlMailRecipientType.olOriginator;
-                case  12: return (int)OlMailRecipientType.olTo;
-                case  13: return (int)OlMailRecipientType.olCC;
-                case  14: return (int)OlMailRecipientType.olBCC;
+                case ParticipantDTO.ROLE_MAIL_ORIGINATOR: return (int)OlMailRecipientType.olOriginator;
+                case ParticipantDTO.ROLE_MAIL_TO: return (int)OlMailRecipientType.olTo;
+                case ParticipantDTO.ROLE_MAIL_CC: return (int)OlMailRecipientType.olCC;
+                case ParticipantDTO.ROLE_MAIL_BCC: return (int)OlMailRecipientType.olBCC;
                 default: return (int)OlMailRecipientType.olTo;
             }
         }
@@ -685,18 +684,18 @@ namespace SelvoRio
                     p.email = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                     switch (ri.Type)
                     {
-                        case (int)OlMeetingRecipientType.olOrganizer: p.role = 20; break;
-                        case (int)OlMeetingRecipientType.olRequired:  p.role = 21; break;
-                        case (int)OlMeetingRecipientType.olOptional:  p.role = 22; break;
-                        case (int)OlMeetingRecipientType.olResource:  p.role = 23; break;
-                        default:                                      p.role = 99; break;
+                        case (int)OlMeetingRecipientType.olOrganizer: p.role = ParticipantDTO.ROLE_MEETING_ORGANIZER; break;
+                        case (int)OlMeetingRecipientType.olRequired:  p.role = ParticipantDTO.ROLE_MEETING_REQUIRED; break;
+                        case (int)OlMeetingRecipientType.olOptional:  p.role = ParticipantDTO.ROLE_MEETING_OPTIONAL; break;
+                        case (int)OlMeetingRecipientType.olResource:  p.role = ParticipantDTO.ROLE_MEETING_RESOURCE; break;
+                        default:                                      p.role = ParticipantDTO.ROLE_OTHER; break;
                     }
                     // Any recipient whose SMTP address equals the organizer's becomes role 20,
                     // whatever its recipient type. This comparison is ordinal and case-sensitive,
                     // unlike the one in AddParticipant.
                     if (p.email != null && p.email == GetSMTPAddress(com, com.Register(item.GetOrganizer())))
                     {
-                        p.role = 20;
+                        p.role = ParticipantDTO.ROLE_MEETING_ORGANIZER;
                     }
                     result.Add(p);
                 }
@@ -713,7 +712,7 @@ namespace SelvoRio
                     // Role 10 marks the sender read from the item itself, distinct from role 11
                     // for an originator recipient. It is added only when SenderEmailAddress is not
                     // blank, so a draft without a sender has no role 10 entry.
-                    p.role = 10;
+                    p.role = ParticipantDTO.ROLE_MAIL_FROM;
                     p.email = GetSenderSMTPAddress(com, item);
                     result.Add(p);
                 }
@@ -726,11 +725,11 @@ namespace SelvoRio
                     p.email = GetSMTPAddress(com, com.Register(ri.AddressEntry));
                     switch (ri.Type)
                     {
-                        case (int)OlMailRecipientType.olOriginator: p.role = 11; break;
-                        case (int)OlMailRecipientType.olTo:  p.role = 12; break;
-                        case (int)OlMailRecipientType.olCC:  p.role = 13; break;
-                        case (int)OlMailRecipientType.olBCC: p.role = 14; break;
-                        default :       p.role = 99; break;
+                        case (int)OlMailRecipientType.olOriginator: p.role = ParticipantDTO.ROLE_MAIL_ORIGINATOR; break;
+                        case (int)OlMailRecipientType.olTo:  p.role = ParticipantDTO.ROLE_MAIL_TO; break;
+                        case (int)OlMailRecipientType.olCC:  p.role = ParticipantDTO.ROLE_MAIL_CC; break;
+                        case (int)OlMailRecipientType.olBCC: p.role = ParticipantDTO.ROLE_MAIL_BCC; break;
+                        default :       p.role = ParticipantDTO.ROLE_OTHER; break;
                     }
                     result.Add(p);
                 }
