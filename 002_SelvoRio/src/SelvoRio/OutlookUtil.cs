@@ -801,7 +801,7 @@ namespace SelvoRio
             // Keys are header names exactly as written and are compared case-sensitively.
             // A name that occurs twice, as with several Received lines, keeps its first value.
             // Regex.Matches throws on a null header string.
-            return (Dictionary<string, string>)(Regex.Matches(headers, HEADERS_REGEX, RegexOptions.Multiline).Cast<Match>().GroupBy(p => p.Groups["name"].Value).ToDictionary(g => g.Key, g => g.First().Groups["value"].Value));
+            return Regex.Matches(headers, HEADERS_REGEX, RegexOptions.Multiline).Cast<Match>().GroupBy(p => p.Groups["name"].Value).ToDictionary(g => g.Key, g => g.First().Groups["value"].Value);
         }
 
         public static string GetNorlaniaProperty(ComRegistry com, object item0, string name)
@@ -908,9 +908,9 @@ namespace SelvoRio
             // The extension is the text after the last dot and is matched case-sensitively, so
             // "mail.MSG" throws. Tasks get no default name, so callers must pass one for a
             // TaskItem.
-            String[] extentionTokens = filename.Split(new Char[] { '.' });
+            String[] extensionTokens = filename.Split(new Char[] { '.' });
             OlSaveAsType st;
-            switch (extentionTokens[extentionTokens.Length - 1])
+            switch (extensionTokens[extensionTokens.Length - 1])
             {
                 case  "msg"  : st = OlSaveAsType.olMSGUnicode ; break;
                 case  "doc"  : st = OlSaveAsType.olDoc        ; break;
@@ -920,12 +920,12 @@ namespace SelvoRio
                 case  "ics"  : st = OlSaveAsType.olICal ; break;
                 case  "vcal" : st = OlSaveAsType.olVCal ; break;
                 case  "vcard": st = OlSaveAsType.olVCard; break;
-                default      : throw new System.Exception("Unsupported extention:" + extentionTokens[extentionTokens.Length - 1]);
+                default      : throw new System.Exception("Unsupported extention:" + extensionTokens[extensionTokens.Length - 1]);
             }
 
             // The temporary file is always named "mail.<ext>", whatever the item type. The
             // caller's filename only labels the result.
-            String tempFile = FileUtil.NewTempFile("mail." + extentionTokens[extentionTokens.Length - 1], null, true);
+            String tempFile = FileUtil.NewTempFile("mail." + extensionTokens[extensionTokens.Length - 1], null, true);
             Log.Debug("OutlookUtil:SaveItemAs: saving to '" + tempFile + "' as type " + st, null);
 
             // save item to temproray file...
@@ -987,11 +987,11 @@ namespace SelvoRio
             var preserveSignature = Preferences.Instance.OutlookMailComposePreserveSignature || blob.preserveMailSignature;
             var textBackup = preserveSignature ? BackupMailSignatureAsFormattedText(com, item) : null;
             Log.Trace("OutlookUtil::InsertMailContent: preserveSignature=" + preserveSignature + ", textBackup='" + textBackup, null);
-            String[] extentionTokens = blob.filename.Split(new Char[] { '.' });
+            String[] extensionTokens = blob.filename.Split(new Char[] { '.' });
             // The extension is the text after the last dot and is matched case-sensitively, so
             // "MAIL.HTML" is rejected. A name without a dot is taken whole as the extension.
             // Unlike SaveItemAs, "htm" is accepted here.
-            switch (extentionTokens[extentionTokens.Length - 1])
+            switch (extensionTokens[extensionTokens.Length - 1])
             {
                 case  "txt"  :
                     item.BodyFormat = OlBodyFormat.olFormatPlain;
@@ -1009,7 +1009,7 @@ namespace SelvoRio
                     RestoreMailSignatureAsFormattedText(com, item, textBackup);
                     break;
                 default:
-                    throw new System.Exception("Unsupported extention:" + extentionTokens[extentionTokens.Length - 1]);
+                    throw new System.Exception("Unsupported extention:" + extensionTokens[extensionTokens.Length - 1]);
             }
         }
 
@@ -1122,10 +1122,10 @@ namespace SelvoRio
                             // Slashes become underscores in the value stored on the attachment.
                             // "img/logo.png" is stored as "img_logo.png", and its reference is
                             // rewritten to "cid:img_logo.png".
-                            var name2  = name.Replace('/', '_');
-                            Log.Trace("OutlookUtil::InsertMailContentFromZIP: add property '" + name2, null);
-                            com.Register(att.PropertyAccessor).SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", name2);
-                            html = html.Replace("\"cid:" + name + "\"", "\"cid:" + name2 + "\"");
+                            var contentId  = name.Replace('/', '_');
+                            Log.Trace("OutlookUtil::InsertMailContentFromZIP: add property '" + contentId, null);
+                            com.Register(att.PropertyAccessor).SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", contentId);
+                            html = html.Replace("\"cid:" + name + "\"", "\"cid:" + contentId + "\"");
                         } else {
                             Log.Trace("OutlookUtil::InsertMailContentFromZIP: skip attachment '"+name+"' ...", null);
                         }
