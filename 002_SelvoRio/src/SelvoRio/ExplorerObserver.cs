@@ -10,7 +10,7 @@ namespace SelvoRio
 {
     public class ExplorerObserver
     {
-        private Microsoft.Office.Interop.Outlook.Explorer _explorerObserver;
+        private Microsoft.Office.Interop.Outlook.Explorer _explorer;
         private CancellationTokenSource _cancelExplorerActivate = new CancellationTokenSource();
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace SelvoRio
         /// </summary>
         public ExplorerObserver(Microsoft.Office.Interop.Outlook.Explorer explorer)
         {
-            _explorerObserver = explorer;
+            _explorer = explorer;
             var events = (ExplorerEvents_10_Event)explorer;
             events.Activate += OnExplorerActivities;
             events.SelectionChange += OnExplorerActivities;
@@ -33,7 +33,7 @@ namespace SelvoRio
                 var reg = new ComRegistry();
                 try
                 {
-                    Selection selection = reg.Track<Selection>(_explorerObserver.Selection);
+                    Selection selection = reg.Track<Selection>(_explorer.Selection);
 
                     // Only a single selected item is inspected. An empty or multiple selection
                     // falls back to the explorer caption.
@@ -44,7 +44,7 @@ namespace SelvoRio
                     if (selectedItem is AppointmentItem)
                         return "Item: " + (selectedItem as AppointmentItem).Subject;
 
-                    return "Item: " + _explorerObserver.Caption;
+                    return "Item: " + _explorer.Caption;
                 }
                 finally
                 {
@@ -90,7 +90,7 @@ namespace SelvoRio
                 {
                     if (Log.IsTrace)
                         Log.Trace($"{nameof(OnExplorerEventsAsync)} Starts active processing", null);
-                    Globals.ThisAddIn.ShowThisPane(WebContextProvider.DEFAULT.WebContext, _explorerObserver);
+                    Globals.ThisAddIn.ShowThisPane(WebContextProvider.DEFAULT.WebContext, _explorer);
                     if (Log.IsTrace)
                         Log.Trace($"{nameof(OnExplorerEventsAsync)} done", null);
                 }, DispatcherPriority.Normal, cancelToken);

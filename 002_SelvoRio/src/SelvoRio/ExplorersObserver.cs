@@ -5,11 +5,11 @@ namespace SelvoRio
 {
     public class ExplorersObserver
     {
-        private Explorers _explorersObserver;
+        private Explorers _explorers;
 
         public ExplorersObserver(Explorers explorers)
         {
-            _explorersObserver = explorers;
+            _explorers = explorers;
             ((ExplorersEvents_Event)explorers).NewExplorer += OnNewExplorer;
         }
 
@@ -17,9 +17,7 @@ namespace SelvoRio
         {
             SafeAction.Run(() => {
                 if(Log.IsDebug) Log.Debug($"ExplorersObserver.OnNewExplorer: {p.Caption}");
-                // The observer is created for its side effect; the local variable is otherwise
-                // unused.
-                var x = new ExplorerObserver(p);
+                new ExplorerObserver(p);
             });
         }
     }

@@ -5,11 +5,11 @@ namespace SelvoRio
 {
     public class InspectorsObserver
     {
-        private Inspectors _inspectorsObserver;
+        private Inspectors _inspectors;
 
         public InspectorsObserver(Inspectors inspectors)
         {
-            _inspectorsObserver = inspectors;
+            _inspectors = inspectors;
             ((InspectorsEvents_Event)inspectors).NewInspector += OnNewInspector;
         }
 
@@ -17,7 +17,7 @@ namespace SelvoRio
         {
             SafeAction.Run(() => {
                 if (Log.IsDebug) Log.Debug($"InspectorsObserver.OnNewInspector: {p.Caption}");
-                var inspector = new InspectorObserver(p);
+                new InspectorObserver(p);
                 // Each new inspector gets an observer and then document handling, in that order,
                 // all inside SafeAction so failures stay contained.
                 new TriggerDocumentHandler().Handle(p);
