@@ -22,11 +22,11 @@ namespace SelvoRio
         }
 
         /// <summary>
-        /// Fixed at 2, the appointment code used by the Explorer add-in, without reading the item.
+        /// Fixed at the appointment code that the Explorer add-in also uses, without reading the item.
         /// </summary>
         public override int GetItemType()
         {
-            return 2;
+            return ItemHeaderDTO.ITEM_TYPE_MEETING;
         }
 
 

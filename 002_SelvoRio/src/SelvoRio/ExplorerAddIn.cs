@@ -274,8 +274,8 @@ namespace SelvoRio
                 // A null item comes from an empty or multi-item selection and is reported as 0
                 // rather than raising an error.
                 if (item == null) return 0;
-                if (item is Microsoft.Office.Interop.Outlook.MailItem) return 1;
-                if (item is Microsoft.Office.Interop.Outlook.AppointmentItem) return 2;
+                if (item is Microsoft.Office.Interop.Outlook.MailItem) return ItemHeaderDTO.ITEM_TYPE_MAIL;
+                if (item is Microsoft.Office.Interop.Outlook.AppointmentItem) return ItemHeaderDTO.ITEM_TYPE_MEETING;
                 return 0;
             } finally {
                 com.ReleaseAll();

@@ -29,7 +29,7 @@ namespace SelvoRio
         }
 
 
-        public override int GetItemType() { return 1; }
+        public override int GetItemType() { return ItemHeaderDTO.ITEM_TYPE_MAIL; }
 
         public override void CreateNewDocument(BlobDTO blob) {
             Log.Debug("CreateNewDocument: " + blob.filename);
