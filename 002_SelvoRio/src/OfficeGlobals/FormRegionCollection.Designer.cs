@@ -1,4 +1,4 @@
-namespace uTOMurlZ7uxFwHFekb
+namespace OfficeGlobals
 {
     /// <summary>
     /// The add-in's form regions, as VSTO generates their collection.

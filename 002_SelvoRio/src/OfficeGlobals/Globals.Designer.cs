@@ -45,9 +45,9 @@ namespace OfficeGlobals {
             return global::OfficeGlobals.Globals.ribbonHost;
         }
         
-        internal static global::uTOMurlZ7uxFwHFekb.FormRegionCollection GetFormRegionHost() {
+        internal static global::OfficeGlobals.FormRegionCollection GetFormRegionHost() {
             if ((global::OfficeGlobals.Globals.formRegionHost == null)) {
-                global::OfficeGlobals.Globals.formRegionHost = new global::uTOMurlZ7uxFwHFekb.FormRegionCollection(ThisAddIn.GetFormRegions());
+                global::OfficeGlobals.Globals.formRegionHost = new global::OfficeGlobals.FormRegionCollection(ThisAddIn.GetFormRegions());
             }
             return global::OfficeGlobals.Globals.formRegionHost;
         }

@@ -9,6 +9,6 @@ namespace OfficeGlobals {
 
         private static global::OutlookRibbon.OutlookRibbonCollection ribbonHost;
 
-        private static global::uTOMurlZ7uxFwHFekb.FormRegionCollection formRegionHost;
+        private static global::OfficeGlobals.FormRegionCollection formRegionHost;
     }
 }
