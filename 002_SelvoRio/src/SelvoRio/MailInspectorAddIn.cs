@@ -79,13 +79,13 @@ namespace SelvoRio
         }
 
         public override void InsertText0(string text) {
-            InsertText(new TextDTO(0, 0, text));
+            InsertText(new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_NONE, text));
         }
 
         public override void InsertNewLine(bool clearFormatting) {
-            InsertText(new TextDTO(0, 0, Environment.NewLine));
+            InsertText(new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_NONE, Environment.NewLine));
             if (clearFormatting)
-                InsertText(new TextDTO(1, 1, ""));
+                InsertText(new TextDTO(TextDTO.ALIGN_LEFT, TextDTO.STYLE_PLAIN, ""));
         }
 
         /// <summary>
@@ -94,13 +94,13 @@ namespace SelvoRio
         /// </summary>
         private void ApplyAlignment(Microsoft.Office.Interop.Word.Selection selection, TextDTO styledText) {
             switch (styledText.align) {
-                case 1:
+                case TextDTO.ALIGN_LEFT:
                     selection.ParagraphFormat.Alignment = Microsoft.Office.Interop.Word.WdParagraphAlignment.wdAlignParagraphLeft;
                     break;
-                case 2:
+                case TextDTO.ALIGN_CENTER:
                     selection.ParagraphFormat.Alignment = Microsoft.Office.Interop.Word.WdParagraphAlignment.wdAlignParagraphCenter;
                     break;
-                case 3:
+                case TextDTO.ALIGN_RIGHT:
                     selection.ParagraphFormat.Alignment = Microsoft.Office.Interop.Word.WdParagraphAlignment.wdAlignParagraphRight;
                     break;
             }
@@ -110,16 +110,16 @@ namespace SelvoRio
             // A flag value of 0 leaves the current font untouched. Any other value first clears
             // bold, italic and underline, so only the flags given are applied: 2 for bold, 4 for
             // italic, 8 for underline.
-            if (styledText.styleFlags == 0)
+            if (styledText.styleFlags == TextDTO.STYLE_NONE)
                 return;
             selection.Font.Bold = 0;
             selection.Font.Italic = 0;
             selection.Font.Underline = Microsoft.Office.Interop.Word.WdUnderline.wdUnderlineNone;
-            if ((styledText.styleFlags & 2) != 0)
+            if ((styledText.styleFlags & TextDTO.STYLE_BOLD) != 0)
                 selection.Font.Bold = 1;
-            if ((styledText.styleFlags & 4) != 0)
+            if ((styledText.styleFlags & TextDTO.STYLE_ITALIC) != 0)
                 selection.Font.Italic = 1;
-            if ((styledText.styleFlags & 8) != 0)
+            if ((styledText.styleFlags & TextDTO.STYLE_UNDERLINE) != 0)
                 selection.Font.Underline = Microsoft.Office.Interop.Word.WdUnderline.wdUnderlineSingle;
         }
 
@@ -128,7 +128,7 @@ namespace SelvoRio
         /// typed later. It does nothing when styleFlags is 0, to match ApplyStyle.
         /// </summary>
         private void ResetStyle(Microsoft.Office.Interop.Word.Selection selection, TextDTO styledText) {
-            if (styledText.styleFlags == 0)
+            if (styledText.styleFlags == TextDTO.STYLE_NONE)
                 return;
             selection.Font.Bold = 0;
             selection.Font.Italic = 0;
@@ -210,27 +210,27 @@ namespace SelvoRio
                     com.Register<Microsoft.Office.Interop.Word.Range>(com.Register<Microsoft.Office.Interop.Word.Cell>(com.Register<Microsoft.Office.Interop.Word.Cells>(com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]).Cells)[i + 1]).Range).Select();
                     InsertText(headers[i]);
                 }
-                Microsoft.Office.Interop.Word.Row roow = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]);
-                com.Register<Microsoft.Office.Interop.Word.Font>(com.Register<Microsoft.Office.Interop.Word.Range>(roow.Range).Font).Bold = 1;
+                Microsoft.Office.Interop.Word.Row headerRow = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows)[1]);
+                com.Register<Microsoft.Office.Interop.Word.Font>(com.Register<Microsoft.Office.Interop.Word.Range>(headerRow.Range).Font).Bold = 1;
                 for (int i = 0; i < headers.Length; i++) {
-                    Microsoft.Office.Interop.Word.Column clumn = com.Register<Microsoft.Office.Interop.Word.Column>(com.Register<Microsoft.Office.Interop.Word.Columns>(table.Columns)[i + 1]);
-                    clumn.Select();
+                    Microsoft.Office.Interop.Word.Column column = com.Register<Microsoft.Office.Interop.Word.Column>(com.Register<Microsoft.Office.Interop.Word.Columns>(table.Columns)[i + 1]);
+                    column.Select();
                     // Selecting a column moves this same Selection object, so the header's
                     // alignment is applied to the whole column.
                     ApplyAlignment(selection, headers[i]);
                 }
                 for (int i = 0; data != null && i < data.Length; i++) {
-                    Microsoft.Office.Interop.Word.Row rw = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows).Add(Type.Missing));
+                    Microsoft.Office.Interop.Word.Row row = com.Register<Microsoft.Office.Interop.Word.Row>(com.Register<Microsoft.Office.Interop.Word.Rows>(table.Rows).Add(Type.Missing));
                     // Data rows longer than the header row are cut to the header count, because
                     // the table only has headers.Length columns. Shorter rows leave their trailing
                     // cells empty.
                     for (int j = 0; j < Math.Min(data[i].Length, headers.Length); j++) {
-                        Microsoft.Office.Interop.Word.Cell cell = com.Register<Microsoft.Office.Interop.Word.Cell>(com.Register<Microsoft.Office.Interop.Word.Cells>(rw.Cells)[j + 1]);
+                        Microsoft.Office.Interop.Word.Cell cell = com.Register<Microsoft.Office.Interop.Word.Cell>(com.Register<Microsoft.Office.Interop.Word.Cells>(row.Cells)[j + 1]);
                         com.Register<Microsoft.Office.Interop.Word.Range>(cell.Range).Select();
                         // The alignment of data cells is cleared before InsertText so it does not
                         // override the column alignment set from the headers. This changes the
                         // caller's TextDTO in place.
-                        data[i][j].align = 0;
+                        data[i][j].align = TextDTO.ALIGN_NONE;
                         InsertText(data[i][j]);
                     }
                 }
