@@ -21,7 +21,7 @@ namespace SelvoRio {
 		/// Flag bit on a registry entry; such entries show only when the active explorer's folder
 		/// holds mail.
 		/// </summary>
-		private const int FLAG_VISIBLE_ONLY_IN_EXPLORER = 16;
+		private const int FLAG_VISIBLE_ONLY_IN_EXPLORER = RibbonDTO.FLAG_COMPOSE_NEW_MAIL;
 
 		public Ribbon Create() {
 			var result = new Ribbon();
@@ -114,10 +114,10 @@ namespace SelvoRio {
 		}
 
 		/// <summary>
-		/// Shared by all four bars; cbState holds the sidebar preference for that window type.
+		/// Shared by all four bars; sidebarSetting holds the sidebar preference for that window type.
 		/// </summary>
-		private void SetupExplorerBar(Ribbon ribbon, string ID, TaskPaneSetting cbState, string label) {
-			var bar = ribbon.GetOrCreateRibbonBar(ID);
+		private void SetupExplorerBar(Ribbon ribbon, string ribbonID, TaskPaneSetting sidebarSetting, string label) {
+			var bar = ribbon.GetOrCreateRibbonBar(ribbonID);
 
 			bar.ConfigureSettingsGroup();
 
@@ -145,12 +145,12 @@ namespace SelvoRio {
 				// Read from the stored preference, so every window of one type shows the same
 				// state.
 				taskPane.PressedFunc = (o) => {
-					return cbState.Visible;
+					return sidebarSetting.Visible;
 				}; 
 				// The preference is stored first; an unchecked pane is hidden and dropped from the
 				// collection, then refresh re-reads the pressed states.
 				taskPane.RibbonCheckboxAction = (o, c) => {
-					cbState.Visible = c;
+					sidebarSetting.Visible = c;
 					if (c) {
 						Globals.ThisAddIn.ShowThisPane(bar.CurrentWebContext, o);
 					}
