@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using System.Windows.Forms.VisualStyles;
 using AbstractNorlaniaAddIn;
 using Microsoft.Office.Interop.Outlook;
 using Exception = System.Exception;
