@@ -34,7 +34,7 @@ namespace SelvoRio
         /// <returns>Gibt die Indirektionsklasse für das Ribbon zurück.</returns>
         protected override IRibbonExtensibility CreateRibbonExtensibilityObject()
         {
-            return SafeAction.Call(() => this.CreateRibbon(), (IRibbonExtensibility) null);
+            return SafeAction.Call(() => this.CreateRibbon(), null);
         }
 
         internal CustomTaskPane CreateTaskPane(AbstractNorlaniaAddIn.IAddIn addIn, AbstractNorlaniaAddIn.CustomTaskPaneStyle style)
