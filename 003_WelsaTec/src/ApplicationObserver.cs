@@ -74,13 +74,13 @@ namespace WelsaTec
 
         #region DocOpen
 
-        private void application_DocumentOpen(Word.Document h)
+        private void application_DocumentOpen(Word.Document document)
         {
             SafeAction.Run(delegate
             {
                 if (Log.IsTrace) Log.Trace("Document open");
 
-                new TriggerDocumentHandler().Handle(h);
+                new TriggerDocumentHandler().Handle(document);
             });
          }
 

@@ -37,7 +37,7 @@ namespace WelsaTec
         /// <summary>
         /// True for Word 15 (2013) and newer, read from Application.Version such as "16.0".
         /// </summary>
-        internal bool Is1_5WordOrNewer
+        internal bool IsWord2013OrNewer
         {
             get
             {
@@ -100,7 +100,7 @@ namespace WelsaTec
                 }
                 this.ribbon = new WordRibbonFactory().Create();
                 return new RibbonUIAdapter(this.ribbon);
-            }, (IRibbonExtensibility)null);
+            }, null);
         }
 
         private void ThisAddIn_Startup(object sender, EventArgs e)

@@ -23,26 +23,26 @@ namespace WelsaTec
             string emptyMarker = null;
             return SafeAction.Call(delegate
             {
-                ComRegistry registery = new ComRegistry();
+                ComRegistry registry = new ComRegistry();
                 try
                 {
                     Log.Debug("TriggerDocumentHandler: " + doc.Name);
 
                     try
                     {
-                        baseUrl = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
+                        baseUrl = WordUtil.GetCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
                         Log.Debug("TriggerDocumentHandler.baseUrl: " + baseUrl);
                         if (string.IsNullOrEmpty(baseUrl))
                             return false;
 
-                        rawToken = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
+                        rawToken = WordUtil.GetCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
                         // The token is masked as "***" whenever it has a value, and only a null or
                         // empty token is logged as is.
                         Log.Debug("TriggerDocumentHandler.rawToken: " + (string.IsNullOrEmpty(rawToken) ? rawToken : "***"));
                         if (string.IsNullOrEmpty(rawToken))
                             return false;
 
-                        emptyMarker = WordUtil.GetCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
+                        emptyMarker = WordUtil.GetCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
                         Log.Debug("TriggerDocumentHandler.emptyMarker: " + emptyMarker);
 
                         AddInAuthToken token = new AddInAuthToken();
@@ -59,31 +59,31 @@ namespace WelsaTec
                         // OnTrigger throws. This means a saved and reopened document does not
                         // trigger again.
                         if (false == string.IsNullOrEmpty(baseUrl))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
+                            WordUtil.RemoveCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_BASE_URL);
                         if (false == string.IsNullOrEmpty(rawToken))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
+                            WordUtil.RemoveCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_TOKEN);
                         if (false == string.IsNullOrEmpty(emptyMarker))
-                            WordUtil.RemoveCustomDocumentProperty(registery, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
+                            WordUtil.RemoveCustomDocumentProperty(registry, doc, IAddIn.CUSTOMDOCPROPERTY_EMPTY);
                     }
                 }
                 finally
                 {
                     // This is the outer finally, so registered COM references are released even if
                     // removing a property throws.
-                    registery.ReleaseAll();
+                    registry.ReleaseAll();
                 }
             }, false, () => "handle document data for" + " BaseUrl: " + baseUrl + " Token: " + (string.IsNullOrEmpty(rawToken) ? rawToken : "***") + " Empty?: " + emptyMarker);
         }
 
         /// <summary>
-        /// Does nothing on Word versions where Is1_5WordOrNewer is false.
+        /// Does nothing on Word versions where IsWord2013OrNewer is false.
         /// </summary>
         protected virtual void OnTrigger(global::Microsoft.Office.Interop.Word._Document doc, string baseUrl, AddInAuthToken token, bool empty)
         {
-            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.IsWord2013OrNewer)
                 return;
 
-            ComRegistry registery = new ComRegistry();
+            ComRegistry registry = new ComRegistry();
             try
             {
                 Window window = doc.ActiveWindow;
@@ -93,7 +93,7 @@ namespace WelsaTec
                 if (empty)
                 {
                     if(Log.IsDebug) Log.Debug("saving new document");
-                    global::Microsoft.Office.Interop.Word._Document generatedDocument = WordUtil.ResetDocument(registery, window, WdSaveOptions.wdDoNotSaveChanges);
+                    global::Microsoft.Office.Interop.Word._Document generatedDocument = WordUtil.ResetDocument(registry, window, WdSaveOptions.wdDoNotSaveChanges);
                     window = generatedDocument.ActiveWindow;
                 }
 
@@ -114,12 +114,12 @@ namespace WelsaTec
                     sidebarController = new DocumentAddIn(webContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), window);
                     Globals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
                     Globals.ThisAddIn.Application.Activate();
-                    ((IAddIn)sidebarController).RibbonBar.Refresh();
+                    sidebarController.RibbonBar.Refresh();
                 }
             }
             finally
             {
-                registery.ReleaseAll();
+                registry.ReleaseAll();
             }
         }
     }

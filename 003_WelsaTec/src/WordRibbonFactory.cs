@@ -14,12 +14,12 @@ namespace WelsaTec
             Ribbon ribbon = new Ribbon();
 
             // Only the built-in default ID is supported, and every window maps to it.
-            ribbon.RibbonIDSupported = (h) => h == RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
-            ribbon.RibbonIDByWindow = (h) => RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
-            ribbon.RibbonBarByWindow = (h) =>
+            ribbon.RibbonIDSupported = (id) => id == RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
+            ribbon.RibbonIDByWindow = (window) => RibbonConstants.RIBBON_ID_WORD_DOCUMENT;
+            ribbon.RibbonBarByWindow = (window) =>
             {
                 // Windows without a sidebar controller have no ribbon bar.
-                IAddIn addIn = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>(h as Window);
+                IAddIn addIn = Globals.ThisAddIn.CustomTaskPanes.GetSideBarController<IAddIn>(window as Window);
                 if (addIn == null)
                     return null;
 
@@ -55,7 +55,7 @@ namespace WelsaTec
             return ribbon;
         }
 
-        private void ChangeWebContext(WebContext h, Ribbon ribbon)
+        private void ChangeWebContext(WebContext newWebContext, Ribbon ribbon)
         {
             // Failures in the button setup are swallowed, and the refresh still runs.
             SafeAction.Run(delegate
@@ -67,7 +67,7 @@ namespace WelsaTec
 
         private void InitRibbonBar(Ribbon ribbon, string ribbonID)
         {
-            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.IsWord2013OrNewer)
                 return;
 
             Log.Debug("Ribbon: startup " + ribbonID);
@@ -84,10 +84,10 @@ namespace WelsaTec
             main.Visible = true;
             main.Enabled = true;
             // The group shows only in windows that have a sidebar task pane.
-            main.VisibleFunc = (h) =>
+            main.VisibleFunc = (window) =>
             {
-                CustomTaskPane activateTaskPaneWin = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
-                return activateTaskPaneWin != null;
+                CustomTaskPane sidebarPane = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(window);
+                return sidebarPane != null;
             };
 
             // custom checkbox for testing only
@@ -97,11 +97,11 @@ namespace WelsaTec
             main.Label = TextUtil.Filter(Resources.RibbonBar_Document_Checkbox_Sidebar_Label);
             main.Screentip = TextUtil.Filter(Resources.RibbonBar_Document_Checkbox_Sidebar_Screentip);
             main.Supertip = TextUtil.Filter(Resources.RibbonBar_Document_Checkbox_Sidebar_Supertip);
-            main.PressedFunc = (h) =>
+            main.PressedFunc = (window) =>
             {
-                CustomTaskPane activateTaskPaneWin = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(h);
+                CustomTaskPane sidebarPane = Globals.ThisAddIn.CustomTaskPanes.GetTaskPaneWithSideBar(window);
                 // The box shows as checked only when the pane exists and is visible.
-                return activateTaskPaneWin != null && activateTaskPaneWin.Visible;
+                return sidebarPane != null && sidebarPane.Visible;
             };
             main.RibbonCheckboxAction = OnSidebarCheckboxToggled;
         }
@@ -121,7 +121,7 @@ namespace WelsaTec
 
         private void InitMainBarButtons(RibbonBar mainBar)
         {
-            if (false == Globals.ThisAddIn.Is1_5WordOrNewer)
+            if (false == Globals.ThisAddIn.IsWord2013OrNewer)
                 return;
 
             // Buttons are named button1 to button5.
@@ -146,28 +146,28 @@ namespace WelsaTec
                 {
                     // These checks are repeated on each click because the version check and the
                     // web context are read at click time, not at setup.
-                    if (Globals.ThisAddIn.Is1_5WordOrNewer == false)
+                    if (Globals.ThisAddIn.IsWord2013OrNewer == false)
                         return;
                     if (mainBar.CurrentWebContext == null)
                         return;
 
-                    ComRegistry registery = new ComRegistry();
+                    ComRegistry registry = new ComRegistry();
                     try
                     {
                         global::Microsoft.Office.Interop.Word.Document activeDoc;
                         // neues Dokument erstellen
-                        if ((ribbon.flags & 0x8) != 0)
+                        if ((ribbon.flags & RibbonDTO.FLAG_NEW_DOCUMENT) != 0)
                         {
                             // The new document is activated so that its window hosts the panel.
-                            Documents documents = registery.Register<Documents>(Globals.ThisAddIn.Application.Documents);
-                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(documents.Add());
+                            Documents documents = registry.Register<Documents>(Globals.ThisAddIn.Application.Documents);
+                            activeDoc = registry.Register<global::Microsoft.Office.Interop.Word.Document>(documents.Add());
                             if (activeDoc == null)
                                 return;
                             activeDoc.Activate();
                         }
                         else
                         {
-                            activeDoc = registery.Register<global::Microsoft.Office.Interop.Word.Document>(Globals.ThisAddIn.Application.ActiveDocument);
+                            activeDoc = registry.Register<global::Microsoft.Office.Interop.Word.Document>(Globals.ThisAddIn.Application.ActiveDocument);
                             if (activeDoc == null)
                                 return;
                         }
@@ -178,11 +178,11 @@ namespace WelsaTec
                         DocumentAddIn sidebarController = new DocumentAddIn(mainBar.CurrentWebContext, Globals.ThisAddIn.Ribbon, new SideBarControl(url), activeDoc.ActiveWindow);
                         CustomTaskPane taskPane = Globals.ThisAddIn.CreateInitializedCustomTaskPane(sidebarController);
                         taskPane.Control.Focus();
-                        ((IAddIn)sidebarController).RibbonBar.Refresh();
+                        sidebarController.RibbonBar.Refresh();
                     }
                     finally
                     {
-                        registery.ReleaseAll();
+                        registry.ReleaseAll();
                     }
                 };
                 i++;
