@@ -80,7 +80,7 @@ namespace WelsaTec
                 ComRegistry com = new ComRegistry();
                 try
                 {
-                    string docvarRegister = null;
+                    string anchor = null;
                     // Only the first hyperlink whose Name decodes from Base64 is reported;
                     // hyperlinks whose names do not decode are skipped.
                     foreach(var hl in com.list<word.Hyperlink>(com.Register(selection.Hyperlinks)))
@@ -91,28 +91,28 @@ namespace WelsaTec
                         string subAddr = hl.Name.FromBase64();
                         if(subAddr != null)
                         {
-                            docvarRegister = subAddr;
+                            anchor = subAddr;
                             break;
                         }
                     }
 
                     // Is there a docVar field somewhere in the selection ?
-                    string docVarCellId = WordUtil.GetSelectedDocVariableFieldName(com, ThisDocument(com), selection);
+                    string docVariableFieldName = WordUtil.GetSelectedDocVariableFieldName(com, ThisDocument(com), selection);
 
                     // Compute the list of hyperlinks in the first table within the selection
-                    List<string> spreadsheetRegisters = null;
+                    List<string> anchorsInTable = null;
                     // Left null when the selection holds no table, so the sidebar can tell "no
                     // table" apart from "table without links".
                     Table tbl = WordUtil.FirstTableInSelection(com, selection);
                     if(tbl != null)
                     {
-                        spreadsheetRegisters = new List<string>();
+                        anchorsInTable = new List<string>();
                         foreach(var hl in com.list<word.Hyperlink>(com.Register(com.Register(tbl.Range).Hyperlinks)))
                         {
                             string subAddr = hl.Name.FromBase64();
                             if(subAddr != null)
                             {
-                                spreadsheetRegisters.Add(subAddr);
+                                anchorsInTable.Add(subAddr);
                             }
                         }
                     }
@@ -131,7 +131,7 @@ namespace WelsaTec
                         }
                     }
 
-                    base.SendSelectionChangedEvent(docvarRegister, tableIndex, spreadsheetRegisters?.ToArray(), docVarCellId);
+                    base.SendSelectionChangedEvent(anchor, tableIndex, anchorsInTable?.ToArray(), docVariableFieldName);
                 }
                 finally { com.ReleaseAll(); }
             }
@@ -154,9 +154,9 @@ namespace WelsaTec
                 // and Typecharacter the first char to remove the selection
                 com.Register(ThisDocument(com).Content).Select();
                 word.Selection sel = ThisSelection(com);
-                object o1 = System.Reflection.Missing.Value;
-                object o2 = System.Reflection.Missing.Value;
-                sel.Delete(ref o1, ref o2);
+                object unit = System.Reflection.Missing.Value;
+                object count = System.Reflection.Missing.Value;
+                sel.Delete(ref unit, ref count);
             }
             finally { com.ReleaseAll(); }
         }
@@ -168,13 +168,13 @@ namespace WelsaTec
                 word.Selection sel = ThisSelection(com);
                 // Jumping to the last line puts the cursor at its start; going to the end of that
                 // line puts it at the end of the document, without changing its content.
-                object o1 = word.WdGoToItem.wdGoToLine;
-                object o2 = word.WdGoToDirection.wdGoToLast;
-                object o3 = System.Reflection.Missing.Value;
-                object o4 = System.Reflection.Missing.Value;
-                sel.GoTo(ref o1, ref o2, ref o3, ref o4);
-                object o5 = word.WdUnits.wdLine;
-                sel.EndKey(ref o5, ref o4);
+                object what = word.WdGoToItem.wdGoToLine;
+                object which = word.WdGoToDirection.wdGoToLast;
+                object count = System.Reflection.Missing.Value;
+                object missing = System.Reflection.Missing.Value;
+                sel.GoTo(ref what, ref which, ref count, ref missing);
+                object unit = word.WdUnits.wdLine;
+                sel.EndKey(ref unit, ref missing);
             }
             finally { com.ReleaseAll(); }
         }
@@ -351,14 +351,14 @@ namespace WelsaTec
             finally { com.ReleaseAll(); }
         }
         public override void InsertText0(string text) {
-            InsertText( new TextDTO(0, 0, text) );
+            InsertText( new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_NONE, text) );
         }
         public override void InsertNewLine(bool clearFormatting) {
             // The "\n" becomes a paragraph break; the second call, with empty text and nonzero
             // style flags, only resets bold, italic and underline at the new position.
-            InsertText(new TextDTO(0, 0, "\n"));
+            InsertText(new TextDTO(TextDTO.ALIGN_NONE, TextDTO.STYLE_NONE, "\n"));
             if(clearFormatting) {
-                InsertText(new TextDTO(1, 1, ""));
+                InsertText(new TextDTO(TextDTO.ALIGN_LEFT, TextDTO.STYLE_PLAIN, ""));
             }
         }
 
@@ -367,7 +367,7 @@ namespace WelsaTec
         private void InlineText_Set_Alignment(Microsoft.Office.Interop.Word.Selection selection, TextDTO styledText) {
             // Align 0 and unknown values leave the paragraph alignment as it was.
             switch(styledText.align) {
-                case 0:
+                case TextDTO.ALIGN_NONE:
                 default:
                     break;
                 case TextDTO.ALIGN_LEFT:
@@ -384,7 +384,7 @@ namespace WelsaTec
         private void InlineText_Set_Styles(Microsoft.Office.Interop.Word.Selection selection, TextDTO styledText) {
             // Zero flags leave the current font untouched; any flag first clears all three
             // attributes so that no earlier style leaks into the text.
-            if(styledText.styleFlags == 0) {
+            if(styledText.styleFlags == TextDTO.STYLE_NONE) {
                 return;
             }
             selection.Font.Bold = 0;
@@ -401,7 +401,7 @@ namespace WelsaTec
             }
         }
         private void InlineText_Reset_Styles(Microsoft.Office.Interop.Word.Selection selection, TextDTO styledText) {
-            if(styledText.styleFlags == 0) {
+            if(styledText.styleFlags == TextDTO.STYLE_NONE) {
                 return;
             }
             selection.Font.Bold = 0;
@@ -556,7 +556,7 @@ namespace WelsaTec
                             com.Register(cell.Range).Select();
                             // Cell alignment is cleared here so that the column alignment set from
                             // the headers is kept; this changes the caller's objects.
-                            data[i][c].align = 0;
+                            data[i][c].align = TextDTO.ALIGN_NONE;
                             InsertText(data[i][c]);
                         }
                     }
@@ -569,31 +569,31 @@ namespace WelsaTec
             }
         }
 
-        public override void InsertHyperlink(HyperlinkDTO h)    {
+        public override void InsertHyperlink(HyperlinkDTO hyperlink)    {
             if(DEBUG_DOCVAR) {
                 return; 
             }
             ComRegistry com = new ComRegistry();
             try
             {
-                string screenTip = String.IsNullOrEmpty(h.screenTip) ? "" : h.screenTip;
-                Log.Debug($"DocumentAddIn.InsertHyperlink {h.anchor}  {h.text}  {h.screenTip}");
+                string screenTip = String.IsNullOrEmpty(hyperlink.screenTip) ? "" : hyperlink.screenTip;
+                Log.Debug($"DocumentAddIn.InsertHyperlink {hyperlink.anchor}  {hyperlink.text}  {hyperlink.screenTip}");
 
                 // apply textDTO style
-                InlineText_Set_Alignment(ThisSelection(com), h.text);
+                InlineText_Set_Alignment(ThisSelection(com), hyperlink.text);
 
                 // A space is added before the link so that it does not merge with the preceding
                 // text.
                 ThisSelection(com).InsertAfter(" ");
                 ThisSelection(com).Collapse(word.WdCollapseDirection.wdCollapseEnd);
 
-                InlineText_Set_Styles(ThisSelection(com), h.text);
+                InlineText_Set_Styles(ThisSelection(com), hyperlink.text);
                 
                 // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/hyperlinks-add-method-word
                 com.Register(com.Register(ThisDocument(com).Hyperlinks).Add(
                         Anchor:com.Register(ThisSelection(com).Range), 
-                        Address:Missing.Value, SubAddress:h.anchor.ToBase64(), 
-                        ScreenTip:screenTip, TextToDisplay:h.text.text, Target:Missing.Value));
+                        Address:Missing.Value, SubAddress:hyperlink.anchor.ToBase64(), 
+                        ScreenTip:screenTip, TextToDisplay:hyperlink.text.text, Target:Missing.Value));
             }
             finally { com.ReleaseAll(); }
         }
@@ -693,7 +693,7 @@ namespace WelsaTec
                 // asIcon takes precedence over the file-type checks below; files of unrecognised
                 // types are embedded as OLE objects too.
                 if(blob.asIcon) {
-                    waterMarkAsIcon(blob);
+                    insertAsOleObject(blob);
                 }
                 else if(blob.filename.IsTextFile()) {
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/range-insertfile-method-word
@@ -711,13 +711,13 @@ namespace WelsaTec
                 else {
                     // https://technet.microsoft.com/en-us/library/ff835971(v=office.14).aspx
                     // https://msdn.microsoft.com/en-us/VBA/Word-VBA/articles/inlineshapes-addolebject-method-word
-                    waterMarkAsIcon(blob);
+                    insertAsOleObject(blob);
                 }
             }
             finally { com.ReleaseAll(); }
         }
 
-        private void waterMarkAsIcon(BlobDTO blob) {
+        private void insertAsOleObject(BlobDTO blob) {
             if(DEBUG_DOCVAR) {
                 return;
             }
@@ -726,7 +726,7 @@ namespace WelsaTec
                 return;
             }
 
-            Log.Debug($"DocumentAddIn.waterMarkAsIcon {blob.filename}  length={blob.contentAsByteArray.Length} "); 
+            Log.Debug($"DocumentAddIn.insertAsOleObject {blob.filename}  length={blob.contentAsByteArray.Length} "); 
  
             ComRegistry com = new ComRegistry();
             try {
@@ -798,9 +798,9 @@ namespace WelsaTec
             ComRegistry com = new ComRegistry();
             try
             {
-                TableVisitorGetTableListAnchor v = new TableVisitorGetTableListAnchor();
-                WordUtil.VisitTables(com, ThisDocument(com), v);
-                return v.Count();
+                TableCounter counter = new TableCounter();
+                WordUtil.VisitTables(com, ThisDocument(com), counter);
+                return counter.Count();
             }
             finally { com.ReleaseAll(); }
         }
@@ -808,7 +808,7 @@ namespace WelsaTec
         /// <summary>
         /// Counts every table visited; returning true lets the visit go on to the next table.
         /// </summary>
-        private class TableVisitorGetTableListAnchor : WordUtil.ITableVisitor
+        private class TableCounter : WordUtil.ITableVisitor
         {
             private int count = 0;
 
