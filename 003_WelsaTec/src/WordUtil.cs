@@ -90,28 +90,28 @@ namespace WelsaTec
 
         public static _Document OpenDocument(ComRegistry com, string newFile, string baseUrl, string rawToken)
         {
-            _Document d;
+            _Document document;
             if (newFile != null)
-                d = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(newFile));
+                document = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(newFile));
             else
-                d = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
+                document = com.Register(com.Register(Globals.ThisAddIn.Application.Documents).Add(Missing.Value, Missing.Value, Missing.Value, Missing.Value));
 
             WebContext context;
             // Without a base URL or a matching WebContext, the document is returned with no side
             // bar.
             if ((baseUrl == null) ||
                 ((context = WebContext.Find(baseUrl)) == null))
-                return d;
+                return document;
             Uri url = context.NewPortalUrl("sidebarNorlania", rawToken, null);
 
             // Only whether a token exists is logged, never the token itself.
             Log.Debug("NorlaniaAddIn - ReadNorlaniaToken WordUtil OpenDocument token: " + (string.IsNullOrEmpty(rawToken) ? "<none>" : "<redacted>"), null);
-            Microsoft.Office.Interop.Word.Window w = d.ActiveWindow;
+            Microsoft.Office.Interop.Word.Window window = document.ActiveWindow;
             // The new add-in gets its own pane, which takes the focus.
-            DocumentAddIn documentAddIn = new DocumentAddIn(context, Globals.ThisAddIn.Ribbon, new SideBarControl(url), w);
+            DocumentAddIn documentAddIn = new DocumentAddIn(context, Globals.ThisAddIn.Ribbon, new SideBarControl(url), window);
             Globals.ThisAddIn.CreateInitializedCustomTaskPane(documentAddIn).Control.Focus();
-            ((IAddIn)documentAddIn).RibbonBar.Refresh();
-            return d;
+            documentAddIn.RibbonBar.Refresh();
+            return document;
         }
 
         public static string GetBuiltInDocumentProperty(ComRegistry com, _Document doc, string key)
@@ -300,8 +300,7 @@ namespace WelsaTec
             if (s.StartsWith("\"") && s.EndsWith("\""))
             {
                 s = s.Substring(1, s.Length - 2);
-                string UnencodedString = s.Replace(";:;:||<space>||", "\"").Replace("''", "\'");
-                return UnencodedString;
+                return s.Replace(";:;:||<space>||", "\"").Replace("''", "\'");
             }
 
             return s;
