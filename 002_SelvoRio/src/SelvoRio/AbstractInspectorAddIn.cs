@@ -27,7 +27,7 @@ namespace SelvoRio
         /// </summary>
         public Microsoft.Office.Interop.Outlook._Application ThisApplication(ComRegistry com)
         {
-            return com.Register<Microsoft.Office.Interop.Outlook._Application>((Microsoft.Office.Interop.Outlook._Application)(Window as Microsoft.Office.Interop.Outlook.Inspector).Application);
+            return com.Register<Microsoft.Office.Interop.Outlook._Application>((Window as Microsoft.Office.Interop.Outlook.Inspector).Application);
         }
 
         /// <summary>

@@ -784,7 +784,7 @@ namespace SelvoRio
                     TaskItem item = item0 as TaskItem;
                     return com.Register(item.PropertyAccessor);
                 }
-                return (PropertyAccessor)(null);
+                return null;
             });
         }
 
