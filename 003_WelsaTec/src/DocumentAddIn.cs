@@ -48,7 +48,7 @@ namespace WelsaTec
 
         public word._Application ThisApplication(ComRegistry com)
         {
-            return com.Register((word._Application) ((Window)base.Window).Application); 
+            return com.Register(((Window)base.Window).Application); 
         }
         public word.Selection ThisSelection(ComRegistry com)
         {
