@@ -52,7 +52,7 @@ namespace AbstractNorlaniaAddIn
                 // Owner drawing lets each entry show its colour swatch. With OwnerDrawFixed and no
                 // DrawItem handler, the items would draw no text at all.
                 this.webContextOptions.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
-                this.webContextOptions.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.OndrawItemEvent);
+                this.webContextOptions.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.OnDrawItem);
                 TextUtil.Apply(this);
                 TextUtil.Apply(urlLabel);
                 TextUtil.Apply(selectIdLabel);
@@ -325,7 +325,7 @@ namespace AbstractNorlaniaAddIn
             return this;
         }
 
-        private void OndrawItemEvent(object sender, System.Windows.Forms.DrawItemEventArgs e)
+        private void OnDrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
         {
             SafeAction.Run(() =>
             {

@@ -50,7 +50,7 @@ namespace AbstractNorlaniaAddIn
             if (pictureStreams.TryGetValue(cacheKey, out result))
             {
                 // An earlier reader left the shared stream at its end.
-                result.Seek(0, 0, System.IntPtr.Zero);
+                result.Seek(0, (int)System.IO.SeekOrigin.Begin, System.IntPtr.Zero);
                 return result;
             }
 
